@@ -1,0 +1,143 @@
+using BepInEx.Configuration;
+using UnityEngine;
+
+namespace NorseDemigods.Abilities
+{
+	public class AbilityHealOverTime : DemigodAbility
+	{
+		public enum AbilityTheme
+		{
+			BLOOD,
+			FROST,
+			NATURE
+		}
+
+		public class AbilityProperty
+		{
+			public AbilityTheme AbilityTheme;
+		}
+
+		public AbilityProperty AbilityProperties;
+
+		private static ConfigEntry<int> HealAmountPerSecAtBaseLevel;
+
+		private static ConfigEntry<int> HealAmountPerSecAtMaxLevel;
+
+		private GameObject fxRegeneration;
+
+		private new static void SetupConfigs(ConfigFile config, string category)
+		{
+			HealAmountPerSecAtBaseLevel = config.Bind(category, Configs.GenerateConfigKey("HealAmountPerSecAtBaseLevel"), 15, new ConfigDescription("Determines the healing amount per second at demigod skill level zero.", new AcceptableValueRange<int>(0, 500), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
+			HealAmountPerSecAtMaxLevel = config.Bind(category, Configs.GenerateConfigKey("HealAmountPerSecAtMaxLevel"), 30, new ConfigDescription("Determines the healing amount per second at the maximum demigod skill level.", new AcceptableValueRange<int>(0, 500), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
+		}
+
+		public AbilityHealOverTime(AbilityParametersStruct abilityInfo)
+			: base(abilityInfo)
+		{
+			AbilityProperties = (AbilityProperty)abilityInfo.Properties;
+		}
+
+		public AbilityHealOverTime(Player player, Demigod demigod, AbilityParametersStruct abilityInfo)
+			: base(player, demigod, abilityInfo)
+		{
+			AbilityProperties = (AbilityProperty)abilityInfo.Properties;
+			base.EnergyDrainPeriod = 1f;
+			base.EnergyRequired = 1;
+			base.IsBuff = true;
+			this.CanBeStopped = false;
+		}
+
+		public override string GetTooltip()
+		{
+
+			string tooltip = Helper.SafeFormat(base.GetTooltip(), HealAmountPerSecAtBaseLevel.Value * Helper.GetHealingModifier(base.Owner), HealAmountPerSecAtMaxLevel.Value * Helper.GetHealingModifier(base.Owner));
+
+			return tooltip;
+		}
+
+		public override string GetStatusTooltip()
+		{
+			return Helper.SafeFormat(base.GetStatusTooltip(), this.GetHealingAmount().ToString("0"));
+		}
+
+		public override bool CanExecute(bool showMessage = true)
+		{
+			if (((Character)base.Owner).GetHealth() >= ((Character)base.Owner).GetMaxHealth())
+			{
+				return false;
+			}
+			return base.CanExecute(showMessage);
+		}
+
+		public override void Execute()
+		{
+			switch (AbilityProperties.AbilityTheme)
+			{
+				case AbilityTheme.BLOOD:
+					Helper.PlaySoundEffect(Resources.SfxBlood1, ((Component)base.Owner).transform);
+					Helper.PlaySoundEffect(Resources.SfxBlood2, ((Component)base.Owner).transform);
+					break;
+				case AbilityTheme.FROST:
+					Helper.SpawnGameObject("fx_Potion_frostresist", ((Component)base.Owner).transform.position, Quaternion.identity);
+					break;
+				case AbilityTheme.NATURE:
+					Helper.PlaySoundEffect(Resources.SfxHealing, ((Component)base.Owner).transform);
+					break;
+			}
+			if ((Object)(object)fxRegeneration == (Object)null)
+			{
+				switch (AbilityProperties.AbilityTheme)
+				{
+					case AbilityTheme.BLOOD:
+						fxRegeneration = Helper.SpawnGameObject(Resources.FxBloodHealing, ((Character)base.Owner).GetCenterPoint(), Quaternion.identity);
+						break;
+					case AbilityTheme.FROST:
+						fxRegeneration = Helper.SpawnGameObject("vfx_Freezing", ((Character)base.Owner).GetCenterPoint(), Quaternion.identity);
+						break;
+					case AbilityTheme.NATURE:
+						fxRegeneration = Helper.SpawnGameObject(Resources.FxNatureHealing, ((Component)base.Owner).transform.position, Quaternion.identity);
+						break;
+				}
+				fxRegeneration.transform.SetParent(((Component)base.Owner).transform);
+			}
+			base.Execute();
+		}
+
+		public override void OnBuffTick()
+		{
+			if (((Character)base.Owner).GetHealth() < ((Character)base.Owner).GetMaxHealth())
+			{
+				((Character)base.Owner).Heal(this.GetHealingAmount(), true);
+				if (((Character)base.Owner).GetSEMan().HaveStatusEffect(SEMan.s_statusEffectBurning) && Helper.AreAbilitiesInfused(base.Owner))
+				{
+					((Character)base.Owner).GetSEMan().RemoveStatusEffect(SEMan.s_statusEffectBurning, false);
+				}
+				if (((Character)base.Owner).GetHealth() >= ((Character)base.Owner).GetMaxHealth())
+				{
+					this.Stop();
+				}
+			}
+			else
+			{
+				this.Stop();
+			}
+			base.OnBuffTick();
+		}
+
+		public override void Stop(bool keyUp = false)
+		{
+			Helper.DestroyFx(this.fxRegeneration, true, false);
+			base.Stop(keyUp);
+		}
+
+		public float GetHealingAmount(float skillLevel)
+		{
+			return ((float)HealAmountPerSecAtBaseLevel.Value + (float)(HealAmountPerSecAtMaxLevel.Value - HealAmountPerSecAtBaseLevel.Value) * (skillLevel / 100f)) * Helper.GetHealingModifier(base.Owner);
+		}
+
+		public float GetHealingAmount()
+		{
+			return this.GetHealingAmount(((Character)base.Owner).GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
+		}
+	}
+}

@@ -1,0 +1,131 @@
+using BepInEx.Configuration;
+using NorseDemigods.Controllers;
+using System;
+using UnityEngine;
+
+namespace NorseDemigods.Abilities
+{
+    public class AbilityLightningBolt : DemigodAbility
+    {
+        // Constants
+        private const Single FxDuration = 0.4f;
+
+        // Admin
+        private static ConfigEntry<Int32> AbilityEitrCost;
+        private static ConfigEntry<Int32> AoeDamageRadius;
+        private static ConfigEntry<Single> BaseDamage;
+        private static ConfigEntry<Single> DamagePerLevel;
+        private static ConfigEntry<Int32> EnergyRegenerationChance;
+        private static ConfigEntry<Int32> InfusedAbilityEitrCostReduction;
+
+        // Calculated
+        private readonly Attack attack;
+
+        public AbilityLightningBolt(AbilityParametersStruct abilityInfo) : base(abilityInfo) { }
+
+        public AbilityLightningBolt(Player player, Demigod demigod, AbilityParametersStruct abilityInfo) : base(player, demigod, abilityInfo)
+        {
+            attack = Cache.LightningBoltAttack.Clone();
+        }
+
+        private static void SetupConfigs(ConfigFile config, String category)
+        {
+            AbilityEitrCost = config.Bind(
+                category,
+                Configs.GenerateConfigKey("AbilityEitrCost"), 20,
+                new ConfigDescription("Determines the amount of eitr required and consumed in order to cast the ability.",
+                    new AcceptableValueRange<Int32>(0, 200), Configs.IsAdminOnlyAndAdvanced));
+
+            AoeDamageRadius = config.Bind(
+                category,
+                Configs.GenerateConfigKey("AoeDamageRadius"), 3,
+                new ConfigDescription("Determines the radius within which nearby enemies and destructibles will be struck with the area of effect damage.",
+                new AcceptableValueRange<Int32>(1, 10), Configs.IsAdminOnlyAndAdvanced));
+
+            BaseDamage = config.Bind(
+                category,
+                Configs.GenerateConfigKey("BaseDamage"), 2.5f,
+                new ConfigDescription("Damage, per type (blunt, lightning), at demigod skill level zero.", 
+                    new AcceptableValueRange<Single>(0, 500), Configs.IsAdminOnlyAndAdvanced));
+
+            DamagePerLevel = config.Bind(
+                category,
+                Configs.GenerateConfigKey("DamagePerLevel"), 0.475f,
+                new ConfigDescription("Damage, per type (blunt, lightning), per demigod skill level.",
+                    new AcceptableValueRange<Single>(0, 10), Configs.IsAdminOnlyAndAdvanced));
+
+            EnergyRegenerationChance = config.Bind(
+                category,
+                Configs.GenerateConfigKey("EnergyRegenerationChance", "%"), 30,
+                new ConfigDescription("Determines the chance, as a percentage, of regenerating one energy point whenever the ability hits an enemy.",
+                new AcceptableValueRange<Int32>(0, 100), Configs.IsAdminOnlyAndAdvanced));
+
+            InfusedAbilityEitrCostReduction = config.Bind(
+                category,
+                Configs.GenerateConfigKey("InfusedAbilityEitrCostReduction"), 5,
+                new ConfigDescription("Determines the amount of reduced eitr consumption when casting the ability. Only applicable once the ability has been infused.",
+                new AcceptableValueRange<Int32>(0, 200), Configs.IsAdminOnlyAndAdvanced));
+        }
+
+        public override String GetTooltip() => Helper.SafeFormat(base.GetTooltip(),
+            (BaseDamage.Value * Helper.GetDamageModifier(Owner)) * 2,
+            (DamagePerLevel.Value * Helper.GetDamageModifier(Owner)) * 2,
+            EnergyRegenerationChance.Value
+        );
+
+        public override String GetInfusedTooltip() => Helper.SafeFormat(base.GetInfusedTooltip(),
+            InfusedAbilityEitrCostReduction.Value
+        );
+
+        public override String GetStatusTooltip() => Helper.SafeFormat(base.GetStatusTooltip(),
+            (GetDamage() * 2).ToString("0")
+        );
+
+        public override void Execute()
+        {
+            base.Execute();
+
+            Owner.gameObject.AddComponent<LightningEffect>().CreateLightningEffects(Cache.FxLightningWithSoundOnline, 5, FxDuration);
+        }
+
+        public override void ModifyWeaponSharedData(ItemDrop.ItemData.SharedData modifiedData, in ItemDrop.ItemData.SharedData originalData)
+        {
+            modifiedData.m_attack = attack;
+            modifiedData.m_secondaryAttack = attack;
+            
+            var damage = GetDamage();
+
+            modifiedData.m_damages = new HitData.DamageTypes
+            {
+                m_blunt = damage,
+                m_lightning = damage
+            };
+            modifiedData.m_skillType = Skills.SkillType.None;
+
+            // Eitr
+            attack.m_attackEitr = GetAbilityEitrCost();
+        }
+
+        public void OnProjectileHitEnemy()
+        {
+            if (EnergyRegenerationChance.Value > 0 && !Helper.IsAnyDrainingAbilityActive(Demigod))
+            {
+                if (UnityEngine.Random.Range(0f, 1f) <= EnergyRegenerationChance.Value / 100f)
+                {
+                    Demigod.DemigodStatusEffect.AddEnergy();
+                }
+            }
+            Owner.AddNoise(40);
+        }
+
+        public static Int32 GetAoeDamageRadius() => AoeDamageRadius.Value;
+
+        public Single GetDamage(Single skillLevel) => (BaseDamage.Value + DamagePerLevel.Value * skillLevel) * Helper.GetDamageModifier(Owner);
+
+        public Single GetDamage() => GetDamage(Owner.GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
+
+        public Int32 GetAbilityEitrCost(Boolean infusedAbilities) => Math.Max(infusedAbilities ? AbilityEitrCost.Value - InfusedAbilityEitrCostReduction.Value : AbilityEitrCost.Value, 0);
+
+        public Int32 GetAbilityEitrCost() => GetAbilityEitrCost(Helper.AreAbilitiesInfused(Owner));
+    }
+}

@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using BepInEx.Configuration;
+using NorseDemigods.Controllers;
+using NorseDemigods.Demigods;
+using UnityEngine;
+
+namespace NorseDemigods.Abilities
+{
+	public class AbilityLightningStorm : DemigodAbility
+	{
+		private static ConfigEntry<int> AbilityCooldown;
+
+		private static ConfigEntry<int> EnergyDrainTimePeriod;
+
+		private static ConfigEntry<float> LightningStrikeDamageBase;
+
+		private static ConfigEntry<float> LightningStrikeDamagePerLevel;
+
+		private static ConfigEntry<int> LightningStrikeRange;
+
+		private static ConfigEntry<int> LightningStrikesPerSecond;
+
+		private static ConfigEntry<int> InfusedChanceToInflictAoeDamage;
+
+		private static ConfigEntry<int> InfusedAoeDamageRadius;
+
+		private float lightningStrikeTimer;
+
+		private LightningEffect fxLightning;
+
+		private new static void SetupConfigs(ConfigFile config, string category)
+		{
+			AbilityCooldown = config.Bind(category, Configs.GenerateConfigKey("AbilityCooldown", "seconds"), 10, new ConfigDescription("Determines the time, in seconds, that the player must wait before using the ability again.", new AcceptableValueRange<int>(0, 600), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
+			EnergyDrainTimePeriod = config.Bind(category, Configs.GenerateConfigKey("EnergyDrainTimePeriod", "seconds"), 1, new ConfigDescription("Determines the required time, in seconds, to drain one energy point.", new AcceptableValueRange<int>(1, 60), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
+			LightningStrikeDamageBase = config.Bind(category, Configs.GenerateConfigKey("LightningStrikeDamageBase"), 5f, new ConfigDescription("Determines the damage at demigod skill level zero caused by each lightning strike.", new AcceptableValueRange<float>(0f, 500f), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
+			LightningStrikeDamagePerLevel = config.Bind(category, Configs.GenerateConfigKey("LightningStrikeDamagePerLevel"), 0.45f, new ConfigDescription("Determines the damage per demigod skill level caused by each lightning strike.", new AcceptableValueRange<float>(0f, 10f), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
+			LightningStrikeRange = config.Bind(category, Configs.GenerateConfigKey("LightningStrikeRange"), 10, new ConfigDescription("Determines the maximum distance from the player at which an enemy can be struck by lightning.", new AcceptableValueRange<int>(1, 50), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
+			LightningStrikesPerSecond = config.Bind(category, Configs.GenerateConfigKey("LightningStrikesPerSecond"), 4, new ConfigDescription("Determines the number of lightning strikes per second.", new AcceptableValueRange<int>(1, 10), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
+			InfusedChanceToInflictAoeDamage = config.Bind(category, Configs.GenerateConfigKey("InfusedChanceToInflictAoeDamage", "%"), 10, new ConfigDescription("Determines the chance, as a percentage, that a lightning strike will cause fire damage to all nearby targets (for the same damage amount as lightning). Only applicable once the ability has been infused.", new AcceptableValueRange<int>(0, 500), new object[1] { Configs.SetOrder(-1, true, true) }));
+			InfusedAoeDamageRadius = config.Bind(category, Configs.GenerateConfigKey("InfusedAoeDamageRadius"), 3, new ConfigDescription("Determines the radius within which nearby enemies will be struck with the area of effect damage. Only applicable once the ability has been infused.", new AcceptableValueRange<int>(1, 10), new object[1] { Configs.SetOrder(-2, true, true) }));
+
+		}
+
+		public AbilityLightningStorm(AbilityParametersStruct abilityInfo)
+			: base(abilityInfo)
+		{
+		}
+
+		public AbilityLightningStorm(Player player, Demigod demigod, AbilityParametersStruct abilityInfo)
+			: base(player, demigod, abilityInfo)
+		{
+			base.Icon = Resources.IconAbilityLightningStorm;
+			base.Cooldown = AbilityCooldown.Value;
+			base.EnergyDrainPeriod = (float)EnergyDrainTimePeriod.Value;
+			base.EnergyRequired = 1;
+			base.IsBuff = true;
+			this.CanBeStopped = true;
+		}
+
+		public override string GetTooltip()
+		{
+			return Helper.SafeFormat(base.GetTooltip(), LightningStrikesPerSecond.Value, LightningStrikeDamageBase.Value * Helper.GetDamageModifier(base.Owner), LightningStrikeDamagePerLevel.Value * Helper.GetDamageModifier(base.Owner));
+		}
+
+		public override string GetInfusedTooltip()
+		{
+			return Helper.SafeFormat(base.GetInfusedTooltip(), InfusedChanceToInflictAoeDamage.Value);
+		}
+
+		public override string GetStatusTooltip()
+		{
+			return Helper.SafeFormat(base.GetStatusTooltip(), this.GetDamagePerSecond().ToString("0"));
+		}
+
+		public override void Update(float dt)
+		{
+			base.Update(dt);
+			if (!base.IsActive)
+			{
+				return;
+			}
+			this.lightningStrikeTimer -= dt;
+			if (!(this.lightningStrikeTimer <= 0f))
+			{
+				return;
+			}
+			bool flag = Helper.AreAbilitiesInfused(base.Owner);
+			float num = this.GetDamage();
+			HitData hit = new HitData();
+			hit.m_damage.m_lightning = num;
+			hit.SetAttacker((Character)(object)base.Owner);
+			float num2 = 0f;
+			List<Character> list = new List<Character>();
+			Character.GetCharactersInRange(((Character)base.Owner).GetCenterPoint(), (float)LightningStrikeRange.Value, list);
+			if (list.Count > 0)
+			{
+				List<Character> list2 = list.FindAll((Character x) => Helper.AreCharactersEnemies(base.Owner, x));
+				if (list2.Count > 0)
+				{
+					Character character = list2[UnityEngine.Random.Range(0, list2.Count)];
+					hit.m_point = character.GetCenterPoint();
+					character.Damage(hit);
+					num2 += hit.GetTotalDamage();
+					Helper.SpawnGameObject("fx_himminafl_hit", ((Component)character).transform.position, Quaternion.identity);
+					if (flag && UnityEngine.Random.Range(0f, 1f) <= (float)InfusedChanceToInflictAoeDamage.Value / 100f)
+					{
+						HitData hit2 = new HitData();
+						hit2.SetAttacker((Character)(object)base.Owner);
+						hit2.m_damage.m_fire = num;
+						hit2.m_point = character.GetCenterPoint();
+						Character.GetCharactersInRange(character.GetCenterPoint(), (float)InfusedAoeDamageRadius.Value, list);
+						list2 = list.FindAll((Character x) => Helper.AreCharactersEnemies(base.Owner, x));
+						foreach (Character item in list2)
+						{
+							hit2.m_dir = (item.GetCenterPoint() - character.GetCenterPoint()).normalized;
+							item.Damage(hit2);
+							num2 += hit2.GetTotalDamage();
+						}
+						Helper.SpawnGameObject("fx_shaman_fireball_expl", ((Component)character).transform.position, Quaternion.identity);
+					}
+					((Character)base.Owner).AddNoise(60f);
+				}
+			}
+			if (num2 > 0f)
+			{
+				if (Demigod is DemigodThor demigodThor)
+				{
+					Demigod.DemigodStatusEffect.RaiseSkill(NorseDemigods.Instance.SkillDemigod, num2 * demigodThor.GetSkillDemigodExperiencePerAbilityDamagePoint());
+				}
+			}
+			else
+			{
+				this.Stop();
+			}
+			this.lightningStrikeTimer += 1f / (float)LightningStrikesPerSecond.Value;
+		}
+
+		public override bool CanExecute(bool showMessage = true)
+		{
+			if (Helper.IsPlayerBusy(base.Owner, true, true, true))
+			{
+				return false;
+			}
+			if (((Character)base.Owner).InInterior())
+			{
+				if (showMessage)
+				{
+					((Character)base.Owner).Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_lightningstorm_interior"), 0, (Sprite)null, false);
+				}
+				return false;
+			}
+			return base.CanExecute(showMessage);
+		}
+
+		public override void Execute()
+		{
+			this.lightningStrikeTimer = 1f / (float)LightningStrikesPerSecond.Value;
+			Helper.SpawnGameObject("fx_himminafl_aoe", ((Component)base.Owner).transform.position, Quaternion.identity).transform.SetParent(((Component)base.Owner).transform);
+			if (this.fxLightning != null)
+			{
+				this.fxLightning.Stop();
+			}
+			this.fxLightning = ((Component)base.Owner).gameObject.AddComponent<LightningEffect>();
+			this.fxLightning.CreateLightningEffects(Cache.FxLightningWithoutSoundOnline, 4, 0f);
+			Helper.PlaySoundEffect(Resources.SfxThunder, ((Component)base.Owner).gameObject.transform.position);
+			base.Execute();
+		}
+
+		public override void Stop(bool keyUp = false)
+		{
+			if (base.IsActive && this.fxLightning != null)
+			{
+				this.fxLightning.Stop();
+			}
+			base.Stop(keyUp);
+		}
+
+		public float GetDamage(float skillLevel)
+		{
+			return (LightningStrikeDamageBase.Value + LightningStrikeDamagePerLevel.Value * skillLevel) * Helper.GetDamageModifier(base.Owner);
+		}
+
+		public float GetDamage()
+		{
+			return this.GetDamage(((Character)base.Owner).GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
+		}
+
+		public float GetDamagePerSecond()
+		{
+			return this.GetDamage() * (float)LightningStrikesPerSecond.Value;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace NorseDemigods;
+
+public interface IUpgradableAttribute
+{
+    int AttributeLevel { get; set; }
+    string[] Consumables { get; }
+}

@@ -1,0 +1,15 @@
+/*
+ * Class tag status effect for Brokkr, with no time limit set.
+ */
+using BepInEx.Logging;
+using static Skills;
+
+namespace NorseDemigods.StatusEffects {
+    public class SE_DemigodBrokkr : SE_Demigod {
+        public SE_DemigodBrokkr() {
+            name = "SE_DemigodBrokkr";
+            m_name = "Brokkr";
+            m_ttl = 0;
+        }
+    }
+}
