@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using BepInEx.Configuration;
-using NorseDemigods.Configuration;
 using UnityEngine;
 
 namespace NorseDemigods.Abilities

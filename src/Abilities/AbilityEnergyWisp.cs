@@ -1,7 +1,6 @@
 using BepInEx.Configuration;
 using NorseDemigods.Attributes;
 using NorseDemigods.Controllers;
-using NorseDemigods.DataStore;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -13,10 +13,9 @@ using System.Linq;
 using BepInEx.Configuration;
 using NorseDemigods.Attributes;
 using NorseDemigods.Controllers;
-using NorseDemigods.Helpers;
 using UnityEngine;
-using Helper = NorseDemigods.Helpers.Helper;
-using Resources = NorseDemigods.Helpers.Resources;
+using Helper = NorseDemigods.Helper;
+using Resources = NorseDemigods.Resources;
 using Logger = Jotunn.Logger;
 
 namespace NorseDemigods.Abilities

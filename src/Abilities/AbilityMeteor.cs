@@ -10,9 +10,8 @@ using System;
 using BepInEx.Configuration;
 using NorseDemigods.Attributes;
 using NorseDemigods.Controllers;
-using NorseDemigods.Helpers;
 using UnityEngine;
-using Helper = NorseDemigods.Helpers.Helper;
+using Helper = NorseDemigods.Helper;
 using Logger = Jotunn.Logger;
 
 namespace NorseDemigods.Abilities

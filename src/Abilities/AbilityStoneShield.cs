@@ -1,6 +1,4 @@
 using BepInEx.Configuration;
-using NorseDemigods.Concepts;
-using NorseDemigods.Enums;
 using System;
 using UnityEngine;
 

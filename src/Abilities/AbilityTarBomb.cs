@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BepInEx.Configuration;
-using NorseDemigods.Propagation;
 using UnityEngine;
 
 namespace NorseDemigods.Abilities;

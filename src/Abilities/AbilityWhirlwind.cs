@@ -1,5 +1,4 @@
 using BepInEx.Configuration;
-using NorseDemigods.Configuration;
 using UnityEngine;
 using static HitData;
 

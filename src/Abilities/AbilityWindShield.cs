@@ -1,5 +1,4 @@
 using BepInEx.Configuration;
-using NorseDemigods.Configuration;
 using NorseDemigods.StatusEffects;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using BepInEx.Configuration;
 using HarmonyLib;
 using NorseDemigods.Abilities;
 using NorseDemigods.Controllers;
-using Patches;
 using UnityEngine;
 using static NorseDemigods.Resources;
 using static UnityEngine.Random;

@@ -1,5 +1,4 @@
 using BepInEx.Configuration;
-using NorseDemigods.Extensions;
 
 namespace NorseDemigods.Attributes
 {

@@ -1,7 +1,6 @@
 using BepInEx.Configuration;
 using NorseDemigods.Abilities;
 using NorseDemigods.Controllers;
-using Patches;
 using System.Collections.Generic;
 using UnityEngine;
 using static NorseDemigods.Resources;

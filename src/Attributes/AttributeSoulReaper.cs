@@ -1,5 +1,4 @@
 using BepInEx.Configuration;
-using NorseDemigods.Power;
 using UnityEngine;
 
 namespace NorseDemigods.Attributes

@@ -1,6 +1,5 @@
 using BepInEx.Configuration;
 using NorseDemigods.Controllers;
-using NorseDemigods.Extensions;
 using System;
 using UnityEngine;
 

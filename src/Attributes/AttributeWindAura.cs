@@ -1,5 +1,4 @@
 using BepInEx.Configuration;
-using NorseDemigods.Configurations;
 using UnityEngine;
 
 namespace NorseDemigods.Attributes

@@ -8,7 +8,6 @@
  */
 using BepInEx.Configuration;
 using NorseDemigods.Controllers;
-using Patch;
 
 namespace NorseDemigods.Demigods {
     // Fenrir demigod class

@@ -1,0 +1,3 @@
+// Stand-in for Jotunn's ConfigurationManagerAttributes: type skeleton; members are added per caller in src/.
+
+public partial class ConfigurationManagerAttributes { }
