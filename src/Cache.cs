@@ -161,6 +161,7 @@ namespace NorseDemigods
 		public static readonly int s_statusEffectInfusedBeltStrength = "SE_Infused_Belt_Strength".GetStableHashCode();
 
 		public static readonly int itemHashFistBjornClaw = "FistBjornClaw".GetStableHashCode();
+		public static readonly int itemHashFenrirClaws = "FenrirClaws".GetStableHashCode();
 
 		/// <summary>
 		/// Offline prefab variants keyed by an int.

@@ -11,6 +11,8 @@ namespace NorseDemigods
     public static class Configs
     {
         public const string CurrentConfigVersion = "1.8.0";
+        public const string PercentageKey = "%";
+        public const string PercentagePerSecondKey = "%/s";
 
         // Configs
         public static ConfigEntry<bool> AutomaticallyUpdateConfigs;
@@ -652,7 +654,7 @@ namespace NorseDemigods
         // Event listener to process list of weaker creatures
         static void WeakerCreaturesListSettingChanged(object sender, EventArgs e)
         {
-            if (!Helper.StringToList(WorldCreaturesExempt.Value, out ExemptWorldCreaturesListPrefabs))
+            if (!Helper.StringToList(WorldCreaturesExempt.Value, ref ExemptWorldCreaturesListPrefabs))
                 Logger.LogError($"Could not parse config entry '{nameof(WorldCreaturesExempt)}'.");
             else
                 Logger.LogInfo($"Config entry '{nameof(WorldCreaturesExempt)}' parsed successfully.");
@@ -661,7 +663,7 @@ namespace NorseDemigods
         // Event listener to process list of disabled demigods
         static void DisabledDemigodsSettingChanged(object sender, EventArgs e)
         {
-            if (!Helper.StringToList(DisabledDemigodsList.Value, out DisabledDemigodsListNames))
+            if (!Helper.StringToList(DisabledDemigodsList.Value, ref DisabledDemigodsListNames))
                 Logger.LogError($"Could not parse config entry '{nameof(DisabledDemigodsList)}'.");
             else
                 Logger.LogInfo($"Config entry '{nameof(DisabledDemigodsList)}' parsed successfully.");

@@ -103,24 +103,24 @@ namespace NorseDemigods {
         }
 
         public virtual string GetName() {
-            return Localization.TryTranslate($"$ability_{ConfigName}_name");
+            return NorseDemigods.Localization.TryTranslate($"$ability_{ConfigName}_name");
         }
 
         public virtual string GetTooltip() {
-            return Localization.TryTranslate($"$ability_{ConfigName}_tooltip");
+            return NorseDemigods.Localization.TryTranslate($"$ability_{ConfigName}_tooltip");
         }
 
         public virtual string GetTooltip(string suffix) {
-            return Localization.TryTranslate($"$ability_{ConfigName}_tooltip_{suffix}");
+            return NorseDemigods.Localization.TryTranslate($"$ability_{ConfigName}_tooltip_{suffix}");
         }
 
         public virtual string GetInfusedTooltip() {
-            string translation = Localization.TryTranslate($"$ability_{ConfigName}_infused_tooltip");
+            string translation = NorseDemigods.Localization.TryTranslate($"$ability_{ConfigName}_infused_tooltip");
             return translation.StartsWith("[") && translation.EndsWith("]") ? null : translation;
         }
 
         public virtual string GetStatusTooltip() {
-            string translation = Localization.TryTranslate($"$ability_{ConfigName}_status_tooltip");
+            string translation = NorseDemigods.Localization.TryTranslate($"$ability_{ConfigName}_status_tooltip");
             return translation.StartsWith("[") && translation.EndsWith("]") ? null : translation;
         }
 
@@ -142,7 +142,7 @@ namespace NorseDemigods {
                         } else {
                             stringBuilder.Append(Configs.HotkeyAbilityA.Value.ToString());
                             stringBuilder.Append(" + ");
-                            stringBuilder.Append(Localization.TryTranslate("$skill_blocking"));
+                            stringBuilder.Append(NorseDemigods.Localization.TryTranslate("$skill_blocking"));
                         }
 
                         break;
@@ -153,7 +153,7 @@ namespace NorseDemigods {
                         } else {
                             stringBuilder.Append(Configs.HotkeyAbilityB.Value.ToString());
                             stringBuilder.Append(" + ");
-                            stringBuilder.Append(Localization.TryTranslate("$skill_blocking"));
+                            stringBuilder.Append(NorseDemigods.Localization.TryTranslate("$skill_blocking"));
                         }
 
                         break;
@@ -164,38 +164,38 @@ namespace NorseDemigods {
                     }
                 case AbilityType.SPECIAL_ATTACK:
                     for (int i = 0; i < AbilityParameters.SkillTypes.Length; ++i) {
-                        stringBuilder.Append(Localization.TryTranslate("$skill_" + AbilityParameters.SkillTypes[i].ToString().ToLowerInvariant()));
+                        stringBuilder.Append(NorseDemigods.Localization.TryTranslate("$skill_" + AbilityParameters.SkillTypes[i].ToString().ToLowerInvariant()));
                         if (i < AbilityParameters.SkillTypes.Length - 1) {
                             stringBuilder.Append(" | ");
                         }
                     }
                     stringBuilder.Append(" » ");
-                    stringBuilder.Append(Localization.TryTranslate("$settings_secondaryattack"));
+                    stringBuilder.Append(NorseDemigods.Localization.TryTranslate("$settings_secondaryattack"));
                     stringBuilder.Append(" ");
-                    stringBuilder.Append(Helper.SafeFormat(Localization.TryTranslate("$ability_hotkey_ignore_special_attack"), Configs.HotkeyIgnoreSpecialAttack.Value.ToString()));
+                    stringBuilder.Append(Helper.SafeFormat(NorseDemigods.Localization.TryTranslate("$ability_hotkey_ignore_special_attack"), Configs.HotkeyIgnoreSpecialAttack.Value.ToString()));
 
                     break;
                 case AbilityType.SPECIAL_ATTACK_BLOCKING:
                     for (int i = 0; i < AbilityParameters.SkillTypes.Length; ++i) {
-                        stringBuilder.Append(Localization.TryTranslate("$skill_" + AbilityParameters.SkillTypes[i].ToString().ToLowerInvariant()));
+                        stringBuilder.Append(NorseDemigods.Localization.TryTranslate("$skill_" + AbilityParameters.SkillTypes[i].ToString().ToLowerInvariant()));
                         if (i < AbilityParameters.SkillTypes.Length - 1) {
                             stringBuilder.Append(" | ");
                         }
                     }
                     stringBuilder.Append(" » ");
-                    stringBuilder.Append(Localization.TryTranslate("$settings_secondaryattack"));
+                    stringBuilder.Append(NorseDemigods.Localization.TryTranslate("$settings_secondaryattack"));
                     stringBuilder.Append(" + ");
-                    stringBuilder.Append(Localization.TryTranslate("$skill_blocking"));
+                    stringBuilder.Append(NorseDemigods.Localization.TryTranslate("$skill_blocking"));
                     stringBuilder.Append(" ");
-                    stringBuilder.Append(Helper.SafeFormat(Localization.TryTranslate("$ability_hotkey_ignore_special_attack"), Configs.HotkeyIgnoreSpecialAttack.Value.ToString()));
+                    stringBuilder.Append(Helper.SafeFormat(NorseDemigods.Localization.TryTranslate("$ability_hotkey_ignore_special_attack"), Configs.HotkeyIgnoreSpecialAttack.Value.ToString()));
 
                     break;
                 case AbilityType.SPECIAL_ATTACK_AIR:
-                    stringBuilder.Append(Localization.TryTranslate("$settings_jump"));
+                    stringBuilder.Append(NorseDemigods.Localization.TryTranslate("$settings_jump"));
                     stringBuilder.Append(" + ");
-                    stringBuilder.Append(Localization.TryTranslate("$settings_secondaryattack"));
+                    stringBuilder.Append(NorseDemigods.Localization.TryTranslate("$settings_secondaryattack"));
                     stringBuilder.Append(" ");
-                    stringBuilder.Append(Helper.SafeFormat(Localization.TryTranslate("$ability_hotkey_ignore_special_attack"), Configs.HotkeyIgnoreSpecialAttack.Value.ToString()));
+                    stringBuilder.Append(Helper.SafeFormat(NorseDemigods.Localization.TryTranslate("$ability_hotkey_ignore_special_attack"), Configs.HotkeyIgnoreSpecialAttack.Value.ToString()));
 
                     break;
             }
@@ -248,7 +248,7 @@ namespace NorseDemigods {
         public virtual bool CanExecute(bool showMessage = true) {
             if (Owner.GetSEMan().HaveStatusEffect(s_statusEffectCooldown)) {
                 if (showMessage && AbilityCooldownStatusEffect != null) {
-                    Owner.Message(MessageHud.MessageType.Center, Helper.SafeFormat(Localization.TryTranslate("$ability_oncooldown_message"), DisplayName, Mathf.CeilToInt(AbilityCooldownStatusEffect.GetRemaningTime())));
+                    Owner.Message(MessageHud.MessageType.Center, Helper.SafeFormat(NorseDemigods.Localization.TryTranslate("$ability_oncooldown_message"), DisplayName, Mathf.CeilToInt(AbilityCooldownStatusEffect.GetRemaningTime())));
                 }
 
                 return false;
@@ -256,7 +256,7 @@ namespace NorseDemigods {
 
             if (demigod.DemigodStatusEffect.Energy < EnergyRequired || demigod.DemigodStatusEffect.Energy < EnergyCost) {
                 if (showMessage) {
-                    Owner.Message(MessageHud.MessageType.Center, Helper.SafeFormat(Localization.TryTranslate("$ability_notenoughenergy_message"), DisplayName, demigod.DemigodStatusEffect.Energy, Math.Max(EnergyRequired, EnergyCost)));
+                    Owner.Message(MessageHud.MessageType.Center, Helper.SafeFormat(NorseDemigods.Localization.TryTranslate("$ability_notenoughenergy_message"), DisplayName, demigod.DemigodStatusEffect.Energy, Math.Max(EnergyRequired, EnergyCost)));
                 }
 
                 return false;
@@ -351,7 +351,10 @@ namespace NorseDemigods {
         public virtual void OnVictimDamage(Character victim, HitData hit) {
         }
 
-        public virtual void OnVictimDeath(Character victim) {
+        public virtual void OnVictimDeath(Vector3 victimPosition) {
+        }
+
+        public virtual void OnVictimBackstab(float damage) {
         }
 
         public virtual void OnCharacterDeath(string characterToken, Vector3 characterLastPosition) {

@@ -45,15 +45,15 @@ namespace NorseDemigods {
         }
 
         public virtual string GetName() {
-            return Localization.TryTranslate($"$attribute_{ConfigName}_name");
+            return NorseDemigods.Localization.TryTranslate($"$attribute_{ConfigName}_name");
         }
 
         public virtual string GetTooltip() {
-            return Localization.TryTranslate($"$attribute_{ConfigName}_tooltip");
+            return NorseDemigods.Localization.TryTranslate($"$attribute_{ConfigName}_tooltip");
         }
 
         public virtual string GetStatusTooltip() {
-            string translation = Localization.TryTranslate($"$attribute_{ConfigName}_status_tooltip");
+            string translation = NorseDemigods.Localization.TryTranslate($"$attribute_{ConfigName}_status_tooltip");
             return translation.StartsWith("[") && translation.EndsWith("]") ? null : translation;
         }
 
@@ -72,7 +72,10 @@ namespace NorseDemigods {
         public virtual void OnVictimDamage(Character victim, HitData hit) {
         }
 
-        public virtual void OnVictimDeath(Character victim) {
+        public virtual void OnVictimDeath(Vector3 victimPosition) {
+        }
+
+        public virtual void OnVictimBackstab(float damage) {
         }
 
         public virtual void OnCharacterDeath(string characterToken, Vector3 characterLastPosition) {

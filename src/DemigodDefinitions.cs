@@ -54,7 +54,7 @@ namespace NorseDemigods
 					if (!types.Add(type)) throw new FormatException(abilityContext + ": duplicate ability type.");
 					var input = (DemigodAbility.AbilityType)ParseEnum(typeof(DemigodAbility.AbilityType), a.Input, abilityContext + " input");
 					if (input == DemigodAbility.AbilityType.NONE || input == DemigodAbility.AbilityType.TELEPORT) throw new FormatException(abilityContext + ": NONE and TELEPORT are reserved; teleport is configured separately.");
-					if (input >= DemigodAbility.AbilityType.ONE && input <= DemigodAbility.AbilityType.FOUR && !inputs.Add(input)) throw new FormatException(abilityContext + ": duplicate numbered input slot.");
+					if (input >= DemigodAbility.AbilityType.SLOT_1 && input <= DemigodAbility.AbilityType.SLOT_4 && !inputs.Add(input)) throw new FormatException(abilityContext + ": duplicate numbered input slot.");
 					// A missing skills key stays null and is passed to the ability as is, while
 					// each listed name must match a SkillType member exactly.
 					Skills.SkillType[] skills = a.Skills == null ? null : a.Skills.Select(skill => (Skills.SkillType)ParseEnum(typeof(Skills.SkillType), skill, abilityContext + " skills")).ToArray();

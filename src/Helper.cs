@@ -1423,7 +1423,7 @@ namespace NorseDemigods
             }
         }
 
-        public static void ProcessDestroyFx(GameObject fx, bool forceStop, bool destroyParent)
+        public static void ProcessDestroyFx(GameObject fx, bool forceStop = true, bool destroyParent = false)
         {
             foreach (Light light in fx.GetComponentsInChildren<Light>())
             {

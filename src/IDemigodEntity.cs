@@ -20,7 +20,8 @@ public interface IDemigodEntity
     void OnTakingDamage(HitData hit);
 
     void OnVictimDamage(Character victim, HitData hit);
-    void OnVictimDeath(Character victim);
+    void OnVictimDeath(Vector3 victimPosition);
+    void OnVictimBackstab(float damage);
 
     void OnCharacterDeath(string characterToken, Vector3 characterLastPosition);
 

@@ -508,7 +508,7 @@ namespace NorseDemigods
                     Identifier = "Demigod",
                     Name = Localization.TryTranslate("$skill_demigod_name"),
                     Description = Localization.TryTranslate("$skill_demigod_description"),
-                    IncreaseStep = 1.0f,
+                    IncreaseStep = Configs.SkillDemigodExperienceModifier.Value / 100f,
                     Icon = Sprite.Create(Resources.IconValkyrie, new Rect(0, 0, Resources.IconValkyrie.width, Resources.IconValkyrie.height), Vector2.zero)
                 });
             }

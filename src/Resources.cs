@@ -18,6 +18,8 @@ namespace NorseDemigods
     {
         //Prefabs
         public static GameObject RuneStone;
+        public static GameObject FenrirClaws;
+        public static GameObject FishWithHoney;
         public static GameObject FxAcidBolt;
         public static GameObject FxAcidExplosion;
         public static GameObject FxArcaneBolt;
@@ -56,6 +58,7 @@ namespace NorseDemigods
         public static GameObject FxEnergyWispSpawn;
         public static GameObject FxExplosion;
         public static GameObject FxFeathers;
+        public static GameObject FxFireAura;
         public static GameObject FxFireExpansion;
         public static GameObject FxFireExplosion;
         public static GameObject FxFireExplosion2;
@@ -132,6 +135,8 @@ namespace NorseDemigods
         public static GameObject FxWindShield;
         public static GameObject FxWindSphere;
         public static GameObject FxWindWhirlwind;
+        public static GameObject InfusedThunderStone;
+        public static GameObject SweetSushi;
         public static GameObject UiAirMeter;
         public static GameObject UiAirTealMeter;
         public static GameObject UiEnergyMeter;
@@ -339,6 +344,8 @@ namespace NorseDemigods
 
             // Load all assets from the bundle
             RuneStone = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/demigod_rune_stone.prefab");
+            FenrirClaws = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/fenrir_claws.prefab");
+            FishWithHoney = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/fish_with_honey.prefab");
             FxAcidBolt = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_acid_bolt.prefab");
             FxAcidExplosion = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_acid_explosion.prefab");
             FxArcaneBolt = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_arcane_bolt.prefab");
@@ -375,6 +382,7 @@ namespace NorseDemigods
             FxEnergyWispSpawn = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_energy_wisp_spawn.prefab");
             FxExplosion = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_explosion.prefab");
             FxFeathers = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_feathers.prefab");
+            FxFireAura = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_fire_aura.prefab");
             FxFireExpansion = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_fire_expansion.prefab");
             FxFireExplosion = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_fire_explosion.prefab");
             FxFireExplosion2 = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_fire_explosion_2.prefab");
@@ -451,6 +459,8 @@ namespace NorseDemigods
             FxWindShield = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_wind_shield.prefab");
             FxWindSphere = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_wind_sphere.prefab");
             FxWindWhirlwind = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/vfx_wind_whirlwind.prefab");
+            InfusedThunderStone = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/infused_thunder_stone.prefab");
+            SweetSushi = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/sweet_sushi.prefab");
             UiAirMeter = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/ui_air_meter.prefab");
             UiAirTealMeter = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/ui_air_teal_meter.prefab");
             UiEnergyMeter = assetBundle.LoadAsset<GameObject>("Assets/CustomAssets/Prefabs/ui_energy_meter.prefab");

@@ -45,10 +45,10 @@ namespace NorseDemigods
 
             builder.Append("❄ ");
             var isCapped = Helper.IsDemigodSkillCapped(Owner);
-            builder.Append(Helper.SafeFormat(Localization.TryTranslate("$demigod_basic_tooltip"),
+            builder.Append(Helper.SafeFormat(NorseDemigods.Localization.TryTranslate("$demigod_basic_tooltip"),
                 Mathf.FloorToInt(Owner.GetSkillLevel(NorseDemigods.Instance.SkillDemigod)),
-                GetMaxEnergy(Owner), isCapped ? Localization.TryTranslate("$menu_yes") : Localization.TryTranslate("$menu_no"),
-                isCapped ? Localization.TryTranslate("$demigod_basic_tooltip_ext") : string.Empty));
+                GetMaxEnergy(Owner), isCapped ? NorseDemigods.Localization.TryTranslate("$menu_yes") : NorseDemigods.Localization.TryTranslate("$menu_no"),
+                isCapped ? NorseDemigods.Localization.TryTranslate("$demigod_basic_tooltip_ext") : string.Empty));
 
             if (Helper.TryGetDemigod(Owner, out Demigod demigod))
             {
@@ -113,7 +113,7 @@ namespace NorseDemigods
                 var currentDemigodSkillLevel = Owner.GetSkillLevel(NorseDemigods.Instance.SkillDemigod);
                 if (previousDemigodSkillLevel < currentDemigodSkillLevel && Helper.IsDemigodSkillCapped(Owner))
                 {
-                    var messageToPlayer = Localization.TryTranslate("$skill_demigod_capped");
+                    var messageToPlayer = NorseDemigods.Localization.TryTranslate("$skill_demigod_capped");
                     Owner.Message(MessageHud.MessageType.TopLeft, messageToPlayer);
                     Owner.Message(MessageHud.MessageType.Center, messageToPlayer);
                     previousDemigodSkillLevel = currentDemigodSkillLevel;

@@ -183,7 +183,7 @@ namespace NorseDemigods {
                         LookAt(target.ResourceGameObject.transform.position);
 
                         Helper.TriggerAnim(m_character as Humanoid, "attack");
-                        Helper.SpawnGameObject("sfx_neck_attack", m_character.transform.position);
+                        Helper.SpawnGameObject("sfx_neck_attack", m_character.transform.position, Quaternion.identity);
                         // Fish are collected for the master instead of damaged; everything else
                         // takes chop damage at the worker's tool tier.
                         if (target.Resource.GetType() != typeof(Fish)) {
@@ -197,7 +197,7 @@ namespace NorseDemigods {
                             else if (target.Resource is TreeLog treeLog) treeLog.Damage(hitData);
                             else if (target.Resource is TreeBase treeBase) treeBase.Damage(hitData);
                         } else {
-                            Helper.SpawnGameObject("fx_deatsquito_death", target.ResourceGameObject.transform.position);
+                            Helper.SpawnGameObject("fx_deatsquito_death", target.ResourceGameObject.transform.position, Quaternion.identity);
                             target.ResourceGameObject.GetComponent<Fish>().Pickup(Master);
                         }
 
@@ -313,7 +313,7 @@ namespace NorseDemigods {
                 break;
             }
             if (target != null && target.ResourceGameObject != targetResource) {
-                Helper.SpawnGameObject("sfx_neck_idle", m_character.transform.position);
+                Helper.SpawnGameObject("sfx_neck_idle", m_character.transform.position, Quaternion.identity);
             }
         }
 

@@ -116,7 +116,7 @@ namespace NorseDemigods.Abilities
             {
                 if (UnityEngine.Random.Range(0f, 1f) <= EnergyRegenerationChance.Value / 100f)
                 {
-                    Demigod.DemigodStatusEffect.AddEnergy();
+                    Demigod.DemigodStatusEffect.AddEnergy(1);
                 }
             }
             Owner.AddNoise(40);

@@ -47,7 +47,7 @@ namespace NorseDemigods.Abilities
                 category,
                 Configs.GenerateConfigKey("HideWeapons"), 
                 true,
-                new ConfigDescription("Hide weapons when casting the ability.", null, Configs.SetOrder(order: 1, isAdmin: true)));
+                new ConfigDescription("Hide weapons when casting the ability.", null, Configs.SetOrder(order: 1, isAdminOnly: true)));
             
             AbilityCooldown = config.Bind(
                 category,
@@ -83,7 +83,7 @@ namespace NorseDemigods.Abilities
                 category,
                 Configs.GenerateConfigKey("InfusedIncreasedPushForce", "%"), 
                 100, 
-                new ConfigDescription("Determines the increased push force as a percentage. Applicable once the ability has been infused.", new AcceptableValueRange<int>(0, 500), Configs.SetOrder(order: -1, isAdmin: true)));
+                new ConfigDescription("Determines the increased push force as a percentage. Applicable once the ability has been infused.", new AcceptableValueRange<int>(0, 500), Configs.SetOrder(order: -1, isAdminOnly: true)));
 
         }
 

@@ -89,7 +89,7 @@ namespace NorseDemigods.Abilities
 
         public override bool CanExecute(bool showMessage = true)
         {
-            if (Helper.IsPlayerBusy(Owner, attack: true, blocking: true, dodging: false) || Owner.IsSitting())
+            if (Helper.IsPlayerBusy(Owner) || Owner.IsSitting())
             {
                 return false;
             }

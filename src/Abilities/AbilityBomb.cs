@@ -235,7 +235,7 @@ namespace NorseDemigods.Abilities
         {
             crosshairOverDestructible = false;
 
-            if (Helper.FindCrosshairTarget(Owner, float.MaxValue, out var hitInfo, castWidth: 0.2f, minRange: 0.5f))
+            if (Helper.FindCrosshairTarget(Owner, float.MaxValue, out var hitInfo, radiusWorld: 0.2f))
             {
                 var hitObject = Projectile.FindHitObject(hitInfo.Collider);
                 if (hitObject != null)
@@ -269,7 +269,7 @@ namespace NorseDemigods.Abilities
             var damageToResources = GetDamageToResources();
             if (damageToResources <= 0) return;
 
-            if (Helper.PreventSpecialDamageToResources(Owner, hitPoint, maxHeightRange: ProjectileLaunchAngle)) return;
+            if (Helper.PreventSpecialDamageToResources(Owner, hitPoint)) return;
 
             var toolTier = Helper.AreAbilitiesInfused(Owner) ? InfusedToolTier.Value : ToolTier.Value;
             if (Helper.TryGetDemigodAttribute<AttributeInfusedEarthbreaker>(Owner, out var earthbreaker))

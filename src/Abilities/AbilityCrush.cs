@@ -265,7 +265,7 @@ namespace NorseDemigods.Abilities
         /// </summary>
         public override bool CanExecute(bool showMessage = true)
         {
-            if (Helper.IsPlayerBusy(Owner, checkUsingItem: false, checkDead: true, checkSwimming: false) ||
+            if (Helper.IsPlayerBusy(Owner, ignoreFlying: true, ignoreSwimming: true) ||
                 Owner.IsSitting())
             {
                 return false;

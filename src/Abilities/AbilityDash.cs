@@ -93,7 +93,7 @@ public class AbilityDash : DemigodAbility
     {
         bool isPlayerFree = Helper.AreAbilitiesInfused(Owner) && !infusionUsed;
 
-        if (Helper.IsPlayerBusy(Owner, requireToBeStandingStill: false, requireGround: true, showMessage: false) || Owner.IsSitting())
+        if (Helper.IsPlayerBusy(Owner, ignoreFlying: true) || Owner.IsSitting())
             return false;
 
         if (isPlayerFree || base.CanExecute())
@@ -165,7 +165,7 @@ public class AbilityDash : DemigodAbility
 
         if (Helper.TryGetDemigodAttribute<AttributeTitanLegs>(Owner, out var attributeTitanLegs) && teleportingToLookDirection)
         {
-            attributeTitanLegs.OnLanded();
+            attributeTitanLegs.OnLanded(1f);
 
             GameCamera.instance.AddShake(Owner.transform.position, 25f, 2.5f, false);
         }

@@ -98,7 +98,7 @@ public class AbilityElementalShield : DemigodAbility
 
     public override bool CanExecute(bool showMessage = true)
     {
-        if (Helper.IsPlayerBusy(Owner, requireToBeStandingStill: true, requireGround: true, showMessage: true))
+        if (Helper.IsPlayerBusy(Owner, ignoreFlying: false))
             return false;
 
         if (TryGetElementalShieldStatusEffect(out var seElementalShield) && seElementalShield.ShieldStacks >= StacksCap.Value)

@@ -417,7 +417,7 @@ namespace NorseDemigods.Abilities
             // If player is inside an enclosed area, display an orienting message because it might take longer to spawn
             if (this.Owner.InInterior() && !this.StoppedAfterTeleporting)
             {
-                this.Owner.Message(MessageHud.MessageType.Center, Localization.TryTranslate("$ability_energywisp_summon_interior"));
+                this.Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_energywisp_summon_interior"));
             }
 
             // Base method
@@ -541,6 +541,19 @@ namespace NorseDemigods.Abilities
         {
             this.lastHitMineRock = mineRock;
             this.lastHitMineRockTime = Time.time;
+        }
+
+        /// <summary>
+        /// Hand a damaged ore vein to the attacker's active energy wisp
+        /// </summary>
+        /// <param name="mineRock">Mine rock being damaged</param>
+        /// <param name="hit">Hit data of the damage</param>
+        public static void OnVeinDamaged(MineRock5 mineRock, HitData hit)
+        {
+            if (hit.GetAttacker() is Player player && Helper.TryGetDemigodAbility(player, out AbilityEnergyWisp energyWisp) && energyWisp.IsActive)
+            {
+                energyWisp.SetLastVeinDamaged(mineRock);
+            }
         }
 
         /// <summary>

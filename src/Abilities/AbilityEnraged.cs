@@ -163,9 +163,9 @@ namespace NorseDemigods.Abilities
 
         public override bool CanExecute(bool showMessage = true)
         {
-            // Refuses activation while the player is summoning, interacting or emoting, before
+            // Refuses activation while the player is busy, before
             // deferring to the base checks.
-            if (Helper.IsPlayerBusy(Owner, summoning: true, interact: true, emoting: true))
+            if (Helper.IsPlayerBusy(Owner))
                 return false;
 
             return base.CanExecute(showMessage);
@@ -234,7 +234,7 @@ namespace NorseDemigods.Abilities
                 Helper.PierceDamageResistance(Owner, victim, HitData.DamageType.Spirit);
                 // The struck victim is excluded so that its own splash does not damage it a second
                 // time.
-                Helper.DoAreaDamage(aoeHit, AoeDamageRadius.Value, true, false, false, false, ignoredCharacter: victim);
+                Helper.DoAreaDamage(aoeHit, AoeDamageRadius.Value, true, false, false, false, characterToIgnore: victim);
 
                 var gameObject = Helper.SpawnGameObject(Resources.FxTitanPunchHit, hit.m_point, Quaternion.identity);
                 Helper.DestroyFx(gameObject, false, false);

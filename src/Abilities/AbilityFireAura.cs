@@ -28,12 +28,12 @@ public class AbilityFireAura : DemigodAbility
 
     private static void SetupConfigs(ConfigFile config, string category)
     {
-        AoeDamageBase = config.Bind(category, Configs.GenerateConfigKey("AoeDamageBase", suffix: " /s"), 1f,
+        AoeDamageBase = config.Bind(category, Configs.GenerateConfigKey("AoeDamageBase", unit: " /s"), 1f,
             new ConfigDescription(
                 "Damage base caused as fire to nearby enemies per second.",
                 new AcceptableValueRange<float>(1f, 3f), Configs.IsAdminOnly));
 
-        AoeDamagePerLevel = config.Bind(category, Configs.GenerateConfigKey("AoeDamagePerLevel", suffix: " /s"), 0.14f,
+        AoeDamagePerLevel = config.Bind(category, Configs.GenerateConfigKey("AoeDamagePerLevel", unit: " /s"), 0.14f,
             new ConfigDescription(
                 "Damage per demigod's skill level caused as fire to nearby enemies per second.",
                 new AcceptableValueRange<float>(0.1f, 0.3f), Configs.IsAdminOnly));
@@ -43,31 +43,31 @@ public class AbilityFireAura : DemigodAbility
                 "Determines the range of the area of effect damage.",
                 new AcceptableValueRange<int>(3, 7), Configs.IsAdminOnly));
 
-        BonusMovementSpeed = config.Bind(category, Configs.GenerateConfigKey("BonusMovementSpeed", suffix: "%"), 40,
+        BonusMovementSpeed = config.Bind(category, Configs.GenerateConfigKey("BonusMovementSpeed", unit: "%"), 40,
             new ConfigDescription(
                 "Determines the additional movement speed, in percentage, given to the player when sprinting for " +
                 "as long as the ability is active.",
                 new AcceptableValueRange<int>(10, 50), Configs.IsAdminOnly));
 
-        EnergyDrainTimePeriod = config.Bind(category, Configs.GenerateConfigKey("EnergyDrainTimePeriod", suffix: "seconds"), 3,
+        EnergyDrainTimePeriod = config.Bind(category, Configs.GenerateConfigKey("EnergyDrainTimePeriod", unit: "seconds"), 3,
             new ConfigDescription(
                 "Determines the required time, in seconds, to drain one energy point for as long as the " +
                 "ability is active.",
                 new AcceptableValueRange<int>(2, 5), Configs.IsAdminOnly));
 
-        InfusedEitrRegeneration = config.Bind(category, Configs.GenerateConfigKey("InfusedEitrRegeneration", suffix: " /s"), 3,
+        InfusedEitrRegeneration = config.Bind(category, Configs.GenerateConfigKey("InfusedEitrRegeneration", unit: " /s"), 3,
             new ConfigDescription(
                 "Determines the amount of eitr regenerated per second for as long as the ability is active. " +
                 "Only applicable once the ability has been infused.",
                 new AcceptableValueRange<int>(1, 5), Configs.IsAdminOnly));
 
-        InfusedHealthRegeneration = config.Bind(category, Configs.GenerateConfigKey("InfusedHealthRegeneration", suffix: " /s"), 1,
+        InfusedHealthRegeneration = config.Bind(category, Configs.GenerateConfigKey("InfusedHealthRegeneration", unit: " /s"), 1,
             new ConfigDescription(
                 "Determines the amount of health regenerated per second for as long as the ability is active. " +
                 "Only applicable once the ability has been infused.",
                 new AcceptableValueRange<int>(1, 3), Configs.IsAdminOnly));
 
-        StaminaRegeneration = config.Bind(category, Configs.GenerateConfigKey("StaminaRegeneration", suffix: " /s"), 5,
+        StaminaRegeneration = config.Bind(category, Configs.GenerateConfigKey("StaminaRegeneration", unit: " /s"), 5,
             new ConfigDescription(
                 "Determines the amount of stamina regenerated per second for as long as the ability is active.",
                 new AcceptableValueRange<int>(0, 10), Configs.IsAdminOnly));
@@ -171,9 +171,9 @@ public class AbilityFireAura : DemigodAbility
                 hitData.SetAttacker(Owner);
                 Helper.DoAreaDamage(hitData, AoeDamageRange.Value, true);
 
-                if (Owner.GetSEMan().HaveStatusEffect(Character.s_statusEffectWet))
+                if (Owner.GetSEMan().HaveStatusEffect(SEMan.s_statusEffectWet))
                 {
-                    Owner.GetSEMan().RemoveStatusEffect(Character.s_statusEffectWet);
+                    Owner.GetSEMan().RemoveStatusEffect(SEMan.s_statusEffectWet);
                 }
 
                 auraDamageTimer++;
@@ -203,7 +203,7 @@ public class AbilityFireAura : DemigodAbility
 
         auraDamageTimer = 1f;
 
-        Owner.gameObject.AddComponent<FlameEffect>().CreateFlameEffect();
+        Owner.gameObject.AddComponent<FlameEffect>().CreateFlameEffect(Cache.FxFlameOnline, 0.5f);
 
         Object.Instantiate(ZNetScene.instance.GetPrefab("sfx_dverger_fireball_rain_start"), Owner.GetCenterPoint(),
             Quaternion.identity);
@@ -222,7 +222,9 @@ public class AbilityFireAura : DemigodAbility
         AudioSource[] allFxAudioSources = vfxBuff.GetComponentsInChildren<AudioSource>();
         for (int i = 0; i < allFxAudioSources.Length; i++)
         {
-            AudioPlayer audioPlayer = Owner.gameObject.AddComponent<AudioPlayer>();
+            // On its own child object: an AudioPlayer destroys its game object once its audio ends.
+            AudioPlayer audioPlayer = new GameObject(nameof(AudioPlayer)).AddComponent<AudioPlayer>();
+            audioPlayer.transform.SetParent(Owner.transform, false);
             audioPlayer.PlaySteadyLoopAudio(allFxAudioSources[i], i == 0 ? 0.5f : 0.5f, 0.5f);
             sfxBuff.Add(audioPlayer);
         }
@@ -230,7 +232,7 @@ public class AbilityFireAura : DemigodAbility
         base.Execute();
     }
 
-    public override void Stop()
+    public override void Stop(bool keyUp = false)
     {
         if (IsActive)
         {
@@ -244,7 +246,7 @@ public class AbilityFireAura : DemigodAbility
             sfxBuff.Clear();
         }
 
-        base.Stop();
+        base.Stop(keyUp);
     }
 
     public float GetMovementSpeedFactor() => BonusMovementSpeed.Value / 100f + 1f;

@@ -43,7 +43,7 @@ namespace NorseDemigods.Abilities
 		public AbilityFireball(Player player, Demigod demigod, AbilityParametersStruct abilityInfo)
 			: base(player, demigod, abilityInfo)
 		{
-			this.attack = ((Component)ZNetScene.instance.GetPrefab("StaffFireball").GetComponent<ItemDrop>()).m_itemData.m_shared.m_attack.Clone();
+			this.attack = ZNetScene.instance.GetPrefab("StaffFireball").GetComponent<ItemDrop>().m_itemData.m_shared.m_attack.Clone();
 		}
 
 		public override string GetTooltip()

@@ -93,7 +93,7 @@ namespace NorseDemigods.Abilities
         public override void Execute()
         {
             // Get spawn point and spawn game objects if spawn point was found successfully
-            if (!Helper.GetSpawnPoint(Owner.GetCenterPoint(), Owner.transform.forward, SpawnDistance, MinGroundDistance: 0.1f, MaxRadius: float.MaxValue, out var spawnPoint)) { return; }
+            if (!Helper.GetSpawnPoint(Owner.GetCenterPoint(), Owner.transform.forward, SpawnDistance, 0.1f, float.MaxValue, out var spawnPoint)) { return; }
 
             spawnPoint += new Vector3(0, 0.2f, 0); // Offset height a bit because of uneven terrain
 

@@ -94,7 +94,7 @@ namespace NorseDemigods.Abilities
         {
             EitrCost = GetAbilityEitrCost();
 
-            if (!Helper.IsPlayerBusy(Owner, true, true, true) && Helper.FindCrosshairTarget(Owner, AbilityRange.Value, out var hit, DeviationDistance: 0.5f) && hit.Collider != null)
+            if (!Helper.IsPlayerBusy(Owner, true, true, true) && Helper.FindCrosshairTarget(Owner, AbilityRange.Value, out var hit, radiusCharacters: 0.5f) && hit.Collider != null)
             {
                 var target = Projectile.FindHitObject(hit.Collider);
                 if (target != null)

@@ -367,7 +367,7 @@ namespace NorseDemigods.Abilities
             {
                 if (showMessage)
                     this.Owner.Message(MessageHud.MessageType.Center,
-                        Localization.TryTranslate("$ability_holysun_interior"));
+                        NorseDemigods.Localization.TryTranslate("$ability_holysun_interior"));
                 return false;
             }
 
@@ -376,7 +376,7 @@ namespace NorseDemigods.Abilities
             {
                 if (showMessage)
                     this.Owner.Message(MessageHud.MessageType.Center,
-                        Localization.TryTranslate("$ability_outofrange_message"));
+                        NorseDemigods.Localization.TryTranslate("$ability_outofrange_message"));
                 return false;
             }
 

@@ -208,19 +208,19 @@ public class AbilityLightningStrike : DemigodAbility
 
         GameObject fxSphere = Helper.SpawnGameObject(Resources.FxExplosion, beamStartPoint, Quaternion.identity);
         fxSphere.transform.localScale = Vector3.one * 0.25f;
-        _ = Helper.DestroyFx(fxSphere, false, false);
+        Helper.DestroyFx(fxSphere, false, false);
 
         HitData hitData = new();
         hitData.SetAttacker(Owner);
         hitData.m_backstabBonus = 2f;
         hitData.m_damage.m_lightning = GetDamage();
         hitData.m_point = beamEndPoint;
-        float damageDone = Helper.DoAreaDamage(hitData, AoeExplosionDamageRange.Value, attackIsAoe: true, attackIsSpecial: false, ignoreHitObjectOnExactMatch: true, hitOnlyEnemy: false, ignoreHitObject: null, exactMatchHitObject: hitCharacter);
+        float damageDone = Helper.DoAreaDamage(hitData, AoeExplosionDamageRange.Value, characterToIgnore: null, characterToAdd: hitCharacter);
 
         if (chainBeamEndPoint != null)
         {
             hitData.m_point = (Vector3)chainBeamEndPoint;
-            damageDone += Helper.DoAreaDamage(hitData, AoeExplosionDamageRange.Value, attackIsAoe: true, attackIsSpecial: false, ignoreHitObjectOnExactMatch: true, hitOnlyEnemy: false, ignoreHitObject: null, exactMatchHitObject: null);
+            damageDone += Helper.DoAreaDamage(hitData, AoeExplosionDamageRange.Value, characterToIgnore: null, characterToAdd: null);
         }
 
         if (damageDone > 0f)

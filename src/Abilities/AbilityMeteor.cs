@@ -43,7 +43,7 @@ namespace NorseDemigods.Abilities
         public AbilityMeteor(Player player, Demigod demigod, AbilityParametersStruct abilityInfo)
             : base(player, demigod, abilityInfo)
         {
-            this.Icon = Helpers.Resources.IconAbilityMeteor;
+            this.Icon = Resources.IconAbilityMeteor;
             this.Cooldown = AbilityCooldown.Value;
             this.EitrCost = AbilityEitrCost.Value;
         }
@@ -150,7 +150,7 @@ namespace NorseDemigods.Abilities
             {
                 if (showMessage)
                     this.Owner.Message(MessageHud.MessageType.Center,
-                        Localization.TryTranslate("$ability_meteor_interior"));
+                        NorseDemigods.Localization.TryTranslate("$ability_meteor_interior"));
                 return false;
             }
             
@@ -160,7 +160,7 @@ namespace NorseDemigods.Abilities
                 out RaycastHit raycastHit, AbilityRange.Value, Cache.LayerMaskEverything))
             {
                 if (showMessage)
-                    this.Owner.Message(MessageHud.MessageType.Center, Localization.TryTranslate("$ability_outofrange_message"));
+                    this.Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_outofrange_message"));
                 return false;
             }
 

@@ -192,7 +192,7 @@ namespace NorseDemigods.Abilities
         public override bool CanExecute(bool showMessage = true)
         {
             if (spawnTimer > 0 ||
-                Helper.IsPlayerBusy(Owner, checkUsingItem: true, checkDead: false, checkSwimming: false))
+                Helper.IsPlayerBusy(Owner, ignoreSwimming: true))
             {
                 return false;
             }
@@ -204,7 +204,7 @@ namespace NorseDemigods.Abilities
                 {
                     if (showMessage)
                     {
-                        Owner.Message(MessageHud.MessageType.Center, Localization.TryTranslate("$ability_minions_limit_reached"));
+                        Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_minions_limit_reached"));
                     }
                     return false;
                 }
@@ -290,8 +290,7 @@ namespace NorseDemigods.Abilities
                 SpawnDistance,
                 0.5f,
                 float.MaxValue,
-                out spawnPosition,
-                allowTerrainObjectSpawn: false);
+                out spawnPosition);
 
             if (spawnPointResult)
             {
@@ -477,7 +476,7 @@ namespace NorseDemigods.Abilities
                     Helper.SpawnGameObject("vfx_skeleton_death", skeletonCharacter.transform.position, Quaternion.identity);
                     Helper.SpawnGameObject("sfx_skeleton_death", skeletonCharacter.transform.position, Quaternion.identity);
 
-                    SE_Minion.DestroyCreature(skeletonCharacter, unsummonOnly: false, createRagdoll: false);
+                    SE_Minion.DestroyCreature(skeletonCharacter, destroyGameObject: false, ignoreDeathEffects: true);
                 }
             }
 
@@ -487,7 +486,7 @@ namespace NorseDemigods.Abilities
                 Helper.SpawnGameObject("vfx_ghost_death", ghostCharacter.GetCenterPoint(), Quaternion.identity);
                 Helper.SpawnGameObject("sfx_ghost_death", ghostCharacter.GetCenterPoint(), Quaternion.identity);
 
-                SE_Minion.DestroyCreature(ghostCharacter, unsummonOnly: false, createRagdoll: false);
+                SE_Minion.DestroyCreature(ghostCharacter, destroyGameObject: false, ignoreDeathEffects: true);
             }
 
             SkeletonCharacters.Clear();

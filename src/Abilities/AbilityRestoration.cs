@@ -213,7 +213,7 @@ namespace NorseDemigods.Abilities
                                     effect.m_ttl = StatusEffectRestedDuration.Value;
                                     effect.m_timeSinceComfortUpdate = 0;
                                     effect.m_time = 0;
-                                    this.Owner.Message(MessageHud.MessageType.Center, Localization.TryTranslate("$se_rested_start"));
+                                    this.Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$se_rested_start"));
                                 }
                             }
                         }

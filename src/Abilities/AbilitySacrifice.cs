@@ -31,14 +31,14 @@ namespace NorseDemigods.Abilities
 
       private static void SetupConfigs(ConfigFile config, string category)
       {
-         AbilityCooldown = config.Bind(category, Configs.GenerateConfigKey("AbilityCooldown", "seconds"), 10, new ConfigDescription("Determines the time, in seconds, that the player must wait before using the ability again.", new AcceptableValueRange<int>(0, 600), Configs.SetOrder(0, admin: true, advanced: true)));
-         EnergyPointsPerMinion = config.Bind(category, Configs.GenerateConfigKey("EnergyPointsPerMinion"), 1, new ConfigDescription("Determines the number of energy points restored per sacrificed minion.", new AcceptableValueRange<int>(1, 5), Configs.SetOrder(-1, admin: true, advanced: true)));
-         HealthPointsPerMinion = config.Bind(category, Configs.GenerateConfigKey("HealthPointsPerMinion"), 50, new ConfigDescription("Determines the number of health points restored per sacrificed minion.", new AcceptableValueRange<int>(0, 500), Configs.SetOrder(-2, admin: true, advanced: true)));
-         HealthPointsPerEnergyPoint = config.Bind(category, Configs.GenerateConfigKey("HealthPointsPerEnergyPoint"), 15, new ConfigDescription("Number of health points required to convert into one energy point.", new AcceptableValueRange<int>(1, 500), Configs.SetOrder(-3, admin: true, advanced: true)));
-         MinHealthBeforeAbilityStops = config.Bind(category, Configs.GenerateConfigKey("MinHealthBeforeAbilityStops"), 25, new ConfigDescription("Minimum number of health points required for the ability to stay active, so that it does not kill the player.", new AcceptableValueRange<int>(1, 500), Configs.SetOrder(-4, admin: true, advanced: true)));
-         InfusedEitrRegenerationPerTick = config.Bind(category, Configs.GenerateConfigKey("InfusedEitrRegenerationPerTick"), 30, new ConfigDescription("Amount of eitr regenerated per tick (every time health is converted into one energy point). Only applicable once the ability has been infused.", new AcceptableValueRange<int>(0, 500), Configs.SetOrder(-5, admin: true, advanced: true)));
-         InfusedAoeDamageRadius = config.Bind(category, Configs.GenerateConfigKey("InfusedAoeDamageRadius"), 5, new ConfigDescription("Determines the radius within which nearby enemies will be struck with the area of effect damage. Only applicable once the ability has been infused.", new AcceptableValueRange<int>(1, 10), Configs.SetOrder(-6, admin: true, advanced: true)));
-         InfusedDamagePerLevel = config.Bind(category, Configs.GenerateConfigKey("InfusedDamagePerLevel"), 2f, new ConfigDescription("Damage, per type (blunt, poison), per exploded skeleton, per demigod skill level. Only applicable once the ability has been infused.", new AcceptableValueRange<float>(0, 10), Configs.SetOrder(-7, admin: true, advanced: true)));
+         AbilityCooldown = config.Bind(category, Configs.GenerateConfigKey("AbilityCooldown", "seconds"), 10, new ConfigDescription("Determines the time, in seconds, that the player must wait before using the ability again.", new AcceptableValueRange<int>(0, 600), Configs.SetOrder(0, isAdminOnly: true, isAdvanced: true)));
+         EnergyPointsPerMinion = config.Bind(category, Configs.GenerateConfigKey("EnergyPointsPerMinion"), 1, new ConfigDescription("Determines the number of energy points restored per sacrificed minion.", new AcceptableValueRange<int>(1, 5), Configs.SetOrder(-1, isAdminOnly: true, isAdvanced: true)));
+         HealthPointsPerMinion = config.Bind(category, Configs.GenerateConfigKey("HealthPointsPerMinion"), 50, new ConfigDescription("Determines the number of health points restored per sacrificed minion.", new AcceptableValueRange<int>(0, 500), Configs.SetOrder(-2, isAdminOnly: true, isAdvanced: true)));
+         HealthPointsPerEnergyPoint = config.Bind(category, Configs.GenerateConfigKey("HealthPointsPerEnergyPoint"), 15, new ConfigDescription("Number of health points required to convert into one energy point.", new AcceptableValueRange<int>(1, 500), Configs.SetOrder(-3, isAdminOnly: true, isAdvanced: true)));
+         MinHealthBeforeAbilityStops = config.Bind(category, Configs.GenerateConfigKey("MinHealthBeforeAbilityStops"), 25, new ConfigDescription("Minimum number of health points required for the ability to stay active, so that it does not kill the player.", new AcceptableValueRange<int>(1, 500), Configs.SetOrder(-4, isAdminOnly: true, isAdvanced: true)));
+         InfusedEitrRegenerationPerTick = config.Bind(category, Configs.GenerateConfigKey("InfusedEitrRegenerationPerTick"), 30, new ConfigDescription("Amount of eitr regenerated per tick (every time health is converted into one energy point). Only applicable once the ability has been infused.", new AcceptableValueRange<int>(0, 500), Configs.SetOrder(-5, isAdminOnly: true, isAdvanced: true)));
+         InfusedAoeDamageRadius = config.Bind(category, Configs.GenerateConfigKey("InfusedAoeDamageRadius"), 5, new ConfigDescription("Determines the radius within which nearby enemies will be struck with the area of effect damage. Only applicable once the ability has been infused.", new AcceptableValueRange<int>(1, 10), Configs.SetOrder(-6, isAdminOnly: true, isAdvanced: true)));
+         InfusedDamagePerLevel = config.Bind(category, Configs.GenerateConfigKey("InfusedDamagePerLevel"), 2f, new ConfigDescription("Damage, per type (blunt, poison), per exploded skeleton, per demigod skill level. Only applicable once the ability has been infused.", new AcceptableValueRange<float>(0, 10), Configs.SetOrder(-7, isAdminOnly: true, isAdvanced: true)));
       }
 
       public override string GetTooltip()
@@ -64,7 +64,7 @@ namespace NorseDemigods.Abilities
          if(IsHealthTooLow() && (!Helper.TryGetDemigodAbility(Owner, out AbilityMinions abilityMinions) || abilityMinions.SkeletonCharacters.Count == 0))
          {
             if (showMessage)
-               Owner.Message(MessageHud.MessageType.Center, Localization.TryTranslate("$ability_sacrifice_low_health"));
+               Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_sacrifice_low_health"));
             return false;
          }
 

@@ -37,6 +37,10 @@ namespace NorseDemigods.Abilities
 
         public readonly List<Character> SurtlingCharacters = new List<Character>();
 
+        public float GetHealthRegenerationPerSecond(Character character) => character.GetMaxHealth() * HealthRegenerationPerSecond.Value / 100.0f;
+
+        public float GetRegenerationChance() => EnergyRegenerationChance.Value / 100.0f;
+
         public override string GetTooltip()
         {
             return Helper.SafeFormat(base.GetTooltip(), EnergyRegenerationChance.Value);
@@ -57,7 +61,7 @@ namespace NorseDemigods.Abilities
             {
                 if (showMessage)
                 {
-                    Owner.Message(MessageHud.MessageType.Center, Localization.TryTranslate("$ability_surtling_summon_interior"));
+                    Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_surtling_summon_interior"));
                 }
                 return false;
             }
@@ -89,7 +93,7 @@ namespace NorseDemigods.Abilities
                         tameable.m_unsummonOnOwnerLogoutSeconds = 5.0f;
                         tameable.m_unsummonDistance = 65.0f;
                         character.SetTamed(true);
-                        var statusEffect = (SE_Minion)character.GetSEMan().AddStatusEffect(ScriptableObject.CreateInstance(typeof(SE_Minion)), false);
+                        var statusEffect = (SE_Minion)character.GetSEMan().AddStatusEffect((StatusEffect)ScriptableObject.CreateInstance(typeof(SE_Minion)), false);
                         statusEffect.Ability = this;
                         statusEffect.EnergyRegenerationChance = EnergyRegenerationChance.Value / 100.0f;
                         statusEffect.HealthRegenerationFractionPerSecond = HealthRegenerationPerSecond.Value / 100.0f;

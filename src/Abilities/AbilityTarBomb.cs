@@ -17,7 +17,7 @@ public class AbilityTarBomb : DemigodAbility
 
     private static void SetupConfigs(ConfigFile config, string category)
     {
-        AbilityCooldown = config.Bind(category, Configs.GenerateConfigKey("AbilityCooldown", suffix: "seconds"), 15,
+        AbilityCooldown = config.Bind(category, Configs.GenerateConfigKey("AbilityCooldown", unit: "seconds"), 15,
             new ConfigDescription(
                 "Determines the time, in seconds, that the player must wait before using the ability again.",
                 new AcceptableValueRange<int>(5, 30), Configs.IsAdminOnly));
@@ -58,7 +58,7 @@ public class AbilityTarBomb : DemigodAbility
     public AbilityTarBomb(Player player, Demigod demigod, AbilityParametersStruct abilityInfo) : base(player, demigod,
         abilityInfo)
     {
-        Icon = "TrophyGrowth";
+        Icon = ZNetScene.instance.GetPrefab("TrophyGrowth").GetComponent<ItemDrop>().m_itemData.GetIcon().texture;
         Cooldown = AbilityCooldown.Value;
         EnergyCost = AbilityEnergyCost.Value;
     }

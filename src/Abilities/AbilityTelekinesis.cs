@@ -555,7 +555,7 @@ namespace NorseDemigods.Abilities
                 return true;
             }
 
-            if (Helper.IsPlayerBusy(Owner, allowShouting: true, allowAbilities: true))
+            if (Helper.IsPlayerBusy(Owner))
             {
                 return false;
             }
@@ -605,21 +605,21 @@ namespace NorseDemigods.Abilities
                 if (targetCharacter.IsBoss())
                 {
                     Owner.Message(MessageHud.MessageType.Center,
-                        Localization.TryTranslate("$ability_telekinesis_toopowerful_message"));
+                        NorseDemigods.Localization.TryTranslate("$ability_telekinesis_toopowerful_message"));
                     return;
                 }
 
                 if (targetCharacter.GetMass() > (Helper.AreAbilitiesInfused(Owner) ? InfusedMaxCharacterMass.Value : MaxCharacterMass.Value))
                 {
                     Owner.Message(MessageHud.MessageType.Center,
-                        Localization.TryTranslate("$ability_telekinesis_tooheavy_message"));
+                        NorseDemigods.Localization.TryTranslate("$ability_telekinesis_tooheavy_message"));
                     return;
                 }
 
                 if (GetCharacterDiameter(targetCharacter) > (Helper.AreAbilitiesInfused(Owner) ? InfusedMaxCharacterDiameter.Value : MaxCharacterDiameter.Value))
                 {
                     Owner.Message(MessageHud.MessageType.Center,
-                        Localization.TryTranslate("$ability_telekinesis_toobig_message"));
+                        NorseDemigods.Localization.TryTranslate("$ability_telekinesis_toobig_message"));
                     return;
                 }
 
@@ -638,14 +638,14 @@ namespace NorseDemigods.Abilities
                     if (vagon.m_body.mass > (Helper.AreAbilitiesInfused(Owner) ? InfusedMaxVagonMass.Value : MaxVagonMass.Value))
                     {
                         Owner.Message(MessageHud.MessageType.Center,
-                            Localization.TryTranslate("$ability_telekinesis_tooheavy_message"));
+                            NorseDemigods.Localization.TryTranslate("$ability_telekinesis_tooheavy_message"));
                         return;
                     }
 
                     if (GetVagonDiameter(vagon) > (Helper.AreAbilitiesInfused(Owner) ? InfusedMaxVagonDiameter.Value : MaxVagonDiameter.Value))
                     {
                         Owner.Message(MessageHud.MessageType.Center,
-                            Localization.TryTranslate("$ability_telekinesis_toobig_message"));
+                            NorseDemigods.Localization.TryTranslate("$ability_telekinesis_toobig_message"));
                         return;
                     }
 

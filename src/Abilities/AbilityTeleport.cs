@@ -80,7 +80,7 @@ namespace NorseDemigods.Abilities
                }
                else
                {
-                  Owner.Message(MessageHud.MessageType.Center, Localization.TryTranslate("$msg_noteleport"));
+                  Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$msg_noteleport"));
                   Demigod.LockedMovement = false;
                }
             }
@@ -96,14 +96,14 @@ namespace NorseDemigods.Abilities
          if (Game.instance.GetPlayerProfile().GetCustomSpawnPoint() == Vector3.zero)
          {
             if (showMessage)
-               Owner.Message(MessageHud.MessageType.Center, Localization.TryTranslate("$ability_teleport_no_bed"));
+               Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_teleport_no_bed"));
             return false;
          }
 
          if (!Configs.IgnoreNonTeleportableItems.Value && !Owner.IsTeleportable())
          {
             if (showMessage)
-               Owner.Message(MessageHud.MessageType.Center, Localization.TryTranslate("$msg_noteleport"));
+               Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$msg_noteleport"));
             return false;
          }
 

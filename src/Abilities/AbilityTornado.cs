@@ -144,7 +144,7 @@ namespace NorseDemigods.Abilities
             {
                 if (showMessage)
                 {
-                    Owner.Message(MessageHud.MessageType.Center, $"$ability_tornado_interior".TryTranslate());
+                    Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_tornado_interior"));
                 }
                 return false;
             }

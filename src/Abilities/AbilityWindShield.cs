@@ -91,7 +91,7 @@ namespace NorseDemigods.Abilities
             return false;
         }
 
-        public bool TryGetWindShieldStatusEffect(Character character, out StatusEffects.SE_WindShield windShieldStatusEffect)
+        public static bool TryGetWindShieldStatusEffect(Character character, out StatusEffects.SE_WindShield windShieldStatusEffect)
         {
             if (StatusEffects.SE_WindShield.StatusEffectHash != null && character.GetSEMan().HaveStatusEffect(StatusEffects.SE_WindShield.StatusEffectHash.Value))
             {
@@ -101,6 +101,17 @@ namespace NorseDemigods.Abilities
 
             windShieldStatusEffect = null;
             return false;
+        }
+
+        public static void RPC_ApplyWindShield(long sender, ZDOID characterId, float duration, float healthRegenerationPerTick)
+        {
+            GameObject characterObj = ZNetScene.instance.FindInstance(characterId);
+
+            if (characterObj != null && characterObj.TryGetComponent(out Character character) && !TryGetWindShieldStatusEffect(character, out _))
+            {
+                var statusEffect = (SE_WindShield)character.GetSEMan().AddStatusEffect(ScriptableObject.CreateInstance<SE_WindShield>());
+                statusEffect.Setup(character, duration, healthRegenerationPerTick);
+            }
         }
 
         #region accessors

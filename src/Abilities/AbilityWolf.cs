@@ -138,7 +138,7 @@ namespace NorseDemigods.Abilities
             InfusedDamageReflected = config.Bind(category, Configs.GenerateConfigKey("InfusedDamageReflected", "%"), 5,
                 new ConfigDescription("Determines the fraction, as a percentage, of the damage taken by the wolf reflected back at the attacker. " +
                                       "Does not work against bosses. Only applicable once the ability has been infused.",
-                    new AcceptableValueRange<int>(0, 500), Configs.SetOrder(infused: true, admin: true)));
+                    new AcceptableValueRange<int>(0, 500), Configs.SetOrder(-1, isAdminOnly: true)));
             
             HitsRequiredPerStar.SettingChanged += HitsRequiredPerStarSettingChanged;
             HitsRequiredPerStarSettingChanged(null, null);
@@ -196,7 +196,7 @@ namespace NorseDemigods.Abilities
 
         public string GetExtendedTooltip()
         {
-            return Helper.SafeFormat(Localization.TryTranslate("$ability_wolf_extended_tooltip"), GetTooltip(),
+            return Helper.SafeFormat(NorseDemigods.Localization.TryTranslate("$ability_wolf_extended_tooltip"), GetTooltip(),
                 BonusHealthPerStar.Value,
                 BonusDamageWhenFed.Value,
                 HealthRegEveryFiveSeconds.Value * Helper.GetHealingModifier(),
@@ -223,7 +223,7 @@ namespace NorseDemigods.Abilities
             if (Owner.InInterior())
             {
                 if(showMessage)
-                    Owner.Message(MessageHud.MessageType.Center, Localization.TryTranslate("$ability_wolf_summon_interior"));
+                    Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_wolf_summon_interior"));
                 return false;
             }
 

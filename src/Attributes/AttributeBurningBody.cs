@@ -81,7 +81,7 @@ namespace NorseDemigods.Attributes {
                     if (!Owner.IsSitting() && !Owner.IsCrouching() && Random.Range(0f, 1f) <= 0.7f) { // Chance = 70%
                         fxFlame?.Stop();
                         fxFlame = Owner.gameObject.AddComponent<FlameEffect>();
-                        fxFlame.CreateFlameEffect(Random.Range(0.5f, .75f), .25f, false);
+                        fxFlame.CreateFlameEffect(ZNetScene.instance != null ? Cache.FxFlameTransparentOnline : Cache.FxFlameTransparentOffline, Random.Range(0.5f, .75f));
                     }
                     fxUpdateTimer += Random.Range(1.5f, 3f);
                 }

@@ -64,5 +64,10 @@ namespace NorseDemigods.Attributes
         {
             return (HealthRegenerationCap.Value > 0 ? UnityEngine.Mathf.Min(GetHealthRegenerationFactor() * fireDamage, HealthRegenerationCap.Value) : GetHealthRegenerationFactor() * fireDamage) * Helper.GetHealingModifier();
         }
+
+        public void HealFromFireDamage(float fireDamage)
+        {
+            Owner.Heal(GetHealthRegeneration(fireDamage), true);
+        }
     }
 }

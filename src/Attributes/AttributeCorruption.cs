@@ -48,7 +48,7 @@ namespace NorseDemigods.Attributes
 
         private static void SeedListSettingChanged(object sender, System.EventArgs e)
         {
-            if (Helper.StringToList(Attributes.AttributeCorruption.SeedList.Value, out Attributes.AttributeCorruption.SeedListPrefabs))
+            if (Helper.StringToList(Attributes.AttributeCorruption.SeedList.Value, ref Attributes.AttributeCorruption.SeedListPrefabs))
                 Jotunn.Logger.LogInfo($"Config entry '{"SeedList"}' for entity '{nameof(Attributes.AttributeCorruption)}' parsed successfully.");
             else
                 Jotunn.Logger.LogError($"Could not parse config entry '{"SeedList"}' for entity '{nameof(Attributes.AttributeCorruption)}'.");
@@ -56,7 +56,7 @@ namespace NorseDemigods.Attributes
 
         private static void WoodListSettingChanged(object sender, System.EventArgs e)
         {
-            if (Helper.StringToList(Attributes.AttributeCorruption.WoodList.Value, out Attributes.AttributeCorruption.WoodListPrefabs))
+            if (Helper.StringToList(Attributes.AttributeCorruption.WoodList.Value, ref Attributes.AttributeCorruption.WoodListPrefabs))
                 Jotunn.Logger.LogInfo($"Config entry '{"WoodList"}' for entity '{nameof(Attributes.AttributeCorruption)}' parsed successfully.");
             else
                 Jotunn.Logger.LogError($"Could not parse config entry '{"WoodList"}' for entity '{nameof(Attributes.AttributeCorruption)}'.");
@@ -262,6 +262,20 @@ namespace NorseDemigods.Attributes
                     inventory.AddItem(this.itemToBeDuplicated, 1);
 
                 this.itemToBeDuplicated = null;
+            }
+        }
+
+        public static void RPC_DuplicateContainerItem(long sender, ZDOID containerId, string itemName)
+        {
+            GameObject containerObj = ZNetScene.instance.FindInstance(containerId);
+            GameObject itemPrefab = ObjectDB.instance.GetItemPrefab(itemName);
+
+            if (containerObj != null && itemPrefab != null && containerObj.TryGetComponent(out Container container))
+            {
+                // As in DuplicateAssignedItem: only an item already in the chest, and only if there's space for a new one.
+                Inventory inventory = container.GetInventory();
+                if (inventory.GetItem(itemName) != null && inventory.CanAddItem(itemPrefab))
+                    inventory.AddItem(itemPrefab, 1);
             }
         }
 

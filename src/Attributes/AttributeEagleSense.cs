@@ -67,7 +67,7 @@ namespace NorseDemigods.Attributes
             UnityEngine.Vector3 spawnPoint = Game.instance.GetPlayerProfile().GetCustomSpawnPoint();
             spawnPoint.y = curPlayerPosition.y;
 
-            Owner.gameObject.AddComponent<NorseDemigods.Controllers.FxPointerTrail>()
+            Owner.gameObject.AddComponent<global::NorseDemigods.Controllers.FxPointerTrail>()
                 .CreateEffect(Resources.FxBlueLeaves, spawnPoint, curPlayerPosition, WindDistanceToTravel, WindTimeToTravel);
         }
     }

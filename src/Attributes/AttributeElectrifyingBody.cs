@@ -139,7 +139,7 @@ namespace NorseDemigods.Attributes {
 
         public override string GetStatusTooltip() {
             float armorFactor = GetArmorFactor();
-            return string.Format(base.GetStatusTooltip(), (armorFactor - 1f).ToString("0%"), (armorFactor <= 1f) ? Localization.TryTranslate("$attribute_not_wearing_heavy_armor") : string.Empty);
+            return string.Format(base.GetStatusTooltip(), (armorFactor - 1f).ToString("0%"), (armorFactor <= 1f) ? NorseDemigods.Localization.TryTranslate("$attribute_not_wearing_heavy_armor") : string.Empty);
         }
 
         public override void Update(float dt) {
@@ -153,7 +153,7 @@ namespace NorseDemigods.Attributes {
                     if (!Owner.IsSitting() && !Owner.IsCrouching() && Random.Range(0f, 1f) <= 0.4f) {
                         fxLightning?.Stop();
                         fxLightning = Owner.gameObject.AddComponent<LightningEffect>();
-                        fxLightning.CreateLightningEffects(1, Random.Range(0.25f, 0.5f), false);
+                        fxLightning.CreateLightningEffects(ZNetScene.instance != null ? Cache.FxLightningWithoutSoundOnline : Cache.FxLightningWithoutSoundOffline, 1, Random.Range(0.25f, 0.5f));
                     }
                     updateTimer += 1f;
                 }
@@ -177,7 +177,7 @@ namespace NorseDemigods.Attributes {
                 Helper.DoAreaDamage(aoeHit, AoeDamageRange.Value, true, false, false, false, victim);
 
                 // Lightning effect
-                Helper.DestroyFx(Instantiate(Resources.FxLightningHit, hit.m_point, Quaternion.identity), false, false);
+                Helper.DestroyFx(Object.Instantiate(Resources.FxLightningHit, hit.m_point, Quaternion.identity), false, false);
             }
             
             base.OnVictimDamage(victim, hit);

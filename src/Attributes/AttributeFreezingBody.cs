@@ -27,7 +27,7 @@ public class AttributeFreezingBody : DemigodAttribute
                 "the maximum level.",
                 new AcceptableValueRange<float>(0.10f, 1.00f), Configs.IsAdminOnly));
 
-        BonusFrostDamageArrows = config.Bind(category, Configs.GenerateConfigKey("BonusFrostDamageArrows", suffix: "%"),
+        BonusFrostDamageArrows = config.Bind(category, Configs.GenerateConfigKey("BonusFrostDamageArrows", unit: "%"),
             10,
             new ConfigDescription(
                 "Additional damage, in percentage, a bow will cause as frost damage (based on the total bow's or " +
@@ -36,7 +36,7 @@ public class AttributeFreezingBody : DemigodAttribute
                 new AcceptableValueRange<int>(5, 20), Configs.IsAdminOnly));
 
         BonusFrostDamageShards = config.Bind(category,
-            Configs.GenerateConfigKey("BonusFrostDamageShards", suffix: "%"), 70,
+            Configs.GenerateConfigKey("BonusFrostDamageShards", unit: "%"), 70,
             new ConfigDescription(
                 "Additional damage, in percentage, any staff with at least 75% of the total damage as frost " +
                 "(e.g. staff of frost) will cause.",

@@ -30,12 +30,12 @@ namespace NorseDemigods.Attributes {
         private static List<string> SkinDropListPrefabs;
 
         private static void SetupConfigs(ConfigFile config, string category) {
-            BonusDamageArrows = config.Bind<int>(category, Configs.GenerateConfigKey("BonusDamageArrows", suffix: "%"), 20, new ConfigDescription("Additional damage, as a percentage, a bow will cause as poison damage (based on the total bow's or crossbow's base damage including the launched arrow). A value of '20%' on a bow and arrow with a total of 10 damage would result in a final damage of 12.", new AcceptableValueRange<int>(0, 500), Configs.IsAdminOnlyAndAdvanced));
-            BonusDamageSpears = config.Bind<int>(category, Configs.GenerateConfigKey("BonusDamageSpears", suffix: "%"), 20, new ConfigDescription("Additional damage, as a percentage, spears will cause as poison damage.", new AcceptableValueRange<int>(0, 500), Configs.IsAdminOnlyAndAdvanced));
-            BonusDrawSpeedBows = config.Bind<int>(category, Configs.GenerateConfigKey("BonusDrawSpeedBows", suffix: "%"), 25, new ConfigDescription("Determines how much faster bows will be drawn when not wearing any heavy armor.", new AcceptableValueRange<int>(0, 100), Configs.IsAdminOnlyAndAdvanced));
-            EnergyRegenerationChance = config.Bind<int>(category, Configs.GenerateConfigKey("EnergyRegenerationChance", suffix: "%"), 50, new ConfigDescription("Determines the chance, as a percentage, of regenerating one energy point whenever successfully striking an enemy with an arrow.", new AcceptableValueRange<int>(0, 100), Configs.IsAdminOnlyAndAdvanced));
-            ReloadSpeedModifierCrossbows = config.Bind<int>(category, Configs.GenerateConfigKey("ReloadSpeedModifierCrossbows", suffix: "%"), 70, new ConfigDescription("Modifier, as a percentage, to the reload speed of crossbows.", new AcceptableValueRange<int>(1, 200), Configs.IsAdminOnlyAndAdvanced));
-            SkillBowsXpModifier = config.Bind<int>(category, Configs.GenerateConfigKey("SkillBowsXpModifier", suffix: "%"), 200, new ConfigDescription("Multiplies the experience obtained with this skill by this amount. Default game value = 100%.", new AcceptableValueRange<int>(0, 1000), Configs.IsAdminOnlyAndAdvanced));
+            BonusDamageArrows = config.Bind<int>(category, Configs.GenerateConfigKey("BonusDamageArrows", unit: "%"), 20, new ConfigDescription("Additional damage, as a percentage, a bow will cause as poison damage (based on the total bow's or crossbow's base damage including the launched arrow). A value of '20%' on a bow and arrow with a total of 10 damage would result in a final damage of 12.", new AcceptableValueRange<int>(0, 500), Configs.IsAdminOnlyAndAdvanced));
+            BonusDamageSpears = config.Bind<int>(category, Configs.GenerateConfigKey("BonusDamageSpears", unit: "%"), 20, new ConfigDescription("Additional damage, as a percentage, spears will cause as poison damage.", new AcceptableValueRange<int>(0, 500), Configs.IsAdminOnlyAndAdvanced));
+            BonusDrawSpeedBows = config.Bind<int>(category, Configs.GenerateConfigKey("BonusDrawSpeedBows", unit: "%"), 25, new ConfigDescription("Determines how much faster bows will be drawn when not wearing any heavy armor.", new AcceptableValueRange<int>(0, 100), Configs.IsAdminOnlyAndAdvanced));
+            EnergyRegenerationChance = config.Bind<int>(category, Configs.GenerateConfigKey("EnergyRegenerationChance", unit: "%"), 50, new ConfigDescription("Determines the chance, as a percentage, of regenerating one energy point whenever successfully striking an enemy with an arrow.", new AcceptableValueRange<int>(0, 100), Configs.IsAdminOnlyAndAdvanced));
+            ReloadSpeedModifierCrossbows = config.Bind<int>(category, Configs.GenerateConfigKey("ReloadSpeedModifierCrossbows", unit: "%"), 70, new ConfigDescription("Modifier, as a percentage, to the reload speed of crossbows.", new AcceptableValueRange<int>(1, 200), Configs.IsAdminOnlyAndAdvanced));
+            SkillBowsXpModifier = config.Bind<int>(category, Configs.GenerateConfigKey("SkillBowsXpModifier", unit: "%"), 200, new ConfigDescription("Multiplies the experience obtained with this skill by this amount. Default game value = 100%.", new AcceptableValueRange<int>(0, 1000), Configs.IsAdminOnlyAndAdvanced));
             SkinDropList = config.Bind<string>(category, Configs.GenerateConfigKey("SkinDropList"), "LeatherScraps,DeerHide,WolfPelt,LoxPelt,ScaleHide,AskHide,FoxPelt_TW,BlackBearPelt_TW,RottenPelt_TW,GrizzlyBearPelt_TW", new ConfigDescription("Names of the prefabs separated by commas.", null, new ConfigurationManagerAttributes { IsAdminOnly = true, IsAdvanced = true, CustomDrawer = Configs.TextAreaDrawer }));
             SkinDropMultiplier = config.Bind<int>(category, Configs.GenerateConfigKey("SkinDropMultiplier"), 2, new ConfigDescription("Multiplies skin drops (e.g. leather, hide) by this number.", new AcceptableValueRange<int>(1, 3), Configs.IsAdminOnlyAndAdvanced));
 
@@ -47,8 +47,8 @@ namespace NorseDemigods.Attributes {
 
         private static void SkinDropListSettingChanged(object sender, EventArgs e) {
             // Success and failure are only logged; the value left in SkinDropListPrefabs is
-            // whatever StringToList assigns to its out parameter.
-            if(Helper.StringToList(SkinDropList.Value, out SkinDropListPrefabs)) {
+            // whatever StringToList assigns to its ref parameter.
+            if(Helper.StringToList(SkinDropList.Value, ref SkinDropListPrefabs)) {
                 Jotunn.Logger.LogInfo($"Config entry '{nameof(SkinDropList)}' for entity '{nameof(AttributeHunter)}' parsed successfully.");
             }
             else {

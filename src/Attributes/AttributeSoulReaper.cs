@@ -57,14 +57,14 @@ namespace NorseDemigods.Attributes
             base.Update(dt);
         }
 
-        public override void OnVictimDeath(Character victim)
+        public override void OnVictimDeath(UnityEngine.Vector3 victimPosition)
         {
             if (cooldown <= 0
-                && UnityEngine.Vector3.Distance(Owner.transform.position, victim.transform.position) <= MaxRange.Value
+                && UnityEngine.Vector3.Distance(Owner.transform.position, victimPosition) <= MaxRange.Value
                 && TriggerChance.Value > 0
                 && UnityEngine.Random.Range(0f, 1f) <= TriggerChance.Value / 100f)
             {
-                explosionPoint = victim.transform.position;
+                explosionPoint = victimPosition;
 
                 HitData hitData = new HitData();
                 hitData.SetAttacker(Owner);
@@ -73,14 +73,14 @@ namespace NorseDemigods.Attributes
                 hitData.m_damage.m_poison = GetDamage();
 
                 Helper.DoAreaDamage(hitData, AoeDamageRadius.Value, true, false, true);
-                Helper.DestroyFx(Helper.SpawnGameObject(Resources.FxCorpseExplosion, explosionPoint));
+                Helper.DestroyFx(Helper.SpawnGameObject(Resources.FxCorpseExplosion, explosionPoint, Quaternion.identity));
                 Helper.PlaySoundEffect(Resources.SfxHeavyImpact, explosionPoint);
                 Helper.PlaySoundEffect(Resources.SfxBirdsFlapping, explosionPoint);
                 Owner.AddNoise(60);
                 cooldown = PassiveCooldown.Value;
             }
 
-            base.OnVictimDeath(victim);
+            base.OnVictimDeath(victimPosition);
         }
 
         public float GetDamage(float skillLevel)

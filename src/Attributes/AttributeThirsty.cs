@@ -40,7 +40,7 @@ namespace NorseDemigods.Attributes
                 EnergyRegenerationChanceOnKill.Value);
         }
 
-        public override void OnVictimDeath(Character victim)
+        public override void OnVictimDeath(UnityEngine.Vector3 victimPosition)
         {
             // Bloodthirsty: Chance to Regen 1 energy on kill
             if (EnergyRegenerationChanceOnKill.Value > 0 && UnityEngine.Random.Range(0f, 1f) <= EnergyRegenerationChanceOnKill.Value / 100f)
@@ -51,7 +51,7 @@ namespace NorseDemigods.Attributes
             Owner.Heal(Owner.GetMaxHealth() * (HealthRegenerationOnKill.Value / 100f) * Helper.GetHealingModifier(), true);
             Owner.AddStamina(Owner.GetMaxStamina() * (StaminaRegenerationOnKill.Value / 100f));
 
-            base.OnVictimDeath(victim);
+            base.OnVictimDeath(victimPosition);
         }
     }
 }

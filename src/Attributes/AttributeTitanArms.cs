@@ -14,17 +14,17 @@ namespace NorseDemigods.Attributes
         {
             DisplayNaturalClawsWhenUnarmed = config.Bind(category, Configs.GenerateConfigKey("DisplayNaturalClawsWhenUnarmed"), true,
                 new ConfigDescription("When unarmed, display as if 'Paws of the Bear' were equipped. Cosmetic only unless 'Replace Punching With Clawing' is also enabled.",
-                null, Configs.SetOrder(4, IsServerSync: false, HasSeparateEntry: true)));
+                null, Configs.SetOrder(4, isAdminOnly: false)));
             ReplacePunchingWithClawing = config.Bind(category, Configs.GenerateConfigKey("ReplacePunchingWithClawing"), true,
                 new ConfigDescription("Replace the punching animation with a slash animation for fist weapons that inflict mainly slash damage or natural claws (if enabled).",
-                null, Configs.SetOrder(3, IsServerSync: false, HasSeparateEntry: true)));
+                null, Configs.SetOrder(3, isAdminOnly: false)));
 
             ForbidMeleeWeapons = config.Bind(category, Configs.GenerateConfigKey("ForbidMeleeWeapons"), true,
                 new ConfigDescription("Forbid the use of melee weapons, except for fist weapons such as claws.",
-                null, Configs.SetOrder(2, IsServerSync: true, HasSeparateEntry: true)));
+                null, Configs.SetOrder(2, isAdminOnly: true)));
             EnergyRegenerationChance = config.Bind(category, Configs.GenerateConfigKey("EnergyRegenerationChance", "%"), 35,
                 new ConfigDescription("Determines the chance, as a percentage, of regenerating one energy point when hitting or blocking an enemy.",
-                new AcceptableValueRange<int>(0, 100), Configs.SetOrder(1, IsServerSync: true, HasSeparateEntry: true)));
+                new AcceptableValueRange<int>(0, 100), Configs.SetOrder(1, isAdminOnly: true)));
 
             BlockArmorPerLevel = config.Bind(category, Configs.GenerateConfigKey("BlockArmorPerLevel"), 1.25f,
                 new ConfigDescription("Determines how much damage the player will mitigate while unarmed and blocking (block armor) per demigod skill level.",
@@ -71,7 +71,7 @@ namespace NorseDemigods.Attributes
                 new AcceptableValueRange<int>(0, 90), Configs.IsAdminOnlyAndAdvanced));
             FistWeaponDamagePenalty = config.Bind(category, Configs.GenerateConfigKey("FistWeaponDamagePenalty", "%"), 50,
                 new ConfigDescription("Damage reduction, as a percentage, when using a fist weapon.",
-                new AcceptableValueRange<int>(0, 100), Configs.SetOrder(-1, IsServerSync: true, HasSeparateEntry: true)));
+                new AcceptableValueRange<int>(0, 100), Configs.SetOrder(-1, isAdminOnly: true)));
         }
 
         public class AttributeProperty
@@ -146,32 +146,32 @@ namespace NorseDemigods.Attributes
             {
                 case 0:
                     {
-                        toolTierMaterial = Localization.TryTranslate("$prop_beech");
+                        toolTierMaterial = NorseDemigods.Localization.TryTranslate("$prop_beech");
                         break;
                     }
                 case 1:
                     {
-                        toolTierMaterial = Localization.TryTranslate("$prop_pine");
+                        toolTierMaterial = NorseDemigods.Localization.TryTranslate("$prop_pine");
                         break;
                     }
                 case 2:
                     {
-                        toolTierMaterial = Localization.TryTranslate("$prop_birch");
+                        toolTierMaterial = NorseDemigods.Localization.TryTranslate("$prop_birch");
                         break;
                     }
                 case 3:
                     {
-                        toolTierMaterial = Localization.TryTranslate("$prop_oak");
+                        toolTierMaterial = NorseDemigods.Localization.TryTranslate("$prop_oak");
                         break;
                     }
                 case 4:
                     {
-                        toolTierMaterial = Localization.TryTranslate("$prop_yggashoot");
+                        toolTierMaterial = NorseDemigods.Localization.TryTranslate("$prop_yggashoot");
                         break;
                     }
                 default:
                     {
-                        toolTierMaterial = Localization.TryTranslate("$prop_yggashoot") + " +";
+                        toolTierMaterial = NorseDemigods.Localization.TryTranslate("$prop_yggashoot") + " +";
                         break;
                     }
             }
@@ -181,7 +181,7 @@ namespace NorseDemigods.Attributes
                 (GetUnarmedDamagePerDamageType() * 2f).ToString("0.0"),
                 GetUnarmedDamagePerSecond().ToString("0"),
                 (GetAttackSpeedFactor() * 100f).ToString("0"),
-                Helper.PlayerWearingHeavyArmorCount(Owner) > 0 ? Localization.TryTranslate("$attribute_wearing_heavy_armor") : string.Empty,
+                Helper.PlayerWearingHeavyArmorCount(Owner) > 0 ? NorseDemigods.Localization.TryTranslate("$attribute_wearing_heavy_armor") : string.Empty,
                 GetBlockPower().ToString("0"),
                 toolTier,
                 toolTierMaterial
@@ -196,7 +196,7 @@ namespace NorseDemigods.Attributes
                 var toolTier = GetToolTier();
                 if (previousUnarmedToolTier < toolTier)
                 {
-                    var message = Localization.TryTranslate("$attribute_titanarms_unarmed_tool_tier_level_up_message");
+                    var message = NorseDemigods.Localization.TryTranslate("$attribute_titanarms_unarmed_tool_tier_level_up_message");
                     Owner.Message(MessageHud.MessageType.TopLeft, message, 0, null);
                     Owner.Message(MessageHud.MessageType.Center, message, 0, null);
                     previousUnarmedToolTier = toolTier;
@@ -509,5 +509,7 @@ namespace NorseDemigods.Attributes
         public static bool ShouldReplaceUnarmedAttackPunchingWithClawing() => ReplacePunchingWithClawing.Value && DisplayNaturalClawsWhenUnarmed.Value;
 
         public static bool ShouldDisplayNaturalClawsWhenUnarmed() => DisplayNaturalClawsWhenUnarmed.Value;
+
+        public static bool ShouldPreventWeaponAutoEquipOnPickup() => ForbidMeleeWeapons.Value;
     }
 }

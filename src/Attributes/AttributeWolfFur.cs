@@ -26,7 +26,7 @@ namespace NorseDemigods.Attributes {
         /// </summary>
         private static void SetupConfigs(ConfigFile config, string category) {
             BonusArmorPerLevel = config.Bind<float>(category, Configs.GenerateConfigKey("BonusArmorPerLevel"), 0.2f, new ConfigDescription("Determines how much additional armor is given to the player per demigod skill level when not wearing any heavy armor. A value of '0.25' would mean a total of 25 additional armor at the maximum level.", new AcceptableValueRange<float>(0f, 10f), Configs.IsAdminOnlyAndAdvanced));
-            DamageTakenReductionPerLevel = config.Bind<float>(category, Configs.GenerateConfigKey("DamageTakenReductionPerLevel", suffix: "%"), 0.2f, new ConfigDescription("Determines the percentage reduction in damage taken by the player per demigod skill level when not wearing any heavy armor. A value of '0.2' would mean a total of 20% damage reduction at the maximum level.", new AcceptableValueRange<float>(0f, 1f), Configs.IsAdminOnlyAndAdvanced));
+            DamageTakenReductionPerLevel = config.Bind<float>(category, Configs.GenerateConfigKey("DamageTakenReductionPerLevel", unit: "%"), 0.2f, new ConfigDescription("Determines the percentage reduction in damage taken by the player per demigod skill level when not wearing any heavy armor. A value of '0.2' would mean a total of 20% damage reduction at the maximum level.", new AcceptableValueRange<float>(0f, 1f), Configs.IsAdminOnlyAndAdvanced));
         }
 
         public AttributeWolfFur() {}

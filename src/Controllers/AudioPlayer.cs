@@ -130,6 +130,16 @@ namespace NorseDemigods.Controllers
             audio.Start();
         }
 
+        public void PlaySteadyLoopAudio(AudioSource source, float maxVolume, float fadeTime)
+        {
+            AudioClip = source.clip;
+            MinDistance = source.minDistance;
+            MaxDistance = source.maxDistance;
+            MaxVolume = maxVolume;
+            FadeTime = fadeTime;
+            PlaySteadyLoopAudio();
+        }
+
         private void PlaySteadyLoopAudio()
         {
             var audio = new Audio(this) { AudioSource = gameObject.AddComponent<AudioSource>() };

@@ -45,7 +45,7 @@ namespace NorseDemigods.Demigods
             {
                 AddDynamicAttribute(typeof(AttributeInfusedAbilities), out DemigodAttribute infusedAbilitiesAttribute);
                 Helper.SpawnGameObject("vfx_GodExplosion", Owner.transform.position, Quaternion.identity);
-                Owner.Message(MessageHud.MessageType.Center, Localization.TryTranslate("$attribute_infusedabilities_consumption_message"));
+                Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$attribute_infusedabilities_consumption_message"));
             }
             base.OnCharacterDeath(characterToken, characterLastPosition);
         }

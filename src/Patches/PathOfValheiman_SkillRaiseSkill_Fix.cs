@@ -4,8 +4,15 @@ using System;
 namespace NorseDemigods.Patches
 {
     [HarmonyPatch(typeof(Skills), "RaiseSkill")]
-    public static class PathOfValheiman_SkillRaiseSkill_Fix
+    public static class PathOfValheimanFix
     {
+        private static Skills.SkillType skill = Skills.SkillType.None;
+
+        public static void RegisterSkill(Skills.SkillType skillType)
+        {
+            skill = skillType;
+        }
+
         [HarmonyPriority(Priority.High)]
         private static bool Prefix(Skills __instance, Skills.SkillType skillType, float factor = 1f)
         {
@@ -14,7 +21,7 @@ namespace NorseDemigods.Patches
                 return true;
             }
 
-            if (NorseDemigods.Instance != null && skillType == NorseDemigods.Instance.SkillDemigod)
+            if (skill != Skills.SkillType.None && skillType == skill)
             {
                 CallOriginalRaiseSkill(__instance, skillType, factor);
 

@@ -33,7 +33,7 @@ namespace NorseDemigods.StatusEffects {
             var statusEffect = (SE_Ability_Cooldown) ability.Owner.GetSEMan().AddStatusEffect(template);
             if (statusEffect != null) {
                 statusEffect.m_icon = GetIcon(ability.Icon);
-                statusEffect.m_name = Localization.TryTranslate("$ability_cooldown_tooltip").SafeFormat(ability.DisplayName);
+                statusEffect.m_name = Helper.SafeFormat(NorseDemigods.Localization.TryTranslate("$ability_cooldown_tooltip"), ability.DisplayName);
                 // The effect lasts the ability's cooldown in seconds.
                 statusEffect.m_ttl = ability.Cooldown;
             }

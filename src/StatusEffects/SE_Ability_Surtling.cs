@@ -83,10 +83,10 @@ namespace NorseDemigods.StatusEffects {
             base.ModifyAttack(skill, ref hitData);
         }
 
-        public override void ModifySpeed(float baseSpeed, ref float speed) 
+        public override void ModifySpeed(float baseSpeed, ref float speed, Character character, Vector3 dir) 
         {
             if (Vector3.Distance(Ability.Owner.transform.position, m_character.transform.position) >= 35f) speed *= 5f;
-            base.ModifySpeed(baseSpeed, ref speed);
+            base.ModifySpeed(baseSpeed, ref speed, character, dir);
         }
         
         public override void Stop() 

@@ -39,9 +39,9 @@ namespace NorseDemigods.StatusEffects
 
         public override void UpdateStatusEffect(float dt)
         {
-            if (m_character is Player player && player.TryGetDemigod(out Demigod demigod) && AttributeToGiveOrLevel != null)
+            if (m_character is Player player && Helper.TryGetDemigod(player, out Demigod demigod) && AttributeToGiveOrLevel != null)
             {
-                if (player.TryGetDemigodAttribute(AttributeToGiveOrLevel.GetType(), out DemigodAttribute dynamicAttribute))
+                if (Helper.TryGetDemigodAttribute(player, AttributeToGiveOrLevel.GetType(), out DemigodAttribute dynamicAttribute))
                 {
                     if (dynamicAttribute is ILevelableAttribute levelableAttribute)
                     {

@@ -1,5 +1,4 @@
 using NorseDemigods.Demigods;
-using Skills = global::Skills;
 using UnityEngine;
 
 namespace NorseDemigods.StatusEffects

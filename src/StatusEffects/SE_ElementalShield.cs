@@ -20,7 +20,7 @@ namespace NorseDemigods.StatusEffects
         public SE_ElementalShield()
         {
             name = "SE_ElementalShield";
-            m_name = Localization.TryTranslate("$ability_elementalshield_name");
+            m_name = NorseDemigods.Localization.TryTranslate("$ability_elementalshield_name");
             m_icon = Sprite.Create(Resources.IconAbilityHolyShield, new Rect(0.0f, 0.0f, Resources.IconAbilityHolyShield.width, Resources.IconAbilityHolyShield.height), Vector2.zero);
 
             if (!StatusEffectHash.HasValue)

@@ -27,7 +27,7 @@ namespace NorseDemigods.StatusEffects {
             // The null check spawns the shield only once, though one destroyed elsewhere is
             // spawned again.
             if (m_character != null && m_character.GetHealth() > 0 && ApplyShieldEffect && vfxShield == null) {
-                vfxShield = Helper.SpawnGameObject(Resources.FxWaterShield1, m_character.GetCenterPoint());
+                vfxShield = Helper.SpawnGameObject(Resources.FxWaterShield1, m_character.GetCenterPoint(), Quaternion.identity);
                 vfxShield.transform.localScale /= 2f;
                 vfxShield.transform.SetParent(m_character.transform);
             }
@@ -47,7 +47,7 @@ namespace NorseDemigods.StatusEffects {
         }
         
         private void SpawnWaterImpact(Vector3 spawnPoint) {
-            Helper.DestroyFx(Helper.SpawnGameObject(Resources.FxWaterImpact, spawnPoint), false, false);
+            Helper.DestroyFx(Helper.SpawnGameObject(Resources.FxWaterImpact, spawnPoint, Quaternion.identity), false, false);
             Helper.PlaySoundEffect(Resources.SfxWaterSplash, spawnPoint);
         }
     }

@@ -17,7 +17,7 @@ namespace NorseDemigods.StatusEffects {
         
         public SE_TeleportLocationExpiration() {
             name = "SE_TeleportLocationExpiration";
-            this.m_name = Localization.TryTranslate("$ability_teleport_location_expiration_se");
+            this.m_name = NorseDemigods.Localization.TryTranslate("$ability_teleport_location_expiration_se");
             this.m_icon = Sprite.Create(Resources.IconAbilityTeleport, new Rect(0, 0, Resources.IconAbilityTeleport.width, Resources.IconAbilityTeleport.height), Vector2.zero);
             if (!StatusEffectHash.HasValue) StatusEffectHash = NameHash();
         }
@@ -26,7 +26,7 @@ namespace NorseDemigods.StatusEffects {
             // The flag limits the warning to one per effect.
             if (!warningGiven && GetRemaningTime() <= 30) {
                 if (Ability != null) {
-                    Ability.Owner.Message(MessageHud.MessageType.Center, Localization.TryTranslate("$ability_teleport_location_expiration_warning"));
+                    Ability.Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_teleport_location_expiration_warning"));
                     Helper.PlaySoundEffect(Resources.SfxNotification, Ability.Owner.transform);
                 }
                 // Set even when there is no ability, so no warning follows later.

@@ -25,7 +25,7 @@ namespace NorseDemigods.StatusEffects {
 
         public SE_WindShield() {
             name = "SE_WindShield";
-            this.m_name = Localization.TryTranslate("$ability_windshield_name");
+            this.m_name = NorseDemigods.Localization.TryTranslate("$ability_windshield_name");
             this.m_icon = Sprite.Create(Resources.IconAbilityWindShield, new Rect(0, 0, Resources.IconAbilityWindShield.width, Resources.IconAbilityWindShield.height), Vector2.zero);
             if (!StatusEffectHash.HasValue) StatusEffectHash = NameHash();
         }
@@ -97,10 +97,10 @@ namespace NorseDemigods.StatusEffects {
         private void CreateShieldEffects() {
             // Three aura copies are spawned at the character's feet and parented to it.
             for (var i = 0; i < 3; i ++) {
-                vfxAuras.Add(Helper.SpawnGameObject(Resources.FxWindBuff, m_character.transform.position));
+                vfxAuras.Add(Helper.SpawnGameObject(Resources.FxWindBuff, m_character.transform.position, Quaternion.identity));
                 vfxAuras[i].transform.SetParent(m_character.transform);
             }
-            vfxShield = Helper.SpawnGameObject(Resources.FxWindCharging, m_character.GetCenterPoint());
+            vfxShield = Helper.SpawnGameObject(Resources.FxWindCharging, m_character.GetCenterPoint(), Quaternion.identity);
             vfxShield.transform.SetParent(m_character.transform);
             
             // A one-off burst and sound mark activation.
@@ -108,7 +108,7 @@ namespace NorseDemigods.StatusEffects {
         }
 
         private void DestroyShieldEffects() {
-            if (m_character != null) Helper.SpawnGameObject("sfx_dverger_heal_finish", m_character.GetCenterPoint());
+            if (m_character != null) Helper.SpawnGameObject("sfx_dverger_heal_finish", m_character.GetCenterPoint(), Quaternion.identity);
             // Every aura is handed to DestroyFx and the list emptied, so calling this twice does
             // nothing further.
             for (var i = 0; i < vfxAuras.Count; i++) Helper.DestroyFx(vfxAuras[i], true, false);
@@ -122,8 +122,8 @@ namespace NorseDemigods.StatusEffects {
         private void SpawnSpecialEffects() {
             // The burst spawns 3 units along the character's up axis and is passed straight to
             // DestroyFx.
-            Helper.DestroyFx(Helper.SpawnGameObject(Resources.FxWindShield, m_character.transform.position + m_character.transform.up * 3), false, false);
-            Helper.SpawnGameObject("sfx_dverger_heal_finish", m_character.GetCenterPoint());
+            Helper.DestroyFx(Helper.SpawnGameObject(Resources.FxWindShield, m_character.transform.position + m_character.transform.up * 3, Quaternion.identity), false, false);
+            Helper.SpawnGameObject("sfx_dverger_heal_finish", m_character.GetCenterPoint(), Quaternion.identity);
         }
     }
 }

@@ -91,7 +91,7 @@ namespace NorseDemigods.StatusEffects
                 Ability.UpdateProperties();
                 m_character.SetHealth(m_character.GetMaxHealth());
 
-                if (Ability.AbilityProperties.AbilityTheme == AbilityWolf.WolfAbilityProperties.WolfAbilityTheme.NIFLHEIM)
+                if (Ability.AbilityProperties.AbilityTheme == AbilityWolf.AbilityTheme.FROST)
                 {
                     Helper.SpawnGameObject("fx_DvergerMage_Ice_hit", m_character.GetCenterPoint(), Quaternion.identity);
                 }

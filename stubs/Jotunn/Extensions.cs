@@ -1,4 +1,4 @@
-// Stand-in for Jotunn.Extensions: type skeleton; members are added per caller in src/.
+// Stand-in for Jotunn.Extensions: the namespace the plug-in imports; it calls none of its extension methods.
 
 namespace Jotunn.Extensions
 {

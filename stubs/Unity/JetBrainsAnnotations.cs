@@ -1,6 +1,11 @@
-// Stand-in for JetBrains.Annotations: type skeleton; members are added per caller in src/.
+// Stand-in for JetBrains.Annotations: the UsedImplicitly marker attribute (no behaviour).
+using System;
 
 namespace JetBrains.Annotations
 {
-    public partial class UsedImplicitlyAttribute : System.Attribute { }
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = false, Inherited = true)]
+    public partial class UsedImplicitlyAttribute : Attribute
+    {
+        public UsedImplicitlyAttribute() { }
+    }
 }

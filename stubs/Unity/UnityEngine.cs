@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): type skeleton; members are added per caller in src/.
+// Stand-in for the Unity engine (UnityEngine): the list of engine types and their bases; members live in Core.cs, Hierarchy.cs, Loop.cs, Math.cs, Misc.cs, Physics.cs, Components.cs, Assets.cs.
 
 namespace UnityEngine
 {
@@ -48,7 +48,4 @@ namespace UnityEngine
     public partial class ScriptableObject : Object { }
     public partial class AssetBundle : Object { }
     public partial class Camera : Behaviour { }
-    public partial class SerializeField : System.Attribute { }
-    public enum KeyCode { None }
-    public enum HumanBodyBones { None }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity audio mixing (UnityEngine.Audio): type skeleton; members are added per caller in src/.
+// Stand-in for Unity audio mixing (UnityEngine.Audio): a mixer group is a named asset that AudioSource.outputAudioMixerGroup holds.
 
 namespace UnityEngine.Audio
 {

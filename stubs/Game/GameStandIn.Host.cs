@@ -1,0 +1,65 @@
+// Stand-in for what the game shows and does on a player's input, for the host's commands: the player's
+// state as one block of lines, the nearest object of a kind, a creature's (or an unseen) hit, a spawn.
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+public static partial class GameStandIn
+{
+    private static string F(float value) => value.ToString("0.#", CultureInfo.InvariantCulture);
+
+    /// <summary>Health, stamina, eitr, position, skills, status effects, inventory and equipment.</summary>
+    public static string Describe(Player player)
+    {
+        var text = new StringBuilder();
+        Vector3 p = player.transform.position;
+        text.AppendLine($"player {player.GetPlayerName()}: health {F(player.GetHealth())}/{F(player.GetMaxHealth())} stamina {F(player.GetStamina())}/{F(player.GetMaxStamina())} eitr {F(player.GetEitr())}/{F(player.GetMaxEitr())} position ({F(p.x)}, {F(p.y)}, {F(p.z)}){(player.IsDead() ? " dead" : "")}");
+        text.AppendLine("skills: " + string.Join(", ", player.GetSkills().m_skillData.Values.Where(s => s.m_level > 0f).Select(s => $"{s.m_info.m_skill} {s.m_level.ToString("0.##", CultureInfo.InvariantCulture)}")));
+        text.AppendLine("status effects: " + string.Join(", ", player.GetSEMan().m_statusEffects.Select(s => s.name + (s.m_ttl > 0f ? $" {F(s.GetRemaningTime())}s" : ""))));
+        text.AppendLine("inventory: " + string.Join(", ", player.GetInventory().GetAllItems().Select(i => $"{i.m_dropPrefab?.name ?? i.m_shared.m_name} x{i.m_stack}{(i.m_equipped ? " (equipped)" : "")}")));
+        return text.ToString().TrimEnd();
+    }
+
+    /// <summary>The last messages the message hud showed.</summary>
+    public static IEnumerable<string> LastMessages() => MessageHud.instance != null ? MessageHud.instance.m_lastMessages : Enumerable.Empty<string>();
+
+    /// <summary>The nearest active component of a kind, or null.</summary>
+    public static T Nearest<T>(Vector3 point) where T : Component =>
+        Object.FindObjectsOfType<T>().OrderBy(c => Vector3.Distance(c.transform.position, point)).FirstOrDefault();
+
+    /// <summary>The nearest creature, or an unseen attacker when none is near, hits the player.</summary>
+    public static void Hit(Player player, float damage, string type)
+    {
+        Character attacker = Character.GetAllCharacters().Where(c => c != player && !c.IsDead())
+            .OrderBy(c => Vector3.Distance(c.transform.position, player.transform.position)).FirstOrDefault();
+        var hit = new HitData { m_point = player.transform.position, m_dir = player.transform.forward };
+        var field = typeof(HitData.DamageTypes).GetField("m_" + type.ToLowerInvariant());
+        if (field == null)
+        {
+            System.Console.WriteLine("unknown damage type: " + type);
+            return;
+        }
+        object damages = hit.m_damage;
+        field.SetValue(damages, damage);
+        hit.m_damage = (HitData.DamageTypes)damages;
+        if (attacker != null)
+        {
+            hit.SetAttacker(attacker);
+        }
+        player.Damage(hit);
+    }
+
+    /// <summary>Spawns a prefab of the scene that far in front of the player.</summary>
+    public static GameObject Spawn(Player player, string prefabName, float distance)
+    {
+        GameObject prefab = ZNetScene.instance.GetPrefab(prefabName);
+        if (prefab == null)
+        {
+            return null;
+        }
+        Vector3 position = player.transform.position + player.transform.forward * distance;
+        return Object.Instantiate(prefab, position, Quaternion.identity);
+    }
+}

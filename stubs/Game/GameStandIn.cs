@@ -1,0 +1,571 @@
+// Stand-in for the game's start-up and shut-down, driven by the host: GameStandIn.Boot lays out the session
+// in the game's order (network, ObjectDB and ZNetScene with the vanilla prefabs the plug-in names, Jotunn's
+// events, the screens, the profile, the local player) and GameStandIn.Shutdown logs out. The vanilla prefabs
+// are blank stand-ins carrying the components the plug-in reads (items, creatures, effects, pieces, ...).
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Type = ItemDrop.ItemData.ItemType;
+
+public static partial class GameStandIn
+{
+    public static GameObject Root;
+    public static ObjectDB ObjectDB;
+    public static ZNetScene ZNetScene;
+
+    private static readonly List<GameObject> s_items = new List<GameObject>();
+    private static readonly List<GameObject> s_prefabs = new List<GameObject>();
+    private static readonly List<Recipe> s_recipes = new List<Recipe>();
+    private static readonly List<StatusEffect> s_statusEffects = new List<StatusEffect>();
+    private static readonly List<GameObject> s_session = new List<GameObject>();
+
+    /// <summary>Starts a session in the game folder with the named profile; server: a headless dedicated server without a player.</summary>
+    public static void Boot(string gameDir, string profileName, bool server)
+    {
+        PlayerProfile.SaveFolder = Path.Combine(gameDir, "characters");
+
+        // The session: network first (ZNet, ZRoutedRpc), then the world's registries.
+        Root = Session(new GameObject("_GameMain"));
+        GameObject networkObject = Inactive("_NetworkRoot");
+        ZNet net = networkObject.AddComponent<ZNet>();
+        net.m_isServer = true;
+        net.m_isDedicated = server;
+        networkObject.SetActive(true);
+
+        if (s_items.Count == 0)
+        {
+            CreateVanillaPrefabs();
+        }
+
+        GameObject db = Inactive("_ObjectDB");
+        ObjectDB = db.AddComponent<ObjectDB>();
+        ObjectDB.m_items.AddRange(s_items);
+        ObjectDB.m_recipes.AddRange(s_recipes);
+        ObjectDB.m_StatusEffects.AddRange(s_statusEffects);
+        db.SetActive(true); // ObjectDB.Awake
+
+        GameObject scene = Inactive("_ZNetScene");
+        ZNetScene = scene.AddComponent<ZNetScene>();
+        ZNetScene.m_prefabs.AddRange(s_prefabs);
+        scene.SetActive(true); // ZNetScene.Awake
+
+        Jotunn.Managers.PrefabManager.RaiseVanillaPrefabsAvailable();
+        Jotunn.Managers.PieceManager.RaisePiecesRegistered();
+        Jotunn.Managers.CreatureManager.RaiseVanillaCreaturesAvailable();
+
+        // The world: the day, its locations and its creature spawner.
+        Root.AddComponent<EnvMan>();
+        Game game = Root.AddComponent<Game>();
+        AddLocations(game);
+        CreateSpawnSystem();
+
+        // The screens (none on a headless server but the console).
+        Jotunn.Managers.LocalizationManager.RaiseLocalizationAdded();
+        GameObject gui = Session(new GameObject("_GameGUI"));
+        gui.AddComponent<Console>();
+        gui.AddComponent<Chat>();
+        gui.AddComponent<Menu>();
+        gui.AddComponent<InventoryGui>();
+        gui.AddComponent<FejdStartup>();
+        if (!server)
+        {
+            gui.AddComponent<MessageHud>();
+            gui.AddComponent<Hud>();
+            gui.AddComponent<Tutorial>();
+            gui.AddComponent<TextsDialog>();
+            gui.AddComponent<Minimap>();
+            Session(new GameObject("_GameCamera")).AddComponent<GameCamera>();
+        }
+        Jotunn.Managers.GUIManager.RaiseCustomGUIAvailable();
+
+        // The profile and the local player (a dedicated server has none).
+        game.m_playerProfile = new PlayerProfile(profileName);
+        bool existing = game.m_playerProfile.Load();
+        System.Console.WriteLine((existing ? "Loaded profile '" : "New profile '") + game.m_playerProfile.GetName() + "'");
+        if (!server)
+        {
+            Vector3 spawnPoint = game.m_playerProfile.HaveLogoutPoint() ? game.m_playerProfile.GetLogoutPoint() : Vector3.zero;
+            Player player = game.SpawnPlayer(spawnPoint);
+            System.Console.WriteLine("Player '" + player.GetPlayerName() + "' spawned at (" + spawnPoint.x.ToString("0.#") + ", " + spawnPoint.z.ToString("0.#") + ")");
+        }
+        StandIn.Step();
+    }
+
+    /// <summary>Logout: the menu's logout saves the profile and removes the player; then the session's objects go.</summary>
+    public static void Shutdown()
+    {
+        if (Menu.instance != null)
+        {
+            Menu.instance.OnLogout();
+        }
+        else if (Game.instance != null)
+        {
+            Game.instance.Logout();
+        }
+        StandIn.Step();
+        foreach (GameObject go in s_session)
+        {
+            if (go != null)
+            {
+                UnityEngine.Object.Destroy(go);
+            }
+        }
+        s_session.Clear();
+        StandIn.Step();
+    }
+
+    // ------------------------------------------------------------------ the world's content
+
+    private static void AddLocations(Game game)
+    {
+        // Each named location stands once, at a place derived from its name (so it is the same in every run).
+        string[] names = { "Vendor_BlackForest", "Hildir_camp", "BogWitch_Camp", "Eikthyrnir", "GDKing", "Bonemass", "Dragonqueen", "GoblinKing", "Mistlands_DvergrBossEntrance1", "FaderLocation" };
+        for (int i = 0; i < names.Length; i++)
+        {
+            uint hash = (uint)names[i].GetStableHashCode();
+            float angle = (hash % 360u) * Mathf.Deg2Rad;
+            float distance = 600f + 450f * i;
+            game.AddLocation(names[i], new Vector3(Mathf.Cos(angle) * distance, 0f, Mathf.Sin(angle) * distance));
+        }
+    }
+
+    private static void CreateSpawnSystem()
+    {
+        GameObject listObject = StandIn.NewPrefab("_SpawnSystemList");
+        SpawnSystemList list = listObject.AddComponent<SpawnSystemList>();
+        foreach (string creature in new[] { "Boar", "Deer", "Greyling", "Neck", "Wolf" })
+        {
+            list.m_spawners.Add(new SpawnSystem.SpawnData { m_name = creature, m_prefab = ZNetScene.GetPrefab(creature), m_maxSpawned = 2, m_spawnInterval = 120f, m_groupSizeMin = 1, m_groupSizeMax = 2 });
+        }
+        GameObject spawner = Inactive("_SpawnSystem");
+        spawner.AddComponent<SpawnSystem>().m_spawnLists.Add(list);
+        spawner.SetActive(true); // SpawnSystem.Awake
+    }
+
+    /// <summary>An inactive object: its components wake when it is activated, after their fields are filled.</summary>
+    private static GameObject Inactive(string name)
+    {
+        GameObject go = Session(new GameObject(name));
+        go.SetActive(false);
+        return go;
+    }
+
+    private static GameObject Session(GameObject go)
+    {
+        s_session.Add(go);
+        return go;
+    }
+
+    private static void Word(string token, string text)
+    {
+        Localization.instance.AddWord(token, text);
+    }
+
+    private static GameObject Prefab(string name, bool networked = true)
+    {
+        GameObject prefab = StandIn.NewPrefab(name);
+        if (networked)
+        {
+            prefab.AddComponent<ZNetView>();
+        }
+        s_prefabs.Add(prefab);
+        return prefab;
+    }
+
+    private static ItemDrop Item(string name, Type type, string text, int maxStack = 50, float weight = 1f)
+    {
+        GameObject prefab = Prefab(name);
+        ItemDrop item = prefab.AddComponent<ItemDrop>();
+        ItemDrop.ItemData.SharedData shared = item.m_itemData.m_shared;
+        string token = "item_" + name.ToLowerInvariant();
+        shared.m_name = "$" + token;
+        shared.m_itemType = type;
+        shared.m_maxStackSize = maxStack;
+        shared.m_weight = weight;
+        item.m_itemData.m_dropPrefab = prefab;
+        Word(token, text);
+        s_items.Add(prefab);
+        return item;
+    }
+
+    /// <summary>Gives the item the game's name token, keeping its text.</summary>
+    private static void Rename(ItemDrop item, string token)
+    {
+        string text = Localization.instance.Translate(item.m_itemData.m_shared.m_name);
+        item.m_itemData.m_shared.m_name = "$" + token;
+        Word(token, text);
+    }
+
+    private static ItemDrop Weapon(string name, Type type, string text, Skills.SkillType skill, HitData.DamageTypes damages, Attack.AttackType attackType = Attack.AttackType.Horizontal)
+    {
+        ItemDrop item = Item(name, type, text, 1, 2f);
+        ItemDrop.ItemData.SharedData shared = item.m_itemData.m_shared;
+        shared.m_skillType = skill;
+        shared.m_damages = damages;
+        shared.m_useDurability = true;
+        shared.m_maxQuality = 4;
+        shared.m_attack.m_attackType = attackType;
+        shared.m_secondaryAttack.m_attackType = attackType;
+        shared.m_secondaryAttack.m_damageMultiplier = 1.5f;
+        shared.m_secondaryAttack.m_attackStamina = 30f;
+        return item;
+    }
+
+    private static GameObject Projectile(string name)
+    {
+        GameObject prefab = Prefab(name);
+        prefab.AddComponent<global::Projectile>();
+        prefab.AddComponent<ZSyncTransform>();
+        return prefab;
+    }
+
+    private static GameObject Effect(string name, bool sound = false)
+    {
+        GameObject prefab = Prefab(name);
+        if (sound)
+        {
+            prefab.AddComponent<AudioSource>();
+        }
+        prefab.AddComponent<TimedDestruction>().m_timeout = 3f;
+        return prefab;
+    }
+
+    private static Humanoid Creature(string name, string text, float health, Character.Faction faction, ItemDrop attack, bool humanoidAI = true)
+    {
+        GameObject prefab = Prefab(name);
+        prefab.AddComponent<ZSyncTransform>();
+        prefab.AddComponent<SphereCollider>();
+        prefab.AddComponent<Rigidbody>();
+        Humanoid creature = prefab.AddComponent<Humanoid>();
+        string token = "enemy_" + name.ToLowerInvariant();
+        creature.m_name = "$" + token;
+        creature.m_health = health;
+        creature.m_faction = faction;
+        if (attack != null)
+        {
+            creature.m_defaultItems = new[] { attack.gameObject };
+        }
+        prefab.AddComponent<MonsterAI>();
+        prefab.AddComponent<CharacterDrop>();
+        Word(token, text);
+        return creature;
+    }
+
+    private static ItemDrop CreatureAttack(string name, float damage, float range)
+    {
+        HitData.DamageTypes damages = new HitData.DamageTypes { m_slash = damage };
+        ItemDrop attack = Weapon(name, Type.OneHandedWeapon, name, Skills.SkillType.Unarmed, damages);
+        attack.m_itemData.m_shared.m_attack.m_attackRange = range;
+        attack.m_itemData.m_shared.m_aiAttackRange = range;
+        return attack;
+    }
+
+    private static CraftingStation Station(string name, string token, string text)
+    {
+        GameObject prefab = Prefab(name);
+        Piece piece = prefab.AddComponent<Piece>();
+        piece.m_name = "$" + token;
+        prefab.AddComponent<WearNTear>();
+        CraftingStation station = prefab.AddComponent<CraftingStation>();
+        station.m_name = "$" + token;
+        Word(token, text);
+        return station;
+    }
+
+    private static Piece.Requirement Need(ItemDrop item, int amount, int perLevel = 0)
+    {
+        return new Piece.Requirement { m_resItem = item, m_amount = amount, m_amountPerLevel = perLevel, m_recover = true };
+    }
+
+    private static void AddRecipe(string name, ItemDrop item, CraftingStation station, int level, params Piece.Requirement[] resources)
+    {
+        Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
+        recipe.name = name;
+        recipe.m_item = item;
+        recipe.m_craftingStation = station;
+        recipe.m_minStationLevel = level;
+        recipe.m_resources = resources;
+        s_recipes.Add(recipe);
+    }
+
+    private static void AddStatusEffect<T>(string name, string text) where T : StatusEffect
+    {
+        T se = ScriptableObject.CreateInstance<T>();
+        se.name = name;
+        se.m_name = "$se_" + name.ToLowerInvariant() + "_name";
+        Word("se_" + name.ToLowerInvariant() + "_name", text);
+        s_statusEffects.Add(se);
+    }
+
+    /// <summary>The vanilla prefabs the plug-in names (items, creatures, effects, pieces and world objects), made once per process.</summary>
+    private static void CreateVanillaPrefabs()
+    {
+        // Status effects the plug-in looks up in ObjectDB.
+        AddStatusEffect<SE_Burning>("Burning", "Burning");
+        AddStatusEffect<SE_Poison>("Poison", "Poisoned");
+        AddStatusEffect<SE_Stats>("Frost", "Frost");
+        AddStatusEffect<SE_Stats>("Lightning", "Shocked");
+        AddStatusEffect<SE_Stats>("Wet", "Wet");
+        AddStatusEffect<SE_Stats>("Cold", "Cold");
+        AddStatusEffect<SE_Stats>("Freezing", "Freezing");
+        AddStatusEffect<SE_Rested>("Rested", "Rested");
+        AddStatusEffect<SE_Stats>("Resting", "Resting");
+        AddStatusEffect<SE_Stats>("Spirit", "Spirit");
+        AddStatusEffect<SE_Stats>("SetEffect_FenringArmor", "Fenring set");
+        AddStatusEffect<SE_Stats>("SetEffect_BerserkerArmor", "Berserker set");
+
+        // Materials, food and other items.
+        ItemDrop stone = Item("Stone", Type.Material, "Stone");
+        ItemDrop wood = Item("Wood", Type.Material, "Wood");
+        ItemDrop fineWood = Item("FineWood", Type.Material, "Fine wood");
+        Item("RoundLog", Type.Material, "Core wood");
+        Item("ElderBark", Type.Material, "Ancient bark");
+        Item("YggdrasilWood", Type.Material, "Yggdrasil wood");
+        Item("Blackwood", Type.Material, "Ashwood");
+        ItemDrop resin = Item("Resin", Type.Material, "Resin");
+        Item("Coins", Type.Material, "Coins", 999, 0f);
+        ItemDrop honey = Item("Honey", Type.Consumable, "Honey");
+        honey.m_itemData.m_shared.m_food = 8f;
+        honey.m_itemData.m_shared.m_foodStamina = 35f;
+        honey.m_itemData.m_shared.m_foodBurnTime = 900f;
+        Item("QueenBee", Type.Material, "Queen bee", 10);
+        ItemDrop chitin = Item("Chitin", Type.Material, "Chitin");
+        ItemDrop leather = Item("LeatherScraps", Type.Material, "Leather scraps");
+        Item("DeerHide", Type.Material, "Deer hide");
+        Item("WolfPelt", Type.Material, "Wolf pelt");
+        Item("LoxPelt", Type.Material, "Lox pelt");
+        Item("ScaleHide", Type.Material, "Scale hide");
+        Item("AskHide", Type.Material, "Askvin hide");
+        Item("FreezeGland", Type.Material, "Freeze gland");
+        Item("HardAntler", Type.Material, "Hard antler");
+        Item("MorgenHeart", Type.Material, "Morgen heart");
+        Item("SerpentScale", Type.Material, "Serpent scale");
+        Item("Thunderstone", Type.Material, "Thunder stone");
+        Item("Eitr", Type.Material, "Refined eitr");
+        Item("Bloodbag", Type.Material, "Bloodbag");
+        ItemDrop feathers = Item("Feathers", Type.Material, "Feathers");
+        foreach (string seeds in new[] { "CarrotSeeds", "TurnipSeeds", "OnionSeeds", "VineberrySeeds", "BeechSeeds", "BirchSeeds", "PineCone" })
+        {
+            Item(seeds, Type.Material, seeds.Replace("Seeds", " seeds"), 100, 0.1f);
+        }
+        Item("Barley", Type.Material, "Barley");
+        Item("Flax", Type.Material, "Flax");
+        ItemDrop mushroom = Item("Mushroom", Type.Consumable, "Mushroom");
+        mushroom.m_itemData.m_shared.m_food = 15f;
+        mushroom.m_itemData.m_shared.m_foodStamina = 15f;
+        mushroom.m_itemData.m_shared.m_foodBurnTime = 900f;
+        ItemDrop carrot = Item("Carrot", Type.Consumable, "Carrot");
+        carrot.m_itemData.m_shared.m_food = 10f;
+        carrot.m_itemData.m_shared.m_foodStamina = 32f;
+        carrot.m_itemData.m_shared.m_foodBurnTime = 1500f;
+        ItemDrop fishCooked = Item("FishCooked", Type.Consumable, "Cooked fish", 20);
+        fishCooked.m_itemData.m_shared.m_food = 45f;
+        fishCooked.m_itemData.m_shared.m_foodStamina = 15f;
+        fishCooked.m_itemData.m_shared.m_foodRegen = 2f;
+        fishCooked.m_itemData.m_shared.m_foodBurnTime = 1200f;
+        ItemDrop bloodPudding = Item("BloodPudding", Type.Consumable, "Blood pudding", 10);
+        bloodPudding.m_itemData.m_shared.m_food = 25f;
+        bloodPudding.m_itemData.m_shared.m_foodStamina = 75f;
+        bloodPudding.m_itemData.m_shared.m_foodBurnTime = 1800f;
+        Item("TrophySurtling", Type.Trophy, "Surtling trophy", 20);
+        ItemDrop belt = Item("BeltStrength", Type.Utility, "Megingjord", 1, 1f);
+        Rename(belt, "item_beltstrength");
+
+        // Fish: items that swim (a Fish component beside the ItemDrop).
+        ItemDrop fish1 = null;
+        foreach (string fishName in new[] { "Fish1", "Fish2", "Fish4_cave", "Fish5", "Fish6", "Fish7", "Fish8", "Fish9", "Fish10", "Fish11" })
+        {
+            ItemDrop fish = Item(fishName, Type.Fish, "Fish (" + fishName + ")", 1, 1f);
+            fish.gameObject.AddComponent<Fish>().m_name = fish.m_itemData.m_shared.m_name;
+            fish.m_itemData.m_shared.m_maxQuality = 4;
+            if (fish1 == null) fish1 = fish;
+        }
+
+        // Weapons and tools.
+        ItemDrop sword = Weapon("SwordBronze", Type.OneHandedWeapon, "Bronze sword", Skills.SkillType.Swords, new HitData.DamageTypes { m_slash = 35f });
+        Rename(sword, "item_sword_bronze");
+        ItemDrop mace = Weapon("MaceBronze", Type.OneHandedWeapon, "Bronze mace", Skills.SkillType.Clubs, new HitData.DamageTypes { m_blunt = 35f });
+        Rename(mace, "item_mace_bronze");
+        ItemDrop spearChitin = Weapon("SpearChitin", Type.OneHandedWeapon, "Abyssal harpoon", Skills.SkillType.Spears, new HitData.DamageTypes { m_pierce = 25f });
+        Rename(spearChitin, "item_spear_chitin");
+        spearChitin.m_itemData.m_shared.m_secondaryAttack.m_attackType = Attack.AttackType.Projectile;
+        spearChitin.m_itemData.m_shared.m_secondaryAttack.m_attackProjectile = Projectile("projectile_chitinharpoon");
+        ItemDrop spearFlint = Weapon("SpearFlint", Type.OneHandedWeapon, "Flint spear", Skills.SkillType.Spears, new HitData.DamageTypes { m_pierce = 20f });
+        Rename(spearFlint, "item_spear_flint");
+        spearFlint.m_itemData.m_shared.m_secondaryAttack.m_attackType = Attack.AttackType.Projectile;
+        spearFlint.m_itemData.m_shared.m_secondaryAttack.m_attackProjectile = Projectile("projectile_spear_flint");
+        ItemDrop claws = Weapon("FistBjornClaw", Type.TwoHandedWeapon, "Bear claws", Skills.SkillType.Unarmed, new HitData.DamageTypes { m_slash = 30f });
+        Rename(claws, "item_fistbjornclaw");
+        ItemDrop staffFire = Weapon("StaffFireball", Type.TwoHandedWeapon, "Staff of embers", Skills.SkillType.ElementalMagic, new HitData.DamageTypes { m_fire = 60f, m_blunt = 10f }, Attack.AttackType.Projectile);
+        Rename(staffFire, "item_stafffireball");
+        staffFire.m_itemData.m_shared.m_attack.m_attackProjectile = Projectile("staff_fireball_projectile");
+        staffFire.m_itemData.m_shared.m_attack.m_attackEitr = 35f;
+        staffFire.m_itemData.m_shared.m_attack.m_attackStamina = 0f;
+        ItemDrop staffIce = Weapon("StaffIceShards", Type.TwoHandedWeapon, "Staff of frost", Skills.SkillType.ElementalMagic, new HitData.DamageTypes { m_frost = 12f, m_pierce = 6f }, Attack.AttackType.Projectile);
+        Rename(staffIce, "item_stafficeshards");
+        staffIce.m_itemData.m_shared.m_attack.m_attackProjectile = Projectile("staff_iceshard_projectile");
+        staffIce.m_itemData.m_shared.m_attack.m_attackEitr = 5f;
+        staffIce.m_itemData.m_shared.m_attack.m_attackStamina = 0f;
+        ItemDrop hammer = Item("Hammer", Type.Tool, "Hammer", 1, 2f);
+
+        // Effects and sounds (timed, networked) the plug-in spawns or clones.
+        foreach (string fx in new[] { "fx_Lightning", "vfx_Burning", "vfx_Freezing", "vfx_GodExplosion", "vfx_blob_attack", "vfx_blob_death", "vfx_boar_love", "vfx_dragon_ice_hit", "vfx_ghost_death", "vfx_skeleton_death", "vfx_sledge_hit", "vfx_sledge_iron_hit", "fx_DvergerMage_Fire_hit", "fx_DvergerMage_Ice_hit", "fx_DvergerMage_Nova_ring", "fx_DvergerMage_Support_hit", "fx_Potion_frostresist", "fx_blobtar_tarball_hit", "fx_deatsquito_death", "fx_goblinking_nova", "fx_himminafl_aoe", "fx_himminafl_hit", "fx_shaman_fireball_expl", "fx_summon_skeleton", "fx_summon_skeleton_spawn" })
+        {
+            Effect(fx);
+        }
+        foreach (string sfx in new[] { "sfx_Poison_Start", "sfx_blob_hit", "sfx_blobtar_attack_spit", "sfx_claw_swing", "sfx_dragon_alerted", "sfx_dverger_fireball_rain_shot", "sfx_dverger_fireball_rain_start", "sfx_dverger_heal_finish", "sfx_fenring_claw_hit", "sfx_ghost_death", "sfx_greydwarf_shaman_heal", "sfx_imp_fireball_launch", "sfx_neck_attack", "sfx_neck_idle", "sfx_skeleton_death", "sfx_skeleton_mace_hit", "sfx_sledge_hit", "sfx_sledge_iron_hit", "sfx_wolf_attack", "sfx_wolf_birth" })
+        {
+            Effect(sfx, true);
+        }
+        Projectile("projectile_meteor");
+        GameObject clusterBomb = Prefab("DvergerStaffFire_clusterbomb_aoe");
+        clusterBomb.AddComponent<Aoe>();
+        clusterBomb.AddComponent<TimedDestruction>().m_timeout = 1f;
+
+        // The player.
+        GameObject playerPrefab = Prefab("Player");
+        playerPrefab.AddComponent<ZSyncTransform>();
+        playerPrefab.AddComponent<SphereCollider>();
+        playerPrefab.AddComponent<Rigidbody>();
+        playerPrefab.AddComponent<Player>();
+
+        // Creatures (each with its attack as a default weapon).
+        Creature("Boar", "Boar", 10f, Character.Faction.AnimalsVeg, CreatureAttack("boar_base_attack", 10f, 1.5f));
+        Creature("Deer", "Deer", 10f, Character.Faction.AnimalsVeg, null);
+        Creature("Hare", "Hare", 20f, Character.Faction.AnimalsVeg, null);
+        Creature("Lox", "Lox", 1000f, Character.Faction.PlainsMonsters, CreatureAttack("lox_bite", 70f, 3f));
+        Creature("Asksvin", "Askvin", 300f, Character.Faction.AnimalsVeg, CreatureAttack("asksvin_bite", 60f, 2f));
+        Creature("Greyling", "Greyling", 20f, Character.Faction.ForestMonsters, CreatureAttack("Greyling_attack", 8f, 1.5f));
+        Humanoid wolf = Creature("Wolf", "Wolf", 80f, Character.Faction.MountainMonsters, CreatureAttack("Wolf_Bite", 30f, 2f));
+        wolf.gameObject.AddComponent<Tameable>();
+        Creature("Ulv", "Ulv", 250f, Character.Faction.MountainMonsters, CreatureAttack("Ulv_attack", 60f, 2f));
+        Creature("Neck", "Neck", 5f, Character.Faction.AnimalsVeg, CreatureAttack("Neck_BiteAttack", 6f, 1.5f));
+        Creature("Ghost", "Ghost", 60f, Character.Faction.Undead, CreatureAttack("Ghost_attack", 25f, 2f));
+        Creature("Wraith", "Wraith", 450f, Character.Faction.Undead, CreatureAttack("Wraith_melee", 60f, 2.5f));
+        Creature("Deathsquito", "Deathsquito", 10f, Character.Faction.PlainsMonsters, CreatureAttack("Deathsquito_sting", 90f, 1.5f));
+        Creature("StoneGolem", "Stone golem", 800f, Character.Faction.MountainMonsters, CreatureAttack("StoneGolem_clubs", 120f, 3f));
+        Creature("Surtling", "Surtling", 20f, Character.Faction.Demon, CreatureAttack("imp_fireball_attack", 20f, 10f));
+        Creature("Skeleton", "Skeleton", 40f, Character.Faction.Undead, CreatureAttack("skeleton_sword", 25f, 2f));
+        Humanoid skeletonFriendly = Creature("Skeleton_Friendly", "Skelett", 100f, Character.Faction.Players, CreatureAttack("skeleton_sword_friendly", 30f, 2f));
+        FootStep footStep = skeletonFriendly.gameObject.AddComponent<FootStep>();
+        GameObject step = Effect("vfx_footstep_skeleton");
+        GameObject shaker = new GameObject("camshake");
+        shaker.AddComponent<CamShaker>();
+        shaker.transform.SetParent(step.transform, false);
+        footStep.m_effects.Add(new FootStep.StepEffect { m_name = "step", m_effectPrefabs = new[] { step } });
+
+        // Birds: shot down, they drop feathers.
+        foreach (string bird in new[] { "Crow", "Seagal" })
+        {
+            GameObject prefab = Prefab(bird);
+            prefab.AddComponent<SphereCollider>();
+            prefab.AddComponent<RandomFlyingBird>();
+            prefab.AddComponent<Destructible>().m_health = 1f;
+            DropOnDestroyed drop = prefab.AddComponent<DropOnDestroyed>();
+            drop.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = feathers.gameObject, m_stackMin = 1, m_stackMax = 2, m_weight = 1f });
+        }
+
+        // Crafting stations, recipes and the pieces the hammer builds.
+        CraftingStation workbench = Station("piece_workbench", "piece_workbench", "Workbench");
+        CraftingStation forge = Station("forge", "piece_forge", "Forge");
+        CraftingStation cauldron = Station("piece_cauldron", "piece_cauldron", "Cauldron");
+        AddRecipe("Recipe_SwordBronze", sword, forge, 1, Need(wood, 2, 1), Need(stone, 8, 4));
+        AddRecipe("Recipe_MaceBronze", mace, forge, 1, Need(wood, 4, 2), Need(stone, 8, 4));
+        AddRecipe("Recipe_SpearChitin", spearChitin, forge, 1, Need(wood, 10), Need(chitin, 30, 15), Need(leather, 3));
+        AddRecipe("Recipe_Fish1", fishCooked, cauldron, 1, Need(fish1, 1));
+        AddRecipe("Recipe_BeltStrength", belt, forge, 2, Need(stone, 10), Need(leather, 10));
+        AddRecipe("Recipe_Hammer", hammer, null, 1, Need(wood, 3), Need(stone, 2));
+        AddRecipe("Recipe_FineWood", fineWood, workbench, 1, Need(wood, 2));
+
+        GameObject ward = Prefab("guard_stone");
+        Piece wardPiece = ward.AddComponent<Piece>();
+        wardPiece.m_name = "$piece_guardstone";
+        wardPiece.m_resources = new[] { Need(fineWood, 5), Need(resin, 5) };
+        ward.AddComponent<WearNTear>();
+        ward.AddComponent<PrivateArea>();
+        Word("piece_guardstone", "Ward");
+        GameObject chest = Prefab("piece_chest_wood");
+        chest.AddComponent<Piece>().m_name = "$piece_chestwood";
+        chest.AddComponent<SphereCollider>();
+        chest.AddComponent<WearNTear>();
+        chest.AddComponent<Container>();
+        Word("piece_chestwood", "Chest");
+        GameObject hive = Prefab("piece_beehive");
+        hive.AddComponent<Piece>().m_name = "$piece_beehive";
+        hive.AddComponent<WearNTear>();
+        Beehive beehive = hive.AddComponent<Beehive>();
+        beehive.m_honeyItem = honey;
+        GameObject hiveSpawn = new GameObject("spawnpoint");
+        hiveSpawn.transform.SetParent(hive.transform, false);
+        hiveSpawn.transform.localPosition = new Vector3(0f, 0.5f, 1f);
+        beehive.m_spawnPoint = hiveSpawn.transform;
+        Word("piece_beehive", "Beehive");
+        GameObject pieceTableObject = StandIn.NewPrefab("_HammerPieceTable");
+        PieceTable pieceTable = pieceTableObject.AddComponent<PieceTable>();
+        pieceTable.m_pieces.AddRange(new[] { ward, chest, hive, workbench.gameObject, forge.gameObject, cauldron.gameObject });
+        Word("msg_missingrequirement", "Missing requirements");
+        Word("msg_missingstation", "Requires a crafting station");
+        hammer.m_itemData.m_shared.m_buildPieces = pieceTable;
+
+        // World objects: trees and logs, rocks, pickables, a plant, a trader, a cart, a ship, a lore stone, tar.
+        GameObject log = Prefab("beech_log");
+        log.AddComponent<SphereCollider>();
+        TreeLog treeLog = log.AddComponent<TreeLog>();
+        treeLog.m_health = 60f;
+        treeLog.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = wood.gameObject, m_stackMin = 5, m_stackMax = 5, m_weight = 1f });
+        GameObject tree = Prefab("Beech1");
+        tree.AddComponent<SphereCollider>();
+        TreeBase treeBase = tree.AddComponent<TreeBase>();
+        treeBase.m_health = 30f;
+        treeBase.m_logPrefab = log;
+        GameObject rock = Prefab("Rock_3");
+        rock.AddComponent<SphereCollider>();
+        MineRock mineRock = rock.AddComponent<MineRock>();
+        mineRock.m_health = 50f;
+        mineRock.m_minToolTier = 0;
+        mineRock.m_dropItems.m_drops.Add(new DropTable.DropData { m_item = stone.gameObject, m_stackMin = 3, m_stackMax = 6, m_weight = 1f });
+        GameObject pickMushroom = Prefab("Pickable_Mushroom");
+        pickMushroom.AddComponent<SphereCollider>();
+        pickMushroom.AddComponent<Pickable>().m_itemPrefab = mushroom.gameObject;
+        GameObject pickCarrot = Prefab("Pickable_Carrot");
+        pickCarrot.AddComponent<SphereCollider>();
+        pickCarrot.AddComponent<Pickable>().m_itemPrefab = carrot.gameObject;
+        GameObject sapling = Prefab("sapling_carrot");
+        Plant plant = sapling.AddComponent<Plant>();
+        plant.m_name = "$piece_sapling_carrot";
+        plant.m_growTime = 4000f;
+        plant.m_growTimeMax = 5000f;
+        plant.m_grownPrefabs = new[] { pickCarrot };
+        GameObject haldor = Prefab("Haldor");
+        haldor.AddComponent<SphereCollider>();
+        Trader trader = haldor.AddComponent<Trader>();
+        trader.m_name = "$npc_haldor";
+        trader.m_items.Add(new Trader.TradeItem { m_prefab = claws, m_stack = 1, m_price = 620 });
+        trader.m_items.Add(new Trader.TradeItem { m_prefab = fishCooked, m_stack = 5, m_price = 50, m_requiredGlobalKey = "defeated_eikthyr" });
+        Word("npc_haldor", "Haldor");
+        GameObject cart = Prefab("Cart");
+        cart.AddComponent<Rigidbody>();
+        cart.AddComponent<BoxCollider>();
+        cart.AddComponent<ImpactEffect>();
+        cart.AddComponent<Vagon>();
+        GameObject karve = Prefab("Karve");
+        karve.AddComponent<Rigidbody>();
+        karve.AddComponent<Ship>();
+        GameObject loreStone = Prefab("RuneStone_Boars");
+        loreStone.AddComponent<SphereCollider>();
+        RuneStone runeStone = loreStone.AddComponent<RuneStone>();
+        runeStone.m_name = "$piece_lorestone";
+        runeStone.m_text = "$lore_meadows_boars";
+        Word("piece_lorestone", "Lore stone");
+        Word("lore_meadows_boars", "The boars of the meadows can be tamed.");
+        GameObject bed = Prefab("bed");
+        bed.AddComponent<SphereCollider>();
+        bed.AddComponent<Piece>().m_name = "$piece_bed";
+        bed.AddComponent<WearNTear>();
+        bed.AddComponent<Bed>();
+        Word("piece_bed", "Bed");
+        Word("msg_spawnpointset", "Spawn point set");
+        GameObject tar = Prefab("TarLiquid");
+        tar.AddComponent<LiquidVolume>().m_liquidType = LiquidType.Tar;
+    }
+}
