@@ -196,6 +196,15 @@ public static partial class GameStandIn
         Word(token, text);
     }
 
+    /// <summary>The item's model: a child with a renderer, which the game swaps or hides by name.</summary>
+    private static ItemDrop Model(ItemDrop item, string child)
+    {
+        GameObject model = new GameObject(child);
+        model.AddComponent<MeshRenderer>();
+        model.transform.SetParent(item.transform, false);
+        return item;
+    }
+
     private static ItemDrop Weapon(string name, Type type, string text, Skills.SkillType skill, HitData.DamageTypes damages, Attack.AttackType attackType = Attack.AttackType.Horizontal)
     {
         ItemDrop item = Item(name, type, text, 1, 2f);
@@ -236,6 +245,10 @@ public static partial class GameStandIn
         prefab.AddComponent<ZSyncTransform>();
         prefab.AddComponent<SphereCollider>();
         prefab.AddComponent<Rigidbody>();
+        GameObject visual = new GameObject("Visual");
+        visual.AddComponent<Animator>();
+        visual.AddComponent<SkinnedMeshRenderer>();
+        visual.transform.SetParent(prefab.transform, false);
         Humanoid creature = prefab.AddComponent<Humanoid>();
         string token = "enemy_" + name.ToLowerInvariant();
         creature.m_name = "$" + token;
@@ -315,7 +328,7 @@ public static partial class GameStandIn
         AddStatusEffect<SE_Stats>("SetEffect_BerserkerArmor", "Berserker set");
 
         // Materials, food and other items.
-        ItemDrop stone = Item("Stone", Type.Material, "Stone");
+        ItemDrop stone = Model(Item("Stone", Type.Material, "Stone"), "model");
         ItemDrop wood = Item("Wood", Type.Material, "Wood");
         ItemDrop fineWood = Item("FineWood", Type.Material, "Fine wood");
         Item("RoundLog", Type.Material, "Core wood");
@@ -340,7 +353,11 @@ public static partial class GameStandIn
         Item("HardAntler", Type.Material, "Hard antler");
         Item("MorgenHeart", Type.Material, "Morgen heart");
         Item("SerpentScale", Type.Material, "Serpent scale");
-        Item("Thunderstone", Type.Material, "Thunder stone");
+        Model(Item("Thunderstone", Type.Material, "Thunder stone"), "model");
+        foreach (string material in new[] { "Ooze", "Iron", "BlackMetal", "Sap", "Crystal", "FishRaw" })
+        {
+            Item(material, Type.Material, material);
+        }
         Item("Eitr", Type.Material, "Refined eitr");
         Item("Bloodbag", Type.Material, "Bloodbag");
         ItemDrop feathers = Item("Feathers", Type.Material, "Feathers");
@@ -358,12 +375,12 @@ public static partial class GameStandIn
         carrot.m_itemData.m_shared.m_food = 10f;
         carrot.m_itemData.m_shared.m_foodStamina = 32f;
         carrot.m_itemData.m_shared.m_foodBurnTime = 1500f;
-        ItemDrop fishCooked = Item("FishCooked", Type.Consumable, "Cooked fish", 20);
+        ItemDrop fishCooked = Model(Item("FishCooked", Type.Consumable, "Cooked fish", 20), "attach");
         fishCooked.m_itemData.m_shared.m_food = 45f;
         fishCooked.m_itemData.m_shared.m_foodStamina = 15f;
         fishCooked.m_itemData.m_shared.m_foodRegen = 2f;
         fishCooked.m_itemData.m_shared.m_foodBurnTime = 1200f;
-        ItemDrop bloodPudding = Item("BloodPudding", Type.Consumable, "Blood pudding", 10);
+        ItemDrop bloodPudding = Model(Item("BloodPudding", Type.Consumable, "Blood pudding", 10), "attach");
         bloodPudding.m_itemData.m_shared.m_food = 25f;
         bloodPudding.m_itemData.m_shared.m_foodStamina = 75f;
         bloodPudding.m_itemData.m_shared.m_foodBurnTime = 1800f;
