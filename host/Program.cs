@@ -58,12 +58,14 @@ namespace NorseDemigods.Host
             foreach (string data in new[] { "SFX.json", "Consumables.json" }.Concat(Directory.GetFiles(built, "*.json", SearchOption.AllDirectories).Where(f => f.Contains("Translations")).Select(f => f.Substring(built.Length + 1))))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(pluginDir, data)));
-                File.Copy(Path.Combine(built, data), Path.Combine(pluginDir, data), true);
+                if (!File.Exists(Path.Combine(pluginDir, data))) // a data file the user edited is kept
+                    File.Copy(Path.Combine(built, data), Path.Combine(pluginDir, data), false);
             }
 
             Paths.SetGameFolder(game);
             GUIManager.Headless = server;
             Chainloader.LoadPlugin<NorseDemigods>();
+            Console.WriteLine("Harmony: " + HarmonyLib.Harmony.GetAllPatchedMethods().Count(m => HarmonyLib.Harmony.GetPatchInfo(m).Owners.Contains(NorseDemigods.PluginGUID)) + " methods patched by " + NorseDemigods.PluginGUID);
             GameStandIn.Boot(game, profile, server);
         }
 
@@ -73,6 +75,7 @@ namespace NorseDemigods.Host
             GameStandIn.Shutdown();
             UnityEngine.Object.Destroy(NorseDemigods.Instance.gameObject);
             StandIn.Step();
+            Console.WriteLine("Harmony: " + HarmonyLib.Harmony.GetAllPatchedMethods().Count(m => HarmonyLib.Harmony.GetPatchInfo(m).Owners.Contains(NorseDemigods.PluginGUID)) + " methods patched by " + NorseDemigods.PluginGUID);
         }
 
         /// <summary>Runs one typed line; false ends the session.</summary>
@@ -97,7 +100,7 @@ namespace NorseDemigods.Host
                     return false;
                 case "help":
                     CommandManager.Instance.CustomCommands.ForEach(c => Console.WriteLine(c.Name + " - " + c.Help));
-                    Console.WriteLine("game: status ui click give use equip spawn key block attack secondary jump hit goto interact craft trade map texts wait save quit");
+                    Console.WriteLine("game: status ui click give use equip spawn key block attack secondary jump look hit goto interact craft trade map texts wait save quit");
                     return true;
                 case "status":
                     Status(player);
@@ -114,7 +117,7 @@ namespace NorseDemigods.Host
                 case "key" when rest.Length >= 1 && Enum.TryParse(rest[0], true, out KeyCode key):
                     float held = rest.Length > 1 && float.TryParse(rest[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float s) ? s : 0f;
                     Input.Press(key, held);
-                    StandIn.Run(Math.Max(held, StandIn.FrameTime * 2));
+                    StandIn.Run(held + StandIn.FrameTime * 2); // through the release frame
                     return true;
                 case "click" when rest.Length >= 1:
                     Click(string.Join(" ", rest));
@@ -165,11 +168,15 @@ namespace NorseDemigods.Host
                     return true;
                 case "goto" when args.Length == 2 && float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out number) && float.TryParse(args[1], NumberStyles.Float, CultureInfo.InvariantCulture, out z):
                     return player.TeleportTo(new Vector3(number, 0f, z), player.transform.rotation, true);
+                case "look" when args.Length == 1 && float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out number):
+                    player.SetLookDir(Quaternion.AngleAxis(number, player.transform.right) * player.transform.forward); // mouse look: degrees down
+                    return true;
                 case "interact":
                     Interactable target = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<Interactable>().OrderBy(i => Vector3.Distance(((MonoBehaviour)i).transform.position, player.transform.position)).FirstOrDefault();
                     return target != null && target.Interact(player, false, false);
                 case "craft" when args.Length > 0:
-                    return InventoryGui.instance.Craft(player, args[0]);
+                    InventoryGui.instance.Craft(player, args[0]); // a failed craft prints its reason
+                    return true;
                 case "trade":
                     Trader trader = GameStandIn.Nearest<Trader>(player.transform.position);
                     trader?.GetAvailableItems().ForEach(t => Console.WriteLine($"{t.m_prefab.name} x{t.m_stack}: {t.m_price} coins"));
@@ -207,7 +214,7 @@ namespace NorseDemigods.Host
             }
             foreach (var attribute in demigod.DefaultAttributes.Values.Concat(demigod.DynamicAttributes?.Values ?? Enumerable.Empty<DemigodAttribute>()))
             {
-                Console.WriteLine($"  attribute {attribute.GetType().Name.Replace("Attribute", "")}");
+                Console.WriteLine($"  attribute {attribute.GetType().Name.Replace("Attribute", "")}{(attribute is ILevelableAttribute l ? " level " + l.AttributeLevel : attribute is IUpgradableAttribute u ? " level " + u.AttributeLevel : "")}");
             }
         }
 

@@ -1,11 +1,14 @@
 /*
  * Runs the host as a user does: a fresh game folder, the typed lines on standard input, and the
- * printed lines back. Each run is its own process, so nothing carries over between tests but
- * what the game folder keeps (profile, config).
+ * printed lines back (Run; or Start, Send, WaitFor and Stop to act while it runs, e.g. edit a file).
+ * Each run is its own process, so nothing carries over between tests but what the game folder keeps
+ * (profile, config).
  */
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
+using System.Threading;
 
 namespace NorseDemigods.Tests
 {
@@ -17,8 +20,20 @@ namespace NorseDemigods.Tests
 
         public string ConfigFile => Path.Combine(Game, "BepInEx", "config", "NorseDemigods.cfg");
 
+        private Process host;
+        private readonly StringBuilder printed = new StringBuilder();
+        private readonly StringBuilder errors = new StringBuilder();
+
         /// <summary>Starts the host on this game folder, types the lines, then quits; returns all it printed.</summary>
         public string Run(string lines, string options = "")
+        {
+            Start(options);
+            Send(lines);
+            return Stop();
+        }
+
+        /// <summary>Starts the host on this game folder and keeps it running for Send, WaitFor and Stop.</summary>
+        public void Start(string options = "")
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NorseDemigods.Host.exe");
             var start = new ProcessStartInfo("mono", $"--debug \"{exe}\" --game \"{Game}\" {options}")
@@ -28,19 +43,52 @@ namespace NorseDemigods.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
-            using (var process = Process.Start(start))
+            printed.Clear();
+            errors.Clear();
+            host = Process.Start(start);
+            host.OutputDataReceived += (sender, e) => { lock (printed) { printed.Append(e.Data).Append('\n'); } };
+            host.ErrorDataReceived += (sender, e) => { lock (printed) { errors.Append(e.Data).Append('\n'); } };
+            host.BeginOutputReadLine();
+            host.BeginErrorReadLine();
+        }
+
+        /// <summary>Types the lines ("; " separates them) into the running host.</summary>
+        public void Send(string lines)
+        {
+            host.StandardInput.Write(lines.Replace("; ", "\n") + "\n");
+            host.StandardInput.Flush();
+        }
+
+        /// <summary>Waits until the host has printed the text (that many times); returns all it printed so far.</summary>
+        public string WaitFor(string text, int times = 1)
+        {
+            for (var watch = Stopwatch.StartNew(); watch.Elapsed.TotalSeconds < 60; Thread.Sleep(50))
             {
-                var error = process.StandardError.ReadToEndAsync();
-                process.StandardInput.Write(lines.Replace("; ", "\n") + "\nquit\n");
-                process.StandardInput.Close();
-                string output = process.StandardOutput.ReadToEnd();
-                if (!process.WaitForExit(120000))
+                lock (printed)
                 {
-                    process.Kill();
-                    throw new TimeoutException("host did not end: " + output);
+                    string output = printed.ToString();
+                    if ((output.Length - output.Replace(text, "").Length) / text.Length >= times)
+                    {
+                        return output;
+                    }
                 }
-                return output + error.Result;
             }
+            throw new TimeoutException("host did not print " + text + ": " + printed);
+        }
+
+        /// <summary>Quits the host; returns all it printed (standard output, then standard error).</summary>
+        public string Stop()
+        {
+            Send("quit");
+            host.StandardInput.Close();
+            if (!host.WaitForExit(120000))
+            {
+                host.Kill();
+                throw new TimeoutException("host did not end: " + printed);
+            }
+            host.WaitForExit();
+            host.Dispose();
+            return printed.ToString() + errors;
         }
     }
 }

@@ -143,7 +143,7 @@ namespace BepInEx.Bootstrap
             }
             finally
             {
-                // The config file is written once, after Awake has bound its entries.
+                // The config file is written once, after Awake has bound its entries (or when its path is asked for).
                 ConfigFile.EndDeferredSaves();
             }
         }

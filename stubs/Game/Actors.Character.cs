@@ -79,6 +79,7 @@ public partial class Character : MonoBehaviour, IDestructible
     public float m_maxAirAltitude = -10000f;
     public Vector3 m_lastGroundPoint = Vector3.zero;
     public Vector3 m_currentVel = Vector3.zero;
+    private Vector3 m_bodyVel; // the body's velocity as the last walking step left it
     public float m_standUp;
     public bool m_groundContact = true;
     public float m_staggerDamage;
@@ -104,6 +105,7 @@ public partial class Character : MonoBehaviour, IDestructible
         m_nview = GetComponent<ZNetView>();
         if (m_nview == null) m_nview = gameObject.AddComponent<ZNetView>();
         m_body = GetComponent<Rigidbody>();
+        if (m_body != null) Physics.Unregister(m_body); // the character moves its body itself (UpdateWalking)
         m_collider = GetComponent<Collider>();
         if (m_collider == null) m_collider = gameObject.AddComponent<CapsuleCollider>();
         m_zanim = GetComponent<ZSyncAnimation>();
@@ -502,11 +504,12 @@ public partial class Character : MonoBehaviour, IDestructible
 
     public void UpdateWalking(float dt)
     {
+        if (m_body != null) m_currentVel += m_body.linearVelocity - m_bodyVel; // what forces and abilities gave the body since
         Vector3 flatDir = new Vector3(m_moveDir.x, 0f, m_moveDir.z);
         float speed = flatDir.magnitude > 0.01f ? GetSpeed() : 0f;
         Vector3 horizontal = flatDir.magnitude > 0.01f ? flatDir.normalized * speed * Mathf.Min(1f, flatDir.magnitude) : Vector3.zero;
         if (!m_groundContact) horizontal = Vector3.Lerp(new Vector3(m_currentVel.x, 0f, m_currentVel.z), horizontal, m_airControl);
-        float vertical = m_currentVel.y - 20f * dt;
+        float vertical = m_currentVel.y - (m_body == null || m_body.useGravity ? 20f * dt : 0f);
         m_currentVel = new Vector3(horizontal.x, vertical, horizontal.z);
         Vector3 position = transform.position + m_currentVel * dt;
         float ground = GetGroundHeight(position);
@@ -527,6 +530,7 @@ public partial class Character : MonoBehaviour, IDestructible
             m_maxAirAltitude = Mathf.Max(m_maxAirAltitude, position.y);
         }
         transform.position = position;
+        if (m_body != null) m_body.linearVelocity = m_bodyVel = m_currentVel;
         if (flatDir.magnitude > 0.01f && m_baseAI != null) SetLookDir(flatDir);
     }
 

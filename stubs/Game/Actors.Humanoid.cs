@@ -376,7 +376,7 @@ public partial class Humanoid : Character
         m_timeSinceLastAttack += dt;
         m_lastCombatTimer += dt;
         if (m_currentAttack == null) return;
-        m_currentAttack.Update(dt);
+        m_currentAttack.Update(m_animator != null ? dt * m_animator.speed : dt);
         if (m_currentAttack != null && m_currentAttack.IsDone())
         {
             m_previousAttack = m_currentAttack;
@@ -505,6 +505,16 @@ public partial class Player : Humanoid
         SetHealth(m_baseHP);
         m_maxStamina = m_baseStamina;
         m_stamina = m_baseStamina;
+        m_inventory.m_onChanged += OnInventoryChanged;
+    }
+
+    /// <summary>Each trophy the player holds is remembered, as the game's known items are.</summary>
+    public void OnInventoryChanged()
+    {
+        foreach (ItemDrop.ItemData item in m_inventory.GetAllItems())
+        {
+            if (item.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Trophy && item.m_dropPrefab != null) m_trophies.Add(item.m_dropPrefab.name);
+        }
     }
 
     public override void OnDestroy()
@@ -608,7 +618,6 @@ public partial class Player : Humanoid
 
     public void OnRespawn()
     {
-        m_seman.RemoveAllStatusEffects(true);
         m_dead = false;
         if (m_nview != null && m_nview.IsValid() && m_nview.GetZDO() != null) m_nview.GetZDO().Set("dead", false);
         UpdateFood(0f, true);
@@ -634,11 +643,15 @@ public partial class Player : Humanoid
         m_respawnTimer = 3f;
     }
 
+    /// <summary>As the game does: the dead player's state goes to the profile, its body goes, and a new player spawns from the profile at the spawn point.</summary>
     public void Respawn()
     {
         m_respawnTimer = -1f;
-        TeleportTo(m_spawnPoint, Quaternion.identity, false);
-        OnRespawn();
+        Game.instance.m_playerProfile.SavePlayerData(this);
+        DestroyObject(gameObject);
+        Player player = Game.instance.SpawnPlayer(m_spawnPoint);
+        player.m_spawnPoint = m_spawnPoint;
+        player.OnRespawn();
     }
 
     public override bool TeleportTo(Vector3 pos, Quaternion rot, bool distantTeleport)

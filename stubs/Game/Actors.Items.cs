@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public partial class ItemDrop : MonoBehaviour
+public partial class ItemDrop : MonoBehaviour, Interactable
 {
     public partial class ItemData
     {
@@ -297,6 +297,7 @@ public partial class ItemDrop : MonoBehaviour
     }
 
     public string GetHoverName() { return m_itemData.m_shared.m_name; }
+    public bool Interact(Humanoid character, bool hold, bool alt) { return !hold && character.Pickup(gameObject, true, false); }
 
     public void SetQuality(int quality)
     {

@@ -16,9 +16,12 @@ public static partial class GameStandIn
         var text = new StringBuilder();
         Vector3 p = player.transform.position;
         text.AppendLine($"player {player.GetPlayerName()}: health {F(player.GetHealth())}/{F(player.GetMaxHealth())} stamina {F(player.GetStamina())}/{F(player.GetMaxStamina())} eitr {F(player.GetEitr())}/{F(player.GetMaxEitr())} position ({F(p.x)}, {F(p.y)}, {F(p.z)}){(player.IsDead() ? " dead" : "")}");
-        text.AppendLine("skills: " + string.Join(", ", player.GetSkills().m_skillData.Values.Where(s => s.m_level > 0f).Select(s => $"{s.m_info.m_skill} {s.m_level.ToString("0.##", CultureInfo.InvariantCulture)}")));
+        text.AppendLine($"carry weight {F(player.GetMaxCarryWeight())} speed {F(player.GetSpeed())} body armor {F(player.GetBodyArmor())} animation speed {(player.m_animator != null ? player.m_animator.speed : 1f).ToString("0.###", CultureInfo.InvariantCulture)}");
+        text.AppendLine("skills: " + string.Join(", ", player.GetSkills().m_skillData.Values.Where(s => s.m_level > 0f || s.m_accumulator > 0f).Select(s => $"{s.m_info.m_skill} {s.m_level.ToString("0.##", CultureInfo.InvariantCulture)}{(s.m_accumulator > 0f ? " +" + s.m_accumulator.ToString("0.####", CultureInfo.InvariantCulture) : "")}")));
         text.AppendLine("status effects: " + string.Join(", ", player.GetSEMan().m_statusEffects.Select(s => s.name + (s.m_ttl > 0f ? $" {F(s.GetRemaningTime())}s" : ""))));
         text.AppendLine("inventory: " + string.Join(", ", player.GetInventory().GetAllItems().Select(i => $"{i.m_dropPrefab?.name ?? i.m_shared.m_name} x{i.m_stack}{(i.m_equipped ? " (equipped)" : "")}")));
+        text.AppendLine("nearby: " + string.Join(", ", Character.GetAllCharacters().Where(c => c != player && Vector3.Distance(c.transform.position, p) < 100f).Select(c => $"{c.name} ({c.GetFaction()}{(c.IsTamed() ? ", tamed" : "")}) health {F(c.GetHealth())}/{F(c.GetMaxHealth())} at {F(Vector3.Distance(c.transform.position, p))}m{((c.GetBaseAI() as MonsterAI)?.GetFollowTarget() == player.gameObject ? " following" : "")}{(c.GetBaseAI() is MonsterAI ai && ai.GetTargetCreature() != null ? " fighting " + ai.GetTargetCreature().name : "")}{(c.IsDead() ? " dead" : "")}{string.Concat(c.GetSEMan().m_statusEffects.Select(s => " " + s.name))}")));
+        text.AppendLine("objects: " + string.Join(", ", Object.FindObjectsOfType<MonoBehaviour>().Where(b => (b is IDestructible || b is ItemDrop) && !(b is Character) && Vector3.Distance(b.transform.position, p) < 30f).Select(b => b.gameObject.name).Distinct()));
         return text.ToString().TrimEnd();
     }
 
@@ -34,7 +37,7 @@ public static partial class GameStandIn
     {
         Character attacker = Character.GetAllCharacters().Where(c => c != player && !c.IsDead())
             .OrderBy(c => Vector3.Distance(c.transform.position, player.transform.position)).FirstOrDefault();
-        var hit = new HitData { m_point = player.transform.position, m_dir = player.transform.forward };
+        var hit = new HitData { m_point = player.transform.position, m_dir = attacker != null ? (player.transform.position - attacker.transform.position).normalized : -player.transform.forward, m_blockable = true, m_dodgeable = true };
         var field = typeof(HitData.DamageTypes).GetField("m_" + type.ToLowerInvariant());
         if (field == null)
         {

@@ -49,6 +49,8 @@ public static partial class GameStandIn
         ZNetScene.m_prefabs.AddRange(s_prefabs);
         scene.SetActive(true); // ZNetScene.Awake
 
+        // Jotunn reads the plug-ins' translation files at its own start, before any prefab event.
+        Jotunn.Managers.LocalizationManager.Instance.LoadTranslationFiles();
         Jotunn.Managers.PrefabManager.RaiseVanillaPrefabsAvailable();
         Jotunn.Managers.PieceManager.RaisePiecesRegistered();
         Jotunn.Managers.CreatureManager.RaiseVanillaCreaturesAvailable();
@@ -183,6 +185,7 @@ public static partial class GameStandIn
         shared.m_maxStackSize = maxStack;
         shared.m_weight = weight;
         item.m_itemData.m_dropPrefab = prefab;
+        shared.m_icons = new[] { Sprite.Create(new Texture2D(64, 64) { name = name }, new Rect(0f, 0f, 64f, 64f), Vector2.zero) }; // blank art
         Word(token, text);
         s_items.Add(prefab);
         return item;
@@ -242,11 +245,15 @@ public static partial class GameStandIn
     private static Humanoid Creature(string name, string text, float health, Character.Faction faction, ItemDrop attack, bool humanoidAI = true)
     {
         GameObject prefab = Prefab(name);
+        prefab.layer = LayerMask.NameToLayer("character");
         prefab.AddComponent<ZSyncTransform>();
-        prefab.AddComponent<SphereCollider>();
+        SphereCollider body = prefab.AddComponent<SphereCollider>();
+        body.center = Vector3.up; // the body, from the ground to head height (where the camera aims)
+        body.radius = 1f;
         prefab.AddComponent<Rigidbody>();
         GameObject visual = new GameObject("Visual");
         visual.AddComponent<Animator>();
+        visual.AddComponent<CharacterAnimEvent>();
         visual.AddComponent<SkinnedMeshRenderer>();
         visual.transform.SetParent(prefab.transform, false);
         Humanoid creature = prefab.AddComponent<Humanoid>();
@@ -354,6 +361,7 @@ public static partial class GameStandIn
         Item("MorgenHeart", Type.Material, "Morgen heart");
         Item("SerpentScale", Type.Material, "Serpent scale");
         Model(Item("Thunderstone", Type.Material, "Thunder stone"), "model");
+        Item("CopperOre", Type.Material, "Copper ore").m_itemData.m_shared.m_teleportable = false; // ores stay out of portals and teleports
         foreach (string material in new[] { "Ooze", "Iron", "BlackMetal", "Sap", "Crystal", "FishRaw" })
         {
             Item(material, Type.Material, material);
@@ -385,6 +393,8 @@ public static partial class GameStandIn
         bloodPudding.m_itemData.m_shared.m_foodStamina = 75f;
         bloodPudding.m_itemData.m_shared.m_foodBurnTime = 1800f;
         Item("TrophySurtling", Type.Trophy, "Surtling trophy", 20);
+        foreach (string boss in new[] { "Eikthyr", "TheElder", "Bonemass", "DragonQueen", "GoblinKing", "SeekerQueen" }) Item("Trophy" + boss, Type.Trophy, boss + " trophy", 20);
+        Item("TrophyGrowth", Type.Trophy, "Growth trophy", 20);
         ItemDrop belt = Item("BeltStrength", Type.Utility, "Megingjord", 1, 1f);
         Rename(belt, "item_beltstrength");
 
@@ -402,6 +412,7 @@ public static partial class GameStandIn
         ItemDrop sword = Weapon("SwordBronze", Type.OneHandedWeapon, "Bronze sword", Skills.SkillType.Swords, new HitData.DamageTypes { m_slash = 35f });
         Rename(sword, "item_sword_bronze");
         ItemDrop mace = Weapon("MaceBronze", Type.OneHandedWeapon, "Bronze mace", Skills.SkillType.Clubs, new HitData.DamageTypes { m_blunt = 35f });
+        Weapon("AxeBronze", Type.OneHandedWeapon, "Bronze axe", Skills.SkillType.Axes, new HitData.DamageTypes { m_slash = 40f, m_chop = 40f });
         Rename(mace, "item_mace_bronze");
         ItemDrop spearChitin = Weapon("SpearChitin", Type.OneHandedWeapon, "Abyssal harpoon", Skills.SkillType.Spears, new HitData.DamageTypes { m_pierce = 25f });
         Rename(spearChitin, "item_spear_chitin");
@@ -441,9 +452,17 @@ public static partial class GameStandIn
 
         // The player.
         GameObject playerPrefab = Prefab("Player");
+        playerPrefab.layer = LayerMask.NameToLayer("character");
         playerPrefab.AddComponent<ZSyncTransform>();
         playerPrefab.AddComponent<SphereCollider>();
         playerPrefab.AddComponent<Rigidbody>();
+        playerPrefab.AddComponent<VisEquipment>().m_isPlayer = true;
+        GameObject playerVisual = new GameObject("Visual");
+        Animator playerAnimator = playerVisual.AddComponent<Animator>();
+        playerAnimator.avatar = new Avatar { isHuman = true };
+        playerAnimator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "Idle" } } };
+        playerVisual.AddComponent<CharacterAnimEvent>();
+        playerVisual.transform.SetParent(playerPrefab.transform, false);
         playerPrefab.AddComponent<Player>();
 
         // Creatures (each with its attack as a default weapon).
@@ -582,6 +601,8 @@ public static partial class GameStandIn
         bed.AddComponent<Bed>();
         Word("piece_bed", "Bed");
         Word("msg_spawnpointset", "Spawn point set");
+        Word("msg_noeitr", "Not enough eitr");
+        Word("msg_noteleport", "You can't teleport with some of the items you carry");
         GameObject tar = Prefab("TarLiquid");
         tar.AddComponent<LiquidVolume>().m_liquidType = LiquidType.Tar;
     }

@@ -818,7 +818,7 @@ public partial class Pickable : MonoBehaviour, Interactable
 }
 
 /// <summary>A fish: an item (its ItemDrop) that can be picked up once it is out of the water.</summary>
-public partial class Fish : MonoBehaviour
+public partial class Fish : MonoBehaviour, Interactable
 {
     /// <summary>The stand-in world has no water above the flat ground.</summary>
     public static float WaterLevel = -1f;
@@ -834,6 +834,8 @@ public partial class Fish : MonoBehaviour
     }
 
     public bool IsOutOfWater() { return transform.position.y > WaterLevel; }
+
+    public bool Interact(Humanoid character, bool hold, bool alt) { return !hold && Pickup(character); }
 
     public bool Pickup(Humanoid character)
     {

@@ -437,7 +437,7 @@ public partial class GameCamera : MonoBehaviour
         if (player != null)
         {
             transform.position = player.transform.position + Vector3.up * m_eyeHeight;
-            transform.rotation = player.transform.rotation;
+            transform.rotation = Quaternion.LookRotation(player.GetLookDir()); // the player looks where the camera does
         }
         m_shakeIntensity = Mathf.Max(0f, m_shakeIntensity - Time.deltaTime);
     }

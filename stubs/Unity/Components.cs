@@ -557,8 +557,10 @@ namespace UnityEngine
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
-            if (m_Clip == null || NormalizedTime >= 1f) return new AnimatorClipInfo[0];
-            return new[] { new AnimatorClipInfo { clip = m_Clip, weight = 1f } };
+            // Once a state's clip has played out (or before any), the default state's clip (the controller's first, e.g. idle) plays.
+            AnimationClip clip = m_Clip != null && NormalizedTime < 1f ? m_Clip : runtimeAnimatorController != null && runtimeAnimatorController.animationClips.Length > 0 ? runtimeAnimatorController.animationClips[0] : null;
+            if (clip == null) return new AnimatorClipInfo[0];
+            return new[] { new AnimatorClipInfo { clip = clip, weight = 1f } };
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo

@@ -273,8 +273,8 @@ namespace UnityEngine
         // ------------------------------------------------------------ casts
 
         /// <summary>All hits of a sphere of castRadius moving from origin along direction (0 radius = a ray), nearest first.
-        /// Colliders that already hold the origin are not hit, as in Unity.</summary>
-        private static List<RaycastHit> Cast(Vector3 origin, float castRadius, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q)
+        /// Colliders that already hold the origin are not hit, as in Unity; the *CastAll sweeps (startOverlaps) report them at distance 0.</summary>
+        private static List<RaycastHit> Cast(Vector3 origin, float castRadius, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction q, bool startOverlaps = false)
         {
             List<RaycastHit> hits = new List<RaycastHit>();
             Vector3 dir = direction.normalized;
@@ -285,7 +285,11 @@ namespace UnityEngine
                 float r = c.SphereRadius + castRadius;
                 Vector3 m = origin - center;
                 float cc = Vector3.Dot(m, m) - r * r;
-                if (cc <= 0f) continue;
+                if (cc <= 0f)
+                {
+                    if (startOverlaps) hits.Add(new RaycastHit { point = Vector3.zero, normal = -dir, distance = 0f, collider = c });
+                    continue;
+                }
                 float bb = Vector3.Dot(m, dir);
                 float disc = bb * bb - cc;
                 if (bb > 0f || disc < 0f) continue;
@@ -338,7 +342,7 @@ namespace UnityEngine
         }
 
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
+            => Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true).ToArray();
 
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => SphereCastAll(ray.origin, radius, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
@@ -349,7 +353,7 @@ namespace UnityEngine
             Dictionary<Collider, RaycastHit> nearest = new Dictionary<Collider, RaycastHit>();
             foreach (Vector3 origin in new[] { point1, (point1 + point2) * 0.5f, point2 })
             {
-                foreach (RaycastHit hit in Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction))
+                foreach (RaycastHit hit in Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true))
                 {
                     if (!nearest.TryGetValue(hit.collider, out RaycastHit known) || hit.distance < known.distance) nearest[hit.collider] = hit;
                 }
