@@ -414,6 +414,7 @@ public static partial class GameStandIn
         ItemDrop mace = Weapon("MaceBronze", Type.OneHandedWeapon, "Bronze mace", Skills.SkillType.Clubs, new HitData.DamageTypes { m_blunt = 35f });
         Weapon("AxeBronze", Type.OneHandedWeapon, "Bronze axe", Skills.SkillType.Axes, new HitData.DamageTypes { m_slash = 40f, m_chop = 40f });
         Rename(mace, "item_mace_bronze");
+        mace.m_itemData.m_shared.m_secondaryAttack.m_attackAnimation = "mace_secondary";
         ItemDrop spearChitin = Weapon("SpearChitin", Type.OneHandedWeapon, "Abyssal harpoon", Skills.SkillType.Spears, new HitData.DamageTypes { m_pierce = 25f });
         Rename(spearChitin, "item_spear_chitin");
         spearChitin.m_itemData.m_shared.m_secondaryAttack.m_attackType = Attack.AttackType.Projectile;
