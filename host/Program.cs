@@ -21,7 +21,7 @@ namespace NorseDemigods.Host
 
     public static class Program
     {
-        private const string Usage = "usage: --game DIR --profile NAME --server";
+        private const string Usage = "usage: --game DIR --profile NAME --server [--port N] | --connect 127.0.0.1:PORT";
 
         public static int Main(string[] args)
         {
@@ -34,14 +34,27 @@ namespace NorseDemigods.Host
                     case "--game" when i + 1 < args.Length: game = args[++i]; break;
                     case "--profile" when i + 1 < args.Length: profile = args[++i]; break;
                     case "--server": server = true; break;
+                    case "--port" when i + 1 < args.Length && int.TryParse(args[i + 1], out GameStandIn.Port): i++; break;
+                    case "--connect" when i + 1 < args.Length && args[i + 1].StartsWith("127.0.0.1:") && int.TryParse(args[i + 1].Substring(10), out GameStandIn.ConnectPort): i++; break;
                     default: Console.WriteLine(Usage); return 2;
                 }
             }
 
-            Start(game, profile, server);
-            string line;
-            while ((line = Console.ReadLine()) != null && Execute(line))
+            if (server && GameStandIn.ConnectPort != 0)
             {
+                Console.WriteLine(Usage);
+                return 2;
+            }
+            Start(game, profile, server);
+            // Lines are read on their own thread; while none waits, the network is polled (so peers get answers).
+            var lines = new System.Collections.Concurrent.BlockingCollection<string>();
+            new System.Threading.Thread(() => { string read; while ((read = Console.ReadLine()) != null) lines.Add(read); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+            while (!lines.IsCompleted)
+            {
+                if (!lines.TryTake(out string line, 10))
+                    ZNet.instance?.PollNetwork();
+                else if (!Execute(line))
+                    break;
             }
             Stop();
             return 0;
@@ -113,6 +126,10 @@ namespace NorseDemigods.Host
                     return true;
                 case "save":
                     Game.instance.SavePlayerProfile(false);
+                    return true;
+                case "key" when rest.Length == 2 && (rest[1] == "on" || rest[1] == "off") && Enum.TryParse(rest[0], true, out KeyCode heldKey):
+                    Input.Hold(heldKey, rest[1] == "on"); // held across the next commands, like `block on`
+                    StandIn.Step();
                     return true;
                 case "key" when rest.Length >= 1 && Enum.TryParse(rest[0], true, out KeyCode key):
                     float held = rest.Length > 1 && float.TryParse(rest[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float s) ? s : 0f;

@@ -498,8 +498,19 @@ public partial class Character : MonoBehaviour, IDestructible
     {
         float speed = m_run ? m_flyFastSpeed : m_flySlowSpeed;
         m_currentVel = m_moveDir * speed;
-        transform.position += m_currentVel * dt;
+        if (m_body != null) m_body.linearVelocity = m_currentVel; // the body then moves by its velocity (MoveFlyingBody)
+        else transform.position += m_currentVel * dt;
         if (m_moveDir.magnitude > 0.01f) SetLookDir(m_moveDir);
+    }
+
+    /// <summary>The physics step of a flying character's body: it moves by the velocity its flight or an ability gave it, no lower than the ground.</summary>
+    private void MoveFlyingBody(float dt)
+    {
+        if (m_body == null) return;
+        Vector3 position = transform.position + m_body.linearVelocity * dt;
+        position.y = Mathf.Max(position.y, GetGroundHeight(position));
+        transform.position = position;
+        m_bodyVel = m_body.linearVelocity;
     }
 
     public void UpdateWalking(float dt)
@@ -629,7 +640,7 @@ public partial class Character : MonoBehaviour, IDestructible
             m_seman.Update(dt);
             if (!IsDead())
             {
-                if (m_flying) UpdateFlying(dt);
+                if (m_flying) { UpdateFlying(dt); MoveFlyingBody(dt); }
                 else UpdateWalking(dt);
             }
         }

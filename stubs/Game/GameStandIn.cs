@@ -19,6 +19,10 @@ public static partial class GameStandIn
     private static readonly List<StatusEffect> s_statusEffects = new List<StatusEffect>();
     private static readonly List<GameObject> s_session = new List<GameObject>();
 
+    /// <summary>The network (set by the host before Boot): the port a server listens on; the server's port a client joins (0: none).</summary>
+    public static int Port = ZNet.DefaultPort;
+    public static int ConnectPort;
+
     /// <summary>Starts a session in the game folder with the named profile; server: a headless dedicated server without a player.</summary>
     public static void Boot(string gameDir, string profileName, bool server)
     {
@@ -28,7 +32,7 @@ public static partial class GameStandIn
         Root = Session(new GameObject("_GameMain"));
         GameObject networkObject = Inactive("_NetworkRoot");
         ZNet net = networkObject.AddComponent<ZNet>();
-        net.m_isServer = true;
+        net.m_isServer = ConnectPort == 0;
         net.m_isDedicated = server;
         networkObject.SetActive(true);
 
@@ -84,7 +88,11 @@ public static partial class GameStandIn
         game.m_playerProfile = new PlayerProfile(profileName);
         bool existing = game.m_playerProfile.Load();
         System.Console.WriteLine((existing ? "Loaded profile '" : "New profile '") + game.m_playerProfile.GetName() + "'");
-        if (!server)
+        if (server)
+        {
+            net.StartServer(gameDir, Port);
+        }
+        if (!server && (ConnectPort == 0 || net.Connect(ConnectPort)))
         {
             Vector3 spawnPoint = game.m_playerProfile.HaveLogoutPoint() ? game.m_playerProfile.GetLogoutPoint() : Vector3.zero;
             Player player = game.SpawnPlayer(spawnPoint);
@@ -604,6 +612,28 @@ public static partial class GameStandIn
         Word("msg_spawnpointset", "Spawn point set");
         Word("msg_noeitr", "Not enough eitr");
         Word("msg_noteleport", "You can't teleport with some of the items you carry");
+
+        // The game's own words that the plug-in's texts name.
+        foreach (Skills.SkillType skill in System.Enum.GetValues(typeof(Skills.SkillType)))
+        {
+            Word("skill_" + skill.ToString().ToLowerInvariant(), System.Text.RegularExpressions.Regex.Replace(skill.ToString(), "(?<=[a-z])(?=[A-Z])", " "));
+        }
+        string[] words =
+        {
+            "settings_jump", "Jump", "settings_secondaryattack", "Secondary attack", "menu_yes", "Yes", "menu_no", "No", "menu_close", "Close",
+            "msg_skillup", "Skill improved", "se_rested_start", "You feel rested", "piece_cauldron", "Cauldron", "npc_hildir", "Hildir", "npc_bogwitch", "Bog Witch",
+            "prop_beech", "Beech", "prop_birch", "Birch", "prop_oak", "Oak", "prop_pine", "Pine", "prop_yggashoot", "Yggdrasil shoot",
+            "enemy_eikthyr", "Eikthyr", "enemy_gdking", "The Elder", "enemy_bonemass", "Bonemass", "enemy_dragon", "Moder", "enemy_goblinking", "Yagluth",
+            "enemy_seekerqueen", "The Queen", "enemy_fader", "Fader", "enemy_skeletonfire", "Charred warrior", "item_chitin", "Chitin", "item_torch", "Torch",
+            "item_knife_butcher", "Butcher knife", "item_spear_chitin", "Abyssal harpoon", "item_atgeir_himminafl", "Atgeir Himminafl",
+        };
+        for (int i = 0; i < words.Length; i += 2)
+        {
+            if (!Localization.instance.HaveWord(words[i]))
+            {
+                Word(words[i], words[i + 1]);
+            }
+        }
         GameObject tar = Prefab("TarLiquid");
         tar.AddComponent<LiquidVolume>().m_liquidType = LiquidType.Tar;
     }

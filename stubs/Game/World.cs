@@ -477,7 +477,7 @@ public partial class ZNetView : MonoBehaviour
     }
 }
 
-/// <summary>Routes RPCs by peer: one process, so calls to this peer or to everybody are delivered here at once.</summary>
+/// <summary>Routes RPCs by peer: calls to this peer or to everybody are delivered here at once, the others go to the peers.</summary>
 public partial class ZRoutedRpc
 {
     public static ZRoutedRpc instance;
@@ -515,12 +515,18 @@ public partial class ZRoutedRpc
     public void InvokeRoutedRPC(long targetPeerID, ZDOID targetZDO, string methodName, params object[] parameters)
     {
         long self = ZNet.GetUID();
+        int hash = methodName.GetStableHashCode();
+        if (targetPeerID != self && ZNet.instance != null && ZNet.instance.GetPeers().Count > 0)
+        {
+            // Other peers get the call through the network (World.Network.cs).
+            ZPackage packed = new ZPackage();
+            ZPackage.AddParameters(packed, parameters);
+            Route(self, targetPeerID, targetZDO, hash, packed, null);
+        }
         if (targetPeerID != self && targetPeerID != Everybody)
         {
-            // No other peer lives in this process: a call for one that isn't here goes nowhere.
             return;
         }
-        int hash = methodName.GetStableHashCode();
         if (targetZDO.IsNone())
         {
             if (m_functions.TryGetValue(hash, out Delegate f))
@@ -685,6 +691,7 @@ public partial class ZNet : MonoBehaviour
     {
         if (instance == this)
         {
+            StopNetwork();
             instance = null;
             ZRoutedRpc.instance = null;
         }
@@ -693,13 +700,7 @@ public partial class ZNet : MonoBehaviour
     private void Update()
     {
         m_netTime += Time.deltaTime;
-        for (int i = m_peers.Count - 1; i >= 0; i--)
-        {
-            if (!m_peers[i].m_rpc.Update())
-            {
-                m_peers.RemoveAt(i);
-            }
-        }
+        PollNetwork();
     }
 
     public static long GetUID() { return s_uid; }
@@ -718,10 +719,12 @@ public partial class ZNet : MonoBehaviour
     public static ConnectionStatus GetConnectionStatus() { return m_externalError != ConnectionStatus.None ? m_externalError : m_connectionStatus; }
 
     /// <summary>A new connection: the peer is added and both sides tell each other who they are (PeerInfo).</summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void OnNewConnection(ZNetPeer peer)
     {
         m_peers.Add(peer);
         peer.m_rpc.Register<ZPackage>("PeerInfo", RPC_PeerInfo);
+        peer.m_rpc.Register<ZPackage>("RoutedRPC", ZRoutedRpc.instance.RPC_RoutedRPC);
         if (!m_isServer)
         {
             SendPeerInfo(peer.m_rpc);
@@ -737,6 +740,7 @@ public partial class ZNet : MonoBehaviour
         rpc.Invoke("PeerInfo", pkg);
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void RPC_PeerInfo(ZRpc rpc, ZPackage pkg)
     {
         ZNetPeer peer = GetPeer(rpc);

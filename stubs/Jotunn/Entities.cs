@@ -318,7 +318,8 @@ namespace Jotunn.Entities
             {
                 return text;
             }
-            return "[" + token + "]";
+            // Not a word of this mod: the game's own words, "[token]" when the game has none either.
+            return Localization.instance.Translate(token);
         }
     }
 }

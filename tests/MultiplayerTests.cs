@@ -1,0 +1,100 @@
+/*
+ * Multiplayer: a --server host and --connect hosts on 127.0.0.1, each its own process. The data-file
+ * check on joining, an admin changing an online player's Demigod skill, and a player's events that
+ * reach its demigod through the routed RPCs.
+ */
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace NorseDemigods.Tests
+{
+    public class MultiplayerTests
+    {
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static HostSession Server(out string connect, params string[] admins)
+        {
+            int port = FreePort();
+            var server = new HostSession();
+            Directory.CreateDirectory(server.Game);
+            File.WriteAllLines(Path.Combine(server.Game, "adminlist.txt"), admins);
+            server.Start("--server --port " + port);
+            server.WaitFor("ZNet: server listening on 127.0.0.1:" + port);
+            connect = "--connect 127.0.0.1:" + port;
+            return server;
+        }
+
+        private static HostSession Client(string connect, string profile, string lines = "")
+        {
+            var client = new HostSession();
+            client.Start(connect + " --profile " + profile);
+            client.Send(lines + "; status");
+            client.WaitFor("player " + profile);
+            return client;
+        }
+
+        [Fact]
+        public void ServerRefusesOtherDataFilesAndPlayersWhoAreNoAdmins()
+        {
+            HostSession server = Server(out string connect);
+            HostSession same = Client(connect, "Sigrid", "ChangeDemigodSkill 5 Sigrid");
+            same.WaitFor("Only admins");
+            var other = new HostSession();
+            Directory.CreateDirectory(other.PluginFolder);
+            string consumables = File.ReadAllText(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Consumables.json"));
+            File.WriteAllText(Path.Combine(other.PluginFolder, "Consumables.json"), consumables.Replace("\"Amount\": 10", "\"Amount\": 11"));
+            other.Start(connect + " --profile Ulf");
+            other.Send("status");
+            other.WaitFor("no local player");
+
+            string sameOutput = same.Stop(), otherOutput = other.Stop(), serverOutput = server.Stop();
+            Assert.Contains("Data files match the server.", sameOutput);
+            Assert.Contains("Only admins can change other players' demigod skill.", sameOutput);
+            Assert.Contains("Player 'Sigrid' tried to change the demigod skill of 'Sigrid' without being an admin.", serverOutput);
+            Assert.Contains("[Error  :    Jotunn] Disconnecting: the server uses different data files (Consumables.json).", otherOutput);
+            Assert.Contains("Connection failed: The server uses different data files: Consumables.json. Install the same files as the server.", otherOutput);
+            Assert.DoesNotContain("Data files match", otherOutput);
+            Assert.Contains("'Ulf' disconnected", serverOutput);
+        }
+
+        [Fact]
+        public void AdminChangesAnOnlineDemigodsSkillAndOtherNamesGetTheirMessage()
+        {
+            HostSession server = Server(out string connect, "127.0.0.1");
+            HostSession astrid = Client(connect, "Astrid", "use DemigodRunestone; click Thor");
+            HostSession bjorn = Client(connect, "Bjorn");
+
+            astrid.Send("ChangeDemigodSkill 10 astrid; ChangeDemigodSkill 5 Bjorn; ChangeDemigodSkill 5 Nobody");
+            astrid.WaitFor("No online player");
+            bjorn.Send("hit 1000");
+            bjorn.WaitFor("dead");
+            astrid.Send("ChangeDemigodSkill 5 Bjorn; status");
+            astrid.WaitFor("not spawned");
+            HostSession astrid2 = Client(connect, "ASTRID");
+            astrid.Send("ChangeDemigodSkill -3 Astrid");
+            astrid.WaitFor("online players are named");
+
+            string output = astrid.Stop(), serverOutput = server.Stop();
+            bjorn.Stop();
+            astrid2.Stop();
+            Assert.Contains("[TopLeft] An admin changed your demigod skill level to 10.", output);
+            Assert.Contains("Demigod skill of 'Astrid' changed from level 0 to 10.", output);
+            Assert.Contains("demigod: Thor energy 0/3 skill 10", output);
+            Assert.Contains("Player 'Astrid' is changing the demigod skill of 'astrid' by 10 levels.", serverOutput);
+            Assert.Contains("Demigod skill of 'Astrid' changed from level 0 to 10.", serverOutput);
+            Assert.Contains("'Bjorn' is not a demigod, so the demigod skill was not changed.", output);
+            Assert.Contains("No online player is named 'Nobody'. Online players: 'Astrid', 'Bjorn'.", output);
+            Assert.Contains("'Bjorn' is not spawned right now, so the demigod skill was not changed.", output);
+            Assert.Contains("2 online players are named 'Astrid', so no demigod skill was changed.", output);
+        }
+    }
+}
