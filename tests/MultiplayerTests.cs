@@ -76,7 +76,7 @@ namespace NorseDemigods.Tests
             astrid.Send("ChangeDemigodSkill 10 astrid; ChangeDemigodSkill 5 Bjorn; ChangeDemigodSkill 5 Nobody");
             astrid.WaitFor("No online player");
             bjorn.Send("hit 1000");
-            bjorn.WaitFor("dead");
+            bjorn.WaitFor("Bjorn died");
             astrid.Send("ChangeDemigodSkill 5 Bjorn; status");
             astrid.WaitFor("not spawned");
             HostSession astrid2 = Client(connect, "ASTRID");

@@ -590,6 +590,7 @@ public partial class SEMan
             se.Stop();
             m_statusEffects.Remove(se);
             m_statusEffectsHashSet.Remove(nameHash);
+            UnityEngine.Object.Destroy(se); // the copy made by AddStatusEffect: OnDestroy runs at the end of the frame
             return true;
         }
         return false;
@@ -635,6 +636,7 @@ public partial class SEMan
             se.Stop();
             m_statusEffects.Remove(se);
             m_statusEffectsHashSet.Remove(se.NameHash());
+            UnityEngine.Object.Destroy(se);
         }
         m_removeStatusEffects.Clear();
     }

@@ -443,6 +443,12 @@ public static partial class GameStandIn
         staffIce.m_itemData.m_shared.m_attack.m_attackProjectile = Projectile("staff_iceshard_projectile");
         staffIce.m_itemData.m_shared.m_attack.m_attackEitr = 5f;
         staffIce.m_itemData.m_shared.m_attack.m_attackStamina = 0f;
+        ItemDrop bow = Weapon("Bow", Type.Bow, "Crude bow", Skills.SkillType.Bows, new HitData.DamageTypes { m_pierce = 22f }, Attack.AttackType.Projectile);
+        bow.m_itemData.m_shared.m_ammoType = "$ammo_arrows";
+        ItemDrop arrow = Item("ArrowWood", Type.Ammo, "Wood arrow", 100, 0.1f);
+        arrow.m_itemData.m_shared.m_ammoType = "$ammo_arrows";
+        arrow.m_itemData.m_shared.m_damages = new HitData.DamageTypes { m_pierce = 22f };
+        arrow.m_itemData.m_shared.m_attack.m_attackProjectile = Projectile("bow_projectile");
         ItemDrop hammer = Item("Hammer", Type.Tool, "Hammer", 1, 2f);
 
         // Effects and sounds (timed, networked) the plug-in spawns or clones.

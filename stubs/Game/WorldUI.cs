@@ -209,7 +209,7 @@ public partial class InventoryGui : MonoBehaviour
     private void Awake() { instance = this; }
     private void OnDestroy() { if (instance == this) instance = null; }
 
-    /// <summary>Crafts the item with that prefab name at the station of its recipe within range of the player, as the crafting menu does.</summary>
+    /// <summary>Crafts the item with that prefab name at the station of its recipe within range of the player, as the crafting menu does (a quality above 1 upgrades the carried item, as the upgrade tab does).</summary>
     public bool Craft(Player player, string itemPrefabName, int quality = 1)
     {
         Recipe recipe = ObjectDB.instance.m_recipes.Find(r => r != null && r.m_enabled && r.m_item != null && r.m_item.gameObject.name == itemPrefabName);
@@ -237,6 +237,12 @@ public partial class InventoryGui : MonoBehaviour
             return false;
         }
         Inventory inventory = player.GetInventory();
+        ItemDrop.ItemData upgraded = quality > 1 ? inventory.GetAllItems().Find(i => i.m_dropPrefab == recipe.m_item.gameObject && i.m_quality == quality - 1) : null;
+        if (quality > 1 && (upgraded == null || quality > recipe.m_item.m_itemData.m_shared.m_maxQuality))
+        {
+            player.Message(MessageHud.MessageType.Center, "$msg_cantupgrade " + recipe.m_item.m_itemData.m_shared.m_name + " " + quality);
+            return false;
+        }
         foreach (Piece.Requirement requirement in recipe.m_resources)
         {
             int amount = requirement.GetAmount(quality);
@@ -253,6 +259,13 @@ public partial class InventoryGui : MonoBehaviour
             {
                 inventory.RemoveItem(requirement.m_resItem.m_itemData.m_shared.m_name, amount);
             }
+        }
+        if (upgraded != null)
+        {
+            upgraded.m_quality = quality; // the upgrade tab raises the carried item's quality and mends it
+            upgraded.m_durability = upgraded.GetMaxDurability();
+            player.Message(MessageHud.MessageType.TopLeft, "Upgraded " + recipe.m_item.m_itemData.m_shared.m_name + " to quality " + quality + " (durability " + upgraded.m_durability + ")");
+            return true;
         }
         inventory.AddItem(recipe.m_item.gameObject.name, recipe.m_amount, quality, 0, player.GetPlayerID(), player.GetPlayerName());
         player.Message(MessageHud.MessageType.TopLeft, "Crafted " + recipe.m_item.m_itemData.m_shared.m_name, recipe.m_amount);
@@ -533,7 +546,13 @@ public partial class FejdStartup : MonoBehaviour
 
     public UnityEngine.UI.Text m_connectionFailedError;
 
-    private void Awake() { instance = this; }
+    private void Awake()
+    {
+        instance = this;
+        GameObject error = new GameObject("ConnectionFailedError");
+        error.transform.SetParent(transform, false);
+        m_connectionFailedError = error.AddComponent<UnityEngine.UI.Text>();
+    }
     private void OnDestroy() { if (instance == this) instance = null; }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
