@@ -192,7 +192,7 @@ namespace NorseDemigods.Host
                     Interactable target = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<Interactable>().OrderBy(i => Vector3.Distance(((MonoBehaviour)i).transform.position, player.transform.position)).FirstOrDefault();
                     return target != null && target.Interact(player, false, false);
                 case "craft" when args.Length > 0:
-                    InventoryGui.instance.Craft(player, args[0]); // a failed craft prints its reason
+                    InventoryGui.instance.Craft(player, args[0], hasNumber ? (int)number : 1); // a failed craft prints its reason
                     return true;
                 case "trade":
                     Trader trader = GameStandIn.Nearest<Trader>(player.transform.position);

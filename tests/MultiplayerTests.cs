@@ -6,6 +6,7 @@
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 namespace NorseDemigods.Tests
@@ -95,6 +96,29 @@ namespace NorseDemigods.Tests
             Assert.Contains("No online player is named 'Nobody'. Online players: 'Astrid', 'Bjorn'.", output);
             Assert.Contains("'Bjorn' is not spawned right now, so the demigod skill was not changed.", output);
             Assert.Contains("2 online players are named 'Astrid', so no demigod skill was changed.", output);
+        }
+
+        [Fact]
+        public void BackstabOnAnotherPeersCreatureReachesTheAttackersDemigodAndEffectsAppearForTheOthers()
+        {
+            HostSession server = Server(out string connect);
+            HostSession astrid = Client(connect, "Astrid", "spawn Boar 60");
+            HostSession ulla = Client(connect, "Ulla", "use DemigodRunestone; click Ullr; give SwordBronze; equip SwordBronze");
+            astrid.WaitFor("ZNet: vfx_GodExplosion of peer");
+            ulla.WaitFor("ZNet: Boar of peer");
+
+            ulla.Send("goto 0 58.5; status; attack; wait 1");
+            astrid.WaitFor("$enemy_boar died");
+            Thread.Sleep(500);
+            ulla.Send("status");
+            ulla.WaitFor("player Ulla", 3);
+
+            string output = ulla.Stop(), astridOutput = astrid.Stop();
+            server.Stop();
+            Assert.Contains("demigod: Ullr energy 0/2", output.Substring(output.IndexOf("position (0, 0, 58.5)")));
+            Assert.StartsWith("demigod: Ullr energy 2/2", output.Substring(output.LastIndexOf("demigod: Ullr")));
+            Assert.Contains("ZNet: Player of peer", astridOutput);
+            Assert.DoesNotContain("Exception:", output + astridOutput);
         }
     }
 }

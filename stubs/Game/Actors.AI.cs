@@ -131,14 +131,14 @@ public partial class BaseAI : MonoBehaviour
         if (target == null) return false;
         float distance = Vector3.Distance(target.transform.position, transform.position);
         if (distance > m_viewRange) return false;
-        if (m_alerted || distance < 2f) return true;
+        if (m_alerted || (distance < 2f && !target.IsCrouching())) return true; // a crouched target close behind is not seen
         Vector3 to = target.transform.position - transform.position;
         return Vector3.Angle(new Vector3(to.x, 0f, to.z), transform.forward) <= m_viewAngle / 2f;
     }
 
     public bool CanHearTarget(Character target)
     {
-        return target != null && Vector3.Distance(target.transform.position, transform.position) <= Mathf.Min(m_hearRange, m_viewRange * 0.5f);
+        return target != null && Vector3.Distance(target.transform.position, transform.position) <= Mathf.Min(m_hearRange, m_viewRange * 0.5f, target.GetNoiseRange());
     }
 
     public virtual Character GetTargetCreature() { return null; }

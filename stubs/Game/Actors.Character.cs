@@ -104,6 +104,7 @@ public partial class Character : MonoBehaviour, IDestructible
         m_registered = true;
         m_nview = GetComponent<ZNetView>();
         if (m_nview == null) m_nview = gameObject.AddComponent<ZNetView>();
+        m_nview.Register<HitData>("RPC_Damage", RPC_Damage); // hits from other peers
         m_body = GetComponent<Rigidbody>();
         if (m_body != null) Physics.Unregister(m_body); // the character moves its body itself (UpdateWalking)
         m_collider = GetComponent<Collider>();
@@ -600,7 +601,14 @@ public partial class Character : MonoBehaviour, IDestructible
         }
     }
 
-    public float GetNoiseRange() { return m_noise; }
+    /// <summary>How far the character is heard: its stance's noise (25 m, 2 m crouched) as its status effects modify it, or a louder one it made.</summary>
+    public float GetNoiseRange()
+    {
+        float baseNoise = IsCrouching() ? 2f : 25f;
+        float noise = baseNoise;
+        m_seman.ModifyNoise(baseNoise, ref noise);
+        return Mathf.Max(m_noise, noise);
+    }
     public float GetMass() { return m_body != null ? m_body.mass : m_mass; }
     public bool InInterior() { return m_inInterior || transform.position.y > 3000f; }
     public Heightmap.Biome GetCurrentBiome() { return Heightmap.FindBiome(transform.position); }
@@ -660,7 +668,7 @@ public partial class ZSyncAnimation : MonoBehaviour
     public readonly Dictionary<string, int> m_ints = new Dictionary<string, int>();
     public float m_animSpeed = 1f;
 
-    public void SetTrigger(string name) { m_triggers.Add(name); }
+    public void SetTrigger(string name) { m_triggers.Add(name); GetComponentInChildren<Animator>()?.SetTrigger(name); } // the animator plays the clip of that name, if it has one
     public void SetBool(string name, bool value) { m_bools[name] = value; }
     public void SetBool(int hash, bool value) { m_bools[hash.ToString()] = value; }
     public void SetFloat(string name, float value) { m_floats[name] = value; }

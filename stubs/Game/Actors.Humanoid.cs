@@ -333,7 +333,12 @@ public partial class Humanoid : Character
 
     // ---- attacks --------------------------------------------------------------------------------
 
-    public override bool InAttack() { return m_currentAttack != null; }
+    /// <summary>A weapon attack, or an attack animation still playing: a clip of the animator's controller other than its first (the idle).</summary>
+    public override bool InAttack()
+    {
+        AnimatorClipInfo[] clips = m_animator != null && m_animator.runtimeAnimatorController != null ? m_animator.GetCurrentAnimatorClipInfo(0) : new AnimatorClipInfo[0];
+        return m_currentAttack != null || (clips.Length > 0 && clips[0].clip != m_animator.runtimeAnimatorController.animationClips[0]);
+    }
 
     public bool StartAttack(Character target, bool secondaryAttack)
     {

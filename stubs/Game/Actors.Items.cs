@@ -248,7 +248,7 @@ public partial class ItemDrop : MonoBehaviour, Interactable
     public void Awake()
     {
         m_nview = GetComponent<ZNetView>();
-        if (m_itemData.m_dropPrefab == null && ObjectDB.instance != null)
+        if ((m_itemData.m_dropPrefab == null || m_itemData.m_dropPrefab == gameObject) && ObjectDB.instance != null) // a clone points at itself
         {
             m_itemData.m_dropPrefab = ObjectDB.instance.GetItemPrefab(GetPrefabName(gameObject.name));
         }

@@ -10,7 +10,7 @@ public static partial class GameStandIn
 {
     private static string F(float value) => value.ToString("0.#", CultureInfo.InvariantCulture);
 
-    /// <summary>Health, stamina, eitr, position, skills, status effects, inventory and equipment.</summary>
+    /// <summary>Health, stamina, eitr, position, skills, status effects, inventory and equipment, nearby characters, objects and effects.</summary>
     public static string Describe(Player player)
     {
         var text = new StringBuilder();
@@ -21,7 +21,9 @@ public static partial class GameStandIn
         text.AppendLine("status effects: " + string.Join(", ", player.GetSEMan().m_statusEffects.Select(s => s.name + (s.m_ttl > 0f ? $" {F(s.GetRemaningTime())}s" : ""))));
         text.AppendLine("inventory: " + string.Join(", ", player.GetInventory().GetAllItems().Select(i => $"{i.m_dropPrefab?.name ?? i.m_shared.m_name} x{i.m_stack}{(i.m_equipped ? " (equipped)" : "")}")));
         text.AppendLine("nearby: " + string.Join(", ", Character.GetAllCharacters().Where(c => c != player && Vector3.Distance(c.transform.position, p) < 100f).Select(c => $"{c.name} ({c.GetFaction()}{(c.IsTamed() ? ", tamed" : "")}) health {F(c.GetHealth())}/{F(c.GetMaxHealth())} at {F(Vector3.Distance(c.transform.position, p))}m{(c.transform.position.y > 0.1f ? $" height {F(c.transform.position.y)}m" : "")}{((c.GetBaseAI() as MonsterAI)?.GetFollowTarget() == player.gameObject ? " following" : "")}{(c.GetBaseAI() is MonsterAI ai && ai.GetTargetCreature() != null ? " fighting " + ai.GetTargetCreature().name : "")}{(c.IsDead() ? " dead" : "")}{string.Concat(c.GetSEMan().m_statusEffects.Select(s => " " + s.name))}")));
-        text.AppendLine("objects: " + string.Join(", ", Object.FindObjectsOfType<MonoBehaviour>().Where(b => (b is IDestructible || b is ItemDrop) && !(b is Character) && Vector3.Distance(b.transform.position, p) < 30f).Select(b => b.gameObject.name).Distinct()));
+        foreach (Ship ship in Object.FindObjectsOfType<Ship>().Where(s => s.m_players.Contains(player))) text.AppendLine($"aboard {ship.name}: sail {ship.m_speed} force {ship.GetSailForce(ship.GetSailSize(), Time.fixedDeltaTime).magnitude.ToString("0.###", CultureInfo.InvariantCulture)}");
+        text.AppendLine("objects: " + string.Join(", ", Object.FindObjectsOfType<MonoBehaviour>().Where(b => (b is IDestructible || b is ItemDrop) && !(b is Character) && Vector3.Distance(b.transform.position, p) < 30f).Select(b => b.gameObject.name).GroupBy(n => n).Select(g => g.Count() > 1 ? g.Key + " x" + g.Count() : g.Key)));
+        text.AppendLine("effects: " + string.Join(", ", Object.FindObjectsOfType<GameObject>().Where(g => (g.name.StartsWith("vfx_") || g.GetComponent<Projectile>() != null) && Vector3.Distance(g.transform.position, p) < 30f).GroupBy(g => g.name).Select(g => g.Key + (g.Count() > 1 ? " x" + g.Count() : ""))));
         return text.ToString().TrimEnd();
     }
 
@@ -32,10 +34,10 @@ public static partial class GameStandIn
     public static T Nearest<T>(Vector3 point) where T : Component =>
         Object.FindObjectsOfType<T>().OrderBy(c => Vector3.Distance(c.transform.position, point)).FirstOrDefault();
 
-    /// <summary>The nearest creature, or an unseen attacker when none is near, hits the player.</summary>
+    /// <summary>The nearest creature (not another player), or an unseen attacker when none is near, hits the player.</summary>
     public static void Hit(Player player, float damage, string type)
     {
-        Character attacker = Character.GetAllCharacters().Where(c => c != player && !c.IsDead())
+        Character attacker = Character.GetAllCharacters().Where(c => !c.IsPlayer() && !c.IsDead())
             .OrderBy(c => Vector3.Distance(c.transform.position, player.transform.position)).FirstOrDefault();
         var hit = new HitData { m_point = player.transform.position, m_dir = attacker != null ? (player.transform.position - attacker.transform.position).normalized : -player.transform.forward, m_blockable = true, m_dodgeable = true };
         var field = typeof(HitData.DamageTypes).GetField("m_" + type.ToLowerInvariant());

@@ -246,7 +246,9 @@ public static partial class GameStandIn
         {
             prefab.AddComponent<AudioSource>();
         }
-        prefab.AddComponent<TimedDestruction>().m_timeout = 3f;
+        TimedDestruction timed = prefab.AddComponent<TimedDestruction>();
+        timed.m_timeout = 3f;
+        timed.m_triggerOnAwake = true;
         return prefab;
     }
 
@@ -359,7 +361,7 @@ public static partial class GameStandIn
         Item("QueenBee", Type.Material, "Queen bee", 10);
         ItemDrop chitin = Item("Chitin", Type.Material, "Chitin");
         ItemDrop leather = Item("LeatherScraps", Type.Material, "Leather scraps");
-        Item("DeerHide", Type.Material, "Deer hide");
+        ItemDrop deerHide = Item("DeerHide", Type.Material, "Deer hide");
         Item("WolfPelt", Type.Material, "Wolf pelt");
         Item("LoxPelt", Type.Material, "Lox pelt");
         Item("ScaleHide", Type.Material, "Scale hide");
@@ -412,6 +414,7 @@ public static partial class GameStandIn
         {
             ItemDrop fish = Item(fishName, Type.Fish, "Fish (" + fishName + ")", 1, 1f);
             fish.gameObject.AddComponent<Fish>().m_name = fish.m_itemData.m_shared.m_name;
+            fish.gameObject.AddComponent<SphereCollider>().center = new Vector3(0f, 0.5f, 0f);
             fish.m_itemData.m_shared.m_maxQuality = 4;
             if (fish1 == null) fish1 = fish;
         }
@@ -431,6 +434,8 @@ public static partial class GameStandIn
         Rename(spearFlint, "item_spear_flint");
         spearFlint.m_itemData.m_shared.m_secondaryAttack.m_attackType = Attack.AttackType.Projectile;
         spearFlint.m_itemData.m_shared.m_secondaryAttack.m_attackProjectile = Projectile("projectile_spear_flint");
+        spearFlint.m_itemData.m_shared.m_secondaryAttack.m_attackProjectile.GetComponent<global::Projectile>().m_gravity = 5f; // a thrown spear falls and lands
+        spearFlint.m_itemData.m_shared.m_secondaryAttack.m_consumeItem = true; // the thrown spear leaves the hand and drops where it hits
         ItemDrop claws = Weapon("FistBjornClaw", Type.TwoHandedWeapon, "Bear claws", Skills.SkillType.Unarmed, new HitData.DamageTypes { m_slash = 30f });
         Rename(claws, "item_fistbjornclaw");
         ItemDrop staffFire = Weapon("StaffFireball", Type.TwoHandedWeapon, "Staff of embers", Skills.SkillType.ElementalMagic, new HitData.DamageTypes { m_fire = 60f, m_blunt = 10f }, Attack.AttackType.Projectile);
@@ -445,6 +450,7 @@ public static partial class GameStandIn
         staffIce.m_itemData.m_shared.m_attack.m_attackStamina = 0f;
         ItemDrop bow = Weapon("Bow", Type.Bow, "Crude bow", Skills.SkillType.Bows, new HitData.DamageTypes { m_pierce = 22f }, Attack.AttackType.Projectile);
         bow.m_itemData.m_shared.m_ammoType = "$ammo_arrows";
+        bow.m_itemData.m_shared.m_secondaryAttack.m_attackType = Attack.AttackType.None; // a bow has no secondary attack
         ItemDrop arrow = Item("ArrowWood", Type.Ammo, "Wood arrow", 100, 0.1f);
         arrow.m_itemData.m_shared.m_ammoType = "$ammo_arrows";
         arrow.m_itemData.m_shared.m_damages = new HitData.DamageTypes { m_pierce = 22f };
@@ -463,7 +469,9 @@ public static partial class GameStandIn
         Projectile("projectile_meteor");
         GameObject clusterBomb = Prefab("DvergerStaffFire_clusterbomb_aoe");
         clusterBomb.AddComponent<Aoe>();
-        clusterBomb.AddComponent<TimedDestruction>().m_timeout = 1f;
+        TimedDestruction clusterTimed = clusterBomb.AddComponent<TimedDestruction>();
+        clusterTimed.m_timeout = 1f;
+        clusterTimed.m_triggerOnAwake = true;
 
         // The player.
         GameObject playerPrefab = Prefab("Player");
@@ -475,14 +483,14 @@ public static partial class GameStandIn
         GameObject playerVisual = new GameObject("Visual");
         Animator playerAnimator = playerVisual.AddComponent<Animator>();
         playerAnimator.avatar = new Avatar { isHuman = true };
-        playerAnimator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "Idle" } } };
+        playerAnimator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "Idle" }, new AnimationClip { name = "knife_stab2", length = 0.6f } } }; // idle first, then the attack animations that abilities trigger
         playerVisual.AddComponent<CharacterAnimEvent>();
         playerVisual.transform.SetParent(playerPrefab.transform, false);
         playerPrefab.AddComponent<Player>();
 
         // Creatures (each with its attack as a default weapon).
         Creature("Boar", "Boar", 10f, Character.Faction.AnimalsVeg, CreatureAttack("boar_base_attack", 10f, 1.5f));
-        Creature("Deer", "Deer", 10f, Character.Faction.AnimalsVeg, null);
+        Creature("Deer", "Deer", 10f, Character.Faction.AnimalsVeg, null).GetComponent<CharacterDrop>().m_drops.Add(new CharacterDrop.Drop { m_prefab = deerHide.gameObject });
         Creature("Hare", "Hare", 20f, Character.Faction.AnimalsVeg, null);
         Creature("Lox", "Lox", 1000f, Character.Faction.PlainsMonsters, CreatureAttack("lox_bite", 70f, 3f));
         Creature("Asksvin", "Askvin", 300f, Character.Faction.AnimalsVeg, CreatureAttack("asksvin_bite", 60f, 2f));
@@ -522,7 +530,7 @@ public static partial class GameStandIn
         CraftingStation cauldron = Station("piece_cauldron", "piece_cauldron", "Cauldron");
         AddRecipe("Recipe_SwordBronze", sword, forge, 1, Need(wood, 2, 1), Need(stone, 8, 4));
         AddRecipe("Recipe_MaceBronze", mace, forge, 1, Need(wood, 4, 2), Need(stone, 8, 4));
-        AddRecipe("Recipe_SpearChitin", spearChitin, forge, 1, Need(wood, 10), Need(chitin, 30, 15), Need(leather, 3));
+        AddRecipe("Recipe_SpearChitin", spearChitin, forge, 1, Need(wood, 10, 5), Need(chitin, 30, 15), Need(leather, 3, 2));
         AddRecipe("Recipe_Fish1", fishCooked, cauldron, 1, Need(fish1, 1));
         AddRecipe("Recipe_BeltStrength", belt, forge, 2, Need(stone, 10), Need(leather, 10));
         AddRecipe("Recipe_Hammer", hammer, null, 1, Need(wood, 3), Need(stone, 2));
@@ -556,6 +564,9 @@ public static partial class GameStandIn
         pieceTable.m_pieces.AddRange(new[] { ward, chest, hive, workbench.gameObject, forge.gameObject, cauldron.gameObject });
         Word("msg_missingrequirement", "Missing requirements");
         Word("msg_missingstation", "Requires a crafting station");
+        Word("msg_cantupgrade", "Can't upgrade");
+        Word("msg_added", "Added");
+        Prefab("Lake").AddComponent<WaterVolume>(); // a round lake 10 m wide: fish swim in it
         hammer.m_itemData.m_shared.m_buildPieces = pieceTable;
 
         // World objects: trees and logs, rocks, pickables, a plant, a trader, a cart, a ship, a lore stone, tar.
@@ -582,6 +593,7 @@ public static partial class GameStandIn
         pickCarrot.AddComponent<SphereCollider>();
         pickCarrot.AddComponent<Pickable>().m_itemPrefab = carrot.gameObject;
         GameObject sapling = Prefab("sapling_carrot");
+        sapling.AddComponent<SphereCollider>();
         Plant plant = sapling.AddComponent<Plant>();
         plant.m_name = "$piece_sapling_carrot";
         plant.m_growTime = 4000f;

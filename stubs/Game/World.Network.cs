@@ -224,11 +224,19 @@ public partial class ZNet
                 Disconnect(peer);
             }
         }
+        SendZDOs();
     }
 
     private void Disconnect(ZNetPeer peer)
     {
         m_peers.Remove(peer);
+        foreach (ZDO zdo in new List<ZDO>(m_remoteZDOs.Values))
+        {
+            if (zdo.m_owner == peer.m_uid)
+            {
+                m_remoteZDOs.Remove(zdo.m_uid);
+            }
+        }
         peer.m_socket.Close();
         System.Console.WriteLine("ZNet: peer " + peer.m_uid + " '" + peer.m_playerName + "' disconnected");
         if (peer.m_server)
@@ -344,5 +352,200 @@ public partial class ZNetView
         }
         f.DynamicInvoke(ZRoutedRpc.ReadArguments(f, sender, parameters));
         return true;
+    }
+}
+
+/// <summary>A hit carried in a routed call: the values the owner's RPC_Damage reads, the attacker by its ZDOID.</summary>
+public partial class HitData
+{
+    public void Serialize(ZPackage pkg)
+    {
+        foreach (float value in new[] { m_damage.m_damage, m_damage.m_blunt, m_damage.m_slash, m_damage.m_pierce, m_damage.m_chop, m_damage.m_pickaxe, m_damage.m_fire, m_damage.m_frost, m_damage.m_lightning, m_damage.m_poison, m_damage.m_spirit, m_pushForce, m_backstabBonus, m_staggerMultiplier, m_skillLevel, m_skillRaiseAmount, m_healthReturn, m_radius })
+        {
+            pkg.Write(value);
+        }
+        pkg.Write(m_dodgeable); pkg.Write(m_blockable); pkg.Write(m_ranged); pkg.Write(m_ignorePVP);
+        pkg.Write(m_toolTier); pkg.Write(m_itemLevel); pkg.Write(m_itemWorldLevel); pkg.Write(m_weakSpot);
+        pkg.Write(m_point); pkg.Write(m_dir); pkg.Write(m_statusEffect ?? ""); pkg.Write(m_statusEffectHash);
+        pkg.Write(m_attacker); pkg.Write((int)m_skill); pkg.Write((int)m_hitType);
+    }
+
+    public void Deserialize(ZPackage pkg)
+    {
+        m_damage.m_damage = pkg.ReadSingle(); m_damage.m_blunt = pkg.ReadSingle(); m_damage.m_slash = pkg.ReadSingle(); m_damage.m_pierce = pkg.ReadSingle();
+        m_damage.m_chop = pkg.ReadSingle(); m_damage.m_pickaxe = pkg.ReadSingle(); m_damage.m_fire = pkg.ReadSingle(); m_damage.m_frost = pkg.ReadSingle();
+        m_damage.m_lightning = pkg.ReadSingle(); m_damage.m_poison = pkg.ReadSingle(); m_damage.m_spirit = pkg.ReadSingle();
+        m_pushForce = pkg.ReadSingle(); m_backstabBonus = pkg.ReadSingle(); m_staggerMultiplier = pkg.ReadSingle(); m_skillLevel = pkg.ReadSingle();
+        m_skillRaiseAmount = pkg.ReadSingle(); m_healthReturn = pkg.ReadSingle(); m_radius = pkg.ReadSingle();
+        m_dodgeable = pkg.ReadBool(); m_blockable = pkg.ReadBool(); m_ranged = pkg.ReadBool(); m_ignorePVP = pkg.ReadBool();
+        m_toolTier = pkg.ReadShort(); m_itemLevel = pkg.ReadShort(); m_itemWorldLevel = pkg.ReadShort(); m_weakSpot = pkg.ReadByte();
+        m_point = pkg.ReadVector3(); m_dir = pkg.ReadVector3(); m_statusEffect = pkg.ReadString(); m_statusEffectHash = pkg.ReadInt();
+        m_attacker = pkg.ReadZDOID(); m_skill = (Skills.SkillType)pkg.ReadInt(); m_hitType = (HitType)pkg.ReadInt();
+    }
+}
+
+/// <summary>A ZDO as sent to another peer: its identity, owner, prefab, place, revision and every stored value.</summary>
+public partial class ZDO
+{
+    public void Serialize(ZPackage pkg)
+    {
+        pkg.Write(m_uid); pkg.Write(m_owner); pkg.Write(m_prefab); pkg.Write(m_position); pkg.Write(m_rotation); pkg.Write(DataRevision);
+        Save(pkg, m_floats, v => pkg.Write(v));
+        Save(pkg, m_ints, v => pkg.Write(v));
+        Save(pkg, m_longs, v => pkg.Write(v));
+        Save(pkg, m_strings, v => pkg.Write(v));
+        Save(pkg, m_vectors, v => pkg.Write(v));
+        Save(pkg, m_quaternions, v => pkg.Write(v));
+        Save(pkg, m_byteArrays, v => pkg.Write(v));
+        Save(pkg, m_zdoids, v => pkg.Write(v));
+    }
+
+    /// <summary>Reads what Serialize wrote after the uid.</summary>
+    public void Deserialize(ZPackage pkg)
+    {
+        m_owner = pkg.ReadLong(); m_prefab = pkg.ReadInt(); m_position = pkg.ReadVector3(); m_rotation = pkg.ReadQuaternion(); DataRevision = pkg.ReadUInt();
+        Load(pkg, m_floats, pkg.ReadSingle);
+        Load(pkg, m_ints, pkg.ReadInt);
+        Load(pkg, m_longs, pkg.ReadLong);
+        Load(pkg, m_strings, pkg.ReadString);
+        Load(pkg, m_vectors, pkg.ReadVector3);
+        Load(pkg, m_quaternions, pkg.ReadQuaternion);
+        Load(pkg, m_byteArrays, pkg.ReadByteArray);
+        Load(pkg, m_zdoids, pkg.ReadZDOID);
+    }
+
+    private static void Save<T>(ZPackage pkg, Dictionary<int, T> table, Action<T> write)
+    {
+        pkg.Write(table.Count);
+        foreach (KeyValuePair<int, T> entry in table)
+        {
+            pkg.Write(entry.Key);
+            write(entry.Value);
+        }
+    }
+
+    private static void Load<T>(ZPackage pkg, Dictionary<int, T> table, Func<T> read)
+    {
+        table.Clear();
+        for (int count = pkg.ReadInt(); count > 0; count--)
+        {
+            int key = pkg.ReadInt();
+            table[key] = read();
+        }
+    }
+}
+
+public partial class ZNetPeer
+{
+    /// <summary>The revision of each ZDO last sent to this peer.</summary>
+    public readonly Dictionary<ZDOID, uint> m_zdosSent = new Dictionary<ZDOID, uint>();
+}
+
+/// <summary>ZDO sync: each peer sends the ZDOs it owns (the server also those of the other peers) when their revision changed,
+/// and which of them are gone; a client makes the object of a new ZDO (ZNetScene.CreateObject), a dedicated server keeps the data.</summary>
+public partial class ZNet
+{
+    private readonly Dictionary<ZDOID, ZDO> m_remoteZDOs = new Dictionary<ZDOID, ZDO>();
+
+    private void SendZDOs()
+    {
+        List<ZDO> candidates = new List<ZDO>();
+        if (ZNetScene.instance != null)
+        {
+            foreach (ZNetView view in ZNetScene.instance.GetInstances())
+            {
+                if (view != null && view.GetZDO() != null && view.GetZDO().IsOwner())
+                {
+                    candidates.Add(view.GetZDO());
+                }
+            }
+        }
+        if (m_isServer)
+        {
+            candidates.AddRange(m_remoteZDOs.Values);
+        }
+        foreach (ZNetPeer peer in m_peers.ToArray())
+        {
+            if (!peer.IsReady())
+            {
+                continue;
+            }
+            List<ZDO> changed = new List<ZDO>();
+            HashSet<ZDOID> current = new HashSet<ZDOID>();
+            foreach (ZDO zdo in candidates)
+            {
+                if (zdo.m_owner == peer.m_uid)
+                {
+                    continue;
+                }
+                current.Add(zdo.m_uid);
+                if (!peer.m_zdosSent.TryGetValue(zdo.m_uid, out uint revision) || revision != zdo.DataRevision)
+                {
+                    changed.Add(zdo);
+                    peer.m_zdosSent[zdo.m_uid] = zdo.DataRevision;
+                }
+            }
+            List<ZDOID> gone = new List<ZDOID>();
+            foreach (ZDOID id in peer.m_zdosSent.Keys)
+            {
+                if (!current.Contains(id))
+                {
+                    gone.Add(id);
+                }
+            }
+            if (changed.Count == 0 && gone.Count == 0)
+            {
+                continue;
+            }
+            ZPackage data = new ZPackage();
+            data.Write(changed.Count);
+            changed.ForEach(zdo => zdo.Serialize(data));
+            data.Write(gone.Count);
+            foreach (ZDOID id in gone)
+            {
+                data.Write(id);
+                peer.m_zdosSent.Remove(id);
+            }
+            peer.m_rpc.Invoke("ZDOData", data);
+        }
+    }
+
+    private void RPC_ZDOData(ZRpc rpc, ZPackage pkg)
+    {
+        int count = pkg.ReadInt();
+        for (int i = 0; i < count; i++)
+        {
+            ZDOID id = pkg.ReadZDOID();
+            if (id.UserID == GetUID())
+            {
+                new ZDO(id, Vector3.zero).Deserialize(pkg); // this peer's own ZDO: it knows better
+                continue;
+            }
+            bool known = m_remoteZDOs.TryGetValue(id, out ZDO zdo);
+            if (!known)
+            {
+                zdo = new ZDO(id, Vector3.zero);
+                m_remoteZDOs[id] = zdo;
+            }
+            zdo.Deserialize(pkg);
+            if (!known && !m_isDedicated && ZNetScene.instance != null)
+            {
+                GameObject go = ZNetScene.instance.CreateObject(zdo);
+                if (go != null)
+                {
+                    System.Console.WriteLine("ZNet: " + Utils.GetPrefabName(go) + " of peer " + zdo.m_owner + " appears");
+                }
+            }
+        }
+        for (int gone = pkg.ReadInt(); gone > 0; gone--)
+        {
+            ZDOID id = pkg.ReadZDOID();
+            m_remoteZDOs.Remove(id);
+            GameObject go = ZNetScene.instance != null ? ZNetScene.instance.FindInstance(id) : null;
+            if (go != null)
+            {
+                ZNetScene.instance.Destroy(go);
+            }
+        }
     }
 }

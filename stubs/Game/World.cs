@@ -245,6 +245,7 @@ public partial class ZPackage
                 case Vector3 v: pkg.Write(v); break;
                 case Quaternion v: pkg.Write(v); break;
                 case Vector2i v: pkg.Write(v); break;
+                case HitData v: v.Serialize(pkg); break;
                 default: throw new ArgumentException("ZPackage: cannot send a parameter of type " + (p == null ? "null" : p.GetType().Name));
             }
         }
@@ -271,6 +272,7 @@ public partial class ZPackage
         if (type == typeof(Vector3)) return pkg.ReadVector3();
         if (type == typeof(Quaternion)) return pkg.ReadQuaternion();
         if (type == typeof(Vector2i)) return pkg.ReadVector2i();
+        if (type == typeof(HitData)) { HitData hit = new HitData(); hit.Deserialize(pkg); return hit; }
         throw new ArgumentException("ZPackage: cannot read a parameter of type " + type.Name);
     }
 }
@@ -725,6 +727,7 @@ public partial class ZNet : MonoBehaviour
         m_peers.Add(peer);
         peer.m_rpc.Register<ZPackage>("PeerInfo", RPC_PeerInfo);
         peer.m_rpc.Register<ZPackage>("RoutedRPC", ZRoutedRpc.instance.RPC_RoutedRPC);
+        peer.m_rpc.Register<ZPackage>("ZDOData", RPC_ZDOData);
         if (!m_isServer)
         {
             SendPeerInfo(peer.m_rpc);
@@ -898,6 +901,12 @@ public partial class ZSyncTransform : MonoBehaviour
         if (m_nview != null && m_nview.IsValid() && m_nview.IsOwner())
         {
             OwnerSync();
+        }
+        else if (m_nview != null && m_nview.IsValid())
+        {
+            // Another peer's object follows its ZDO.
+            transform.position = m_nview.GetZDO().GetPosition();
+            transform.rotation = m_nview.GetZDO().GetRotation();
         }
     }
 

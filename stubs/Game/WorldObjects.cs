@@ -820,9 +820,6 @@ public partial class Pickable : MonoBehaviour, Interactable
 /// <summary>A fish: an item (its ItemDrop) that can be picked up once it is out of the water.</summary>
 public partial class Fish : MonoBehaviour, Interactable
 {
-    /// <summary>The stand-in world has no water above the flat ground.</summary>
-    public static float WaterLevel = -1f;
-
     public string m_name = "Fish";
     public ItemDrop m_itemDrop;
     public ZNetView m_nview;
@@ -833,17 +830,38 @@ public partial class Fish : MonoBehaviour, Interactable
         m_nview = GetComponent<ZNetView>();
     }
 
-    public bool IsOutOfWater() { return transform.position.y > WaterLevel; }
+    public bool IsOutOfWater() { return transform.position.y > WaterVolume.GetWaterLevel(transform.position); }
 
-    public bool Interact(Humanoid character, bool hold, bool alt) { return !hold && Pickup(character); }
+    /// <summary>By hand, only a fish out of the water can be taken.</summary>
+    public bool Interact(Humanoid character, bool hold, bool alt) { return !hold && IsOutOfWater() && Pickup(character); }
 
     public bool Pickup(Humanoid character)
     {
-        if (m_itemDrop == null || !IsOutOfWater())
+        return m_itemDrop != null && character.Pickup(gameObject, false, false);
+    }
+}
+
+/// <summary>Water over the flat ground: a round lake around its transform up to its surface height.</summary>
+public partial class WaterVolume : MonoBehaviour
+{
+    public static readonly List<WaterVolume> s_volumes = new List<WaterVolume>();
+
+    public float m_radius = 5f;
+    public float m_surface = 1.5f;
+
+    private void Awake() { s_volumes.Add(this); }
+    private void OnDestroy() { s_volumes.Remove(this); }
+
+    /// <summary>The water's surface height at the point, or far below the ground where there is no water.</summary>
+    public static float GetWaterLevel(Vector3 point)
+    {
+        float level = -10000f;
+        foreach (WaterVolume volume in s_volumes)
         {
-            return false;
+            Vector3 d = point - volume.transform.position;
+            if (new Vector2(d.x, d.z).magnitude <= volume.m_radius) level = Mathf.Max(level, volume.transform.position.y + volume.m_surface);
         }
-        return character.Pickup(gameObject, false, false);
+        return level;
     }
 }
 
@@ -1069,8 +1087,8 @@ public partial class ImpactEffect : MonoBehaviour
     public float m_minVelocity;
 }
 
-/// <summary>A boat: the sail pushes it along its forward direction; the players aboard are in m_players.</summary>
-public partial class Ship : MonoBehaviour
+/// <summary>A boat: the sail pushes it (and the players aboard, in m_players) along its forward direction.</summary>
+public partial class Ship : MonoBehaviour, Interactable
 {
     public enum Speed { Stop, Back, Slow, Half, Full }
 
@@ -1127,8 +1145,22 @@ public partial class Ship : MonoBehaviour
         float sail = GetSailSize();
         if (sail > 0f)
         {
-            transform.position += GetSailForce(sail, Time.fixedDeltaTime) * Time.fixedDeltaTime;
+            Vector3 step = GetSailForce(sail, Time.fixedDeltaTime) * Time.fixedDeltaTime;
+            transform.position += step;
+            foreach (Player player in m_players)
+            {
+                if (player != null) player.transform.position += step;
+            }
         }
+    }
+
+    /// <summary>The use key at the helm: the first use boards the ship, each next one sets the sail a step up (half, full, then down).</summary>
+    public bool Interact(Humanoid user, bool hold, bool alt)
+    {
+        if (hold || !(user is Player player)) return false;
+        if (!m_players.Contains(player)) m_players.Add(player);
+        else m_speed = m_speed == Speed.Stop ? Speed.Half : m_speed == Speed.Half ? Speed.Full : Speed.Stop;
+        return true;
     }
 }
 
@@ -1365,11 +1397,11 @@ public partial class CamShaker : MonoBehaviour
     }
 }
 
-/// <summary>Destroys its object m_timeout seconds after it wakes.</summary>
+/// <summary>Destroys its object m_timeout seconds after it wakes, when m_triggerOnAwake is set (as the game's effect prefabs set it); one added with the default stays idle.</summary>
 public partial class TimedDestruction : MonoBehaviour
 {
     public float m_timeout = 1f;
-    public bool m_triggerOnAwake = true;
+    public bool m_triggerOnAwake;
     private float m_timer;
 
     private void Awake() { m_timer = 0f; }

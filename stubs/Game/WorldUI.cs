@@ -225,6 +225,13 @@ public partial class InventoryGui : MonoBehaviour
 
     public bool DoCrafting(Player player, Recipe recipe, CraftingStation station, int quality)
     {
+        Inventory inventory = player.GetInventory();
+        ItemDrop.ItemData upgraded = quality > 1 ? inventory.GetAllItems().Find(i => i.m_dropPrefab == recipe.m_item.gameObject && i.m_quality == quality - 1) : null;
+        if (quality > 1 && (upgraded == null || quality > recipe.m_item.m_itemData.m_shared.m_maxQuality))
+        {
+            player.Message(MessageHud.MessageType.Center, "$msg_cantupgrade " + recipe.m_item.m_itemData.m_shared.m_name + " " + quality);
+            return false;
+        }
         CraftingStation required = recipe.GetRequiredStation(quality);
         if (required != null && (station == null || station.m_name != required.m_name))
         {
@@ -234,13 +241,6 @@ public partial class InventoryGui : MonoBehaviour
         if (required != null && station.GetLevel() < recipe.GetRequiredStationLevel(quality))
         {
             player.Message(MessageHud.MessageType.Center, "$msg_missingstation " + required.m_name + " level " + recipe.GetRequiredStationLevel(quality));
-            return false;
-        }
-        Inventory inventory = player.GetInventory();
-        ItemDrop.ItemData upgraded = quality > 1 ? inventory.GetAllItems().Find(i => i.m_dropPrefab == recipe.m_item.gameObject && i.m_quality == quality - 1) : null;
-        if (quality > 1 && (upgraded == null || quality > recipe.m_item.m_itemData.m_shared.m_maxQuality))
-        {
-            player.Message(MessageHud.MessageType.Center, "$msg_cantupgrade " + recipe.m_item.m_itemData.m_shared.m_name + " " + quality);
             return false;
         }
         foreach (Piece.Requirement requirement in recipe.m_resources)
