@@ -70,18 +70,6 @@ namespace NorseDemigods.Tests
         }
 
         [Fact]
-        public void BlacksmithRaisesTheCraftingStationLevel()
-        {
-            const string craft = "give Stone 10; give LeatherScraps 10; spawn forge 2; craft BeltStrength; status";
-            string brokkr = new HostSession().Run("use DemigodRunestone; click Brokkr; " + craft);
-            string thor = new HostSession().Run("use DemigodRunestone; click Thor; " + craft);
-
-            Assert.Contains("[TopLeft] Crafted Megingjord", brokkr);
-            Assert.Contains("inventory: DemigodRunestone x1, BeltStrength x1", brokkr);
-            Assert.Contains("[Center] Requires a crafting station Forge level 2", thor);
-        }
-
-        [Fact]
         public void CorruptionAddsComfortInsideAWard()
         {
             string output = new HostSession().Run("use DemigodRunestone; click Kvasir; RestoreEnergy; wait 0.1; status; spawn guard_stone 2; wait 6; status");

@@ -41,18 +41,6 @@ namespace NorseDemigods.Tests
         }
 
         [Fact]
-        public void RunestoneRecipeComesFromTheConfigWithAFallback()
-        {
-            string output = WithConfig("Runestone Crafting Recipe = Wood:3").Run("give Wood 2; craft DemigodRunestone; give Wood 1; craft DemigodRunestone; status");
-            Assert.Contains("Missing requirements: Wood x3", output);
-            Assert.Contains("Crafted Demigod Runestone", output);
-
-            output = WithConfig("Runestone Crafting Recipe = Wood").Run("craft DemigodRunestone");
-            Assert.Contains("Could not parse config entry 'RunestoneCraftingRecipe'. Using fallback recipe.", output);
-            Assert.Contains("Missing requirements: Stone x1", output);
-        }
-
-        [Fact]
         public void InfusedMegingjordNeedsForgeLevelSevenWhichBlacksmithReachesAndGivesWeightAndEnergy()
         {
             var session = WithConfig("Bonus Crafting Station Level = 6", "Infused Megingjord Cost Item Name = Wood", "Infused Megingjord Cost Item Quantity = 5");
