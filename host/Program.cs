@@ -113,7 +113,7 @@ namespace NorseDemigods.Host
                     return false;
                 case "help":
                     CommandManager.Instance.CustomCommands.ForEach(c => Console.WriteLine(c.Name + " - " + c.Help));
-                    Console.WriteLine("game: status ui click give use equip spawn key block attack secondary jump look hit goto interact craft trade map texts wait save quit");
+                    Console.WriteLine("game: status ui click give use equip store spawn key block attack secondary jump look hit goto interact craft trade map texts wait save quit");
                     return true;
                 case "status":
                     Status(player);
@@ -164,6 +164,12 @@ namespace NorseDemigods.Host
                     return true;
                 case "equip" when item != null:
                     return player.EquipItem(item, true);
+                case "tooltip" when item != null: // the inventory's tooltip of an item, as hovering it shows
+                    Console.WriteLine(Localization.instance.Localize(item.GetTooltip()));
+                    return true;
+                case "store" when item != null: // into the nearest chest, as its window does
+                    Container chest = GameStandIn.Nearest<Container>(player.transform.position);
+                    return chest != null && chest.GetInventory().AddItem(item) && player.GetInventory().RemoveItem(item);
                 case "spawn" when args.Length > 0:
                     GameObject spawned = GameStandIn.Spawn(player, args[0], hasNumber ? number : 3f);
                     Console.WriteLine(spawned != null ? "spawned " + spawned.name : "no prefab " + args[0]);

@@ -82,6 +82,12 @@ namespace NorseDemigods.Abilities
 
         private bool ApplyShield(Character target)
         {
+            // Another player's status effects live on their own client: the shield is handed to it.
+            if (target != Owner)
+            {
+                target.m_nview.InvokeRPC("NorseDemigods-ApplyWindShield", target.GetZDOID(), (float)ShieldDuration.Value, GetHealingAmount());
+                return true;
+            }
             if (!TryGetWindShieldStatusEffect(target, out StatusEffects.SE_WindShield statusEffect))
             {
                 statusEffect = (SE_WindShield) target.GetSEMan().AddStatusEffect(ScriptableObject.CreateInstance<SE_WindShield>());

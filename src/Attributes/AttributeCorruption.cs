@@ -255,11 +255,9 @@ namespace NorseDemigods.Attributes
         {
             if (this.itemToBeDuplicated != null)
             {
-                // If there's already an item of the same type, and there's space for a new one, add the new item.
-                Inventory inventory = this.container.GetInventory();
-                ItemDrop.ItemData existingItem = inventory.GetItem(this.itemToBeDuplicated.name);
-                if (existingItem != null && inventory.CanAddItem(this.itemToBeDuplicated))
-                    inventory.AddItem(this.itemToBeDuplicated, 1);
+                // The chest's owner adds the new item (RPC_DuplicateContainerItem), if there's already an item of the same type, and there's space for a new one.
+                ZDO containerZdo = this.container.m_nview.GetZDO();
+                Owner.m_nview.InvokeRPC(containerZdo.GetOwner(), "NorseDemigods-DuplicateContainerItem", containerZdo.m_uid, this.itemToBeDuplicated.name);
 
                 this.itemToBeDuplicated = null;
             }
@@ -272,7 +270,7 @@ namespace NorseDemigods.Attributes
 
             if (containerObj != null && itemPrefab != null && containerObj.TryGetComponent(out Container container))
             {
-                // As in DuplicateAssignedItem: only an item already in the chest, and only if there's space for a new one.
+                // Only an item already in the chest, and only if there's space for a new one.
                 Inventory inventory = container.GetInventory();
                 if (inventory.GetItem(itemName) != null && inventory.CanAddItem(itemPrefab))
                     inventory.AddItem(itemPrefab, 1);

@@ -1056,7 +1056,33 @@ public partial class Player : Humanoid
     public void StartEmote(string emote, bool oneshot = true)
     {
         m_emote = emote;
+        m_sitting = emote == "sit";
         if (m_zanim != null) m_zanim.SetTrigger("emote_" + emote);
+    }
+
+    public void StopEmote()
+    {
+        m_emote = "";
+        m_sitting = false;
+    }
+
+    /// <summary>The world's effects on the player each frame: wet in water, warm near a fire, smoked in its smoke,
+    /// cold on a cold night away from a fire, resting while sitting (or sheltered) warm, dry, unsensed and not burning.</summary>
+    public void UpdateEnvStatusEffects(float dt)
+    {
+        Vector3 p = transform.position;
+        bool nearFire = Fireplace.IsPointInHeat(p);
+        bool cold = EnvMan.IsCold() && !nearFire;
+        if (WaterVolume.GetWaterLevel(p) > p.y) m_seman.AddStatusEffect(SEMan.s_statusEffectWet, true);
+        if (Fireplace.IsPointInSmoke(p)) m_seman.AddStatusEffect(SEMan.s_statusEffectSmoked, true);
+        if (nearFire) m_seman.AddStatusEffect(SEMan.s_statusEffectCampFire);
+        else m_seman.RemoveStatusEffect(SEMan.s_statusEffectCampFire);
+        bool wet = m_seman.HaveStatusEffect(SEMan.s_statusEffectWet);
+        bool burning = m_seman.HaveStatusEffect(SEMan.s_statusEffectBurning);
+        if (!IsSensed() && (IsSitting() || InShelter()) && !cold && (!wet || InShelter()) && !burning && nearFire) m_seman.AddStatusEffect(SEMan.s_statusEffectResting);
+        else m_seman.RemoveStatusEffect(SEMan.s_statusEffectResting, true);
+        if (cold) m_seman.AddStatusEffect(SEMan.s_statusEffectCold);
+        else m_seman.RemoveStatusEffect(SEMan.s_statusEffectCold, true);
     }
 
     public bool TakeInput() { return this == m_localPlayer && !IsDead(); }
@@ -1126,6 +1152,7 @@ public partial class Player : Humanoid
     {
         if (IsDead()) return;
         m_moveDir = movedir.magnitude > 0.01f ? transform.rotation * movedir : Vector3.zero;
+        if (IsSitting() && (m_moveDir != Vector3.zero || attack || secondaryAttack || blockHold || jump)) StopEmote(); // moving or fighting stands up
         m_run = run;
         if (crouch) m_crouchToggled = !m_crouchToggled;
         bool wasBlocking = m_blocking;
@@ -1187,6 +1214,7 @@ public partial class Player : Humanoid
         bool blockHold = Input.GetKey(KeyCode.Mouse1);
         bool jump = Input.GetKeyDown(KeyCode.Space);
         bool crouch = Input.GetKeyDown(KeyCode.LeftControl);
+        if (Input.GetKeyDown(KeyCode.X)) { if (IsSitting()) StopEmote(); else StartEmote("sit", false); } // the sit key
         bool run = Input.GetKey(KeyCode.LeftShift);
         SetControls(move, attack, attackHold, secondary, secondaryHold, block, blockHold, jump, crouch, run, false, false);
     }
@@ -1206,5 +1234,6 @@ public partial class Player : Humanoid
         UpdateFood(dt, false);
         UpdateStats(dt);
         if (this == m_localPlayer) PlayerAttackInput(dt);
+        if (this == m_localPlayer) UpdateEnvStatusEffects(dt);
     }
 }

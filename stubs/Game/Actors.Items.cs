@@ -232,6 +232,7 @@ public partial class ItemDrop : MonoBehaviour, Interactable
             if (item.m_shared.m_blockPower > 0f && item.IsWeapon() || item.m_shared.m_itemType == ItemType.Shield) lines.Add("$item_blockpower: " + item.GetBaseBlockPower(qualityLevel));
             if (item.m_shared.m_food > 0f) lines.Add("$item_food_health: " + item.m_shared.m_food);
             lines.Add("$item_weight: " + item.GetWeight());
+            if (item.m_shared.m_setStatusEffect != null) lines.Add("$item_seteffect (" + item.m_shared.m_setSize + " $item_parts): " + item.m_shared.m_setStatusEffect.m_name + "\n" + item.m_shared.m_setStatusEffect.GetTooltipString());
             return string.Join("\n", lines);
         }
 
@@ -448,7 +449,11 @@ public partial class Inventory
             System.Console.WriteLine("Failed to find item prefab " + name);
             return null;
         }
-        ItemDrop.ItemData item = drop.m_itemData.Clone();
+        ZNetView.m_forceDisableInit = true; // as the game: an instance wakes (ItemDrop.Awake) without joining the network, gives its data and goes
+        GameObject instance = UnityEngine.Object.Instantiate(prefab);
+        ZNetView.m_forceDisableInit = false;
+        ItemDrop.ItemData item = instance.GetComponent<ItemDrop>().m_itemData.Clone();
+        UnityEngine.Object.DestroyImmediate(instance);
         item.m_dropPrefab = prefab;
         item.m_stack = Mathf.Min(stack, item.m_shared.m_maxStackSize);
         item.m_quality = quality;

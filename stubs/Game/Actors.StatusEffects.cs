@@ -323,6 +323,8 @@ public partial class SE_Stats : StatusEffect
         if (m_addMaxCarryWeight != 0f) lines.Add("$se_max_carryweight " + m_addMaxCarryWeight.ToString("+0;-0"));
         if (m_speedModifier != 0f) lines.Add("$item_movement_modifier " + (m_speedModifier * 100f).ToString("+0;-0") + "%");
         foreach (var mod in m_mods) lines.Add("$inventory_dmgmod " + mod.m_modifier + " " + mod.m_type);
+        if (m_skillLevel != Skills.SkillType.None) lines.Add("$skill_" + m_skillLevel.ToString().ToLowerInvariant() + " " + m_skillLevelModifier.ToString("+0;-0"));
+        if (m_skillLevel2 != Skills.SkillType.None) lines.Add("$skill_" + m_skillLevel2.ToString().ToLowerInvariant() + " " + m_skillLevelModifier2.ToString("+0;-0"));
         return string.Join("\n", lines) + "\n";
     }
 }

@@ -143,11 +143,12 @@ public static partial class GameStandIn
     {
         GameObject listObject = StandIn.NewPrefab("_SpawnSystemList");
         SpawnSystemList list = listObject.AddComponent<SpawnSystemList>();
-        foreach (string creature in new[] { "Boar", "Deer", "Greyling", "Neck", "Wolf" })
+        foreach (string creature in new[] { "Deer", "Hare" })
         {
-            list.m_spawners.Add(new SpawnSystem.SpawnData { m_name = creature, m_prefab = ZNetScene.GetPrefab(creature), m_maxSpawned = 2, m_spawnInterval = 120f, m_groupSizeMin = 1, m_groupSizeMax = 2 });
+            list.m_spawners.Add(new SpawnSystem.SpawnData { m_name = creature, m_prefab = ZNetScene.GetPrefab(creature), m_maxSpawned = 4, m_spawnInterval = 120f, m_groupSizeMin = 2, m_groupSizeMax = 2 });
         }
         GameObject spawner = Inactive("_SpawnSystem");
+        spawner.transform.position = new Vector3(192f, 0f, 192f); // the one zone with a spawner, away from the start
         spawner.AddComponent<SpawnSystem>().m_spawnLists.Add(list);
         spawner.SetActive(true); // SpawnSystem.Awake
     }
@@ -318,6 +319,21 @@ public static partial class GameStandIn
         s_recipes.Add(recipe);
     }
 
+    private static SE_Stats SetStats(string name) => (SE_Stats)s_statusEffects.Find(se => se.name == name);
+
+    /// <summary>Armour pieces of one set: each names the set, its size and its effect; chest and legs move at the given modifier.</summary>
+    private static void ArmorSet(string setName, string effect, float movement, params (string name, Type type, string text)[] pieces)
+    {
+        foreach (var piece in pieces)
+        {
+            ItemDrop.ItemData.SharedData shared = Item(piece.name, piece.type, piece.text, 1, 3f).m_itemData.m_shared;
+            shared.m_setName = setName;
+            shared.m_setSize = pieces.Length;
+            shared.m_setStatusEffect = SetStats(effect);
+            shared.m_movementModifier = piece.type == Type.Chest || piece.type == Type.Legs ? movement : 0f;
+        }
+    }
+
     private static void AddStatusEffect<T>(string name, string text) where T : StatusEffect
     {
         T se = ScriptableObject.CreateInstance<T>();
@@ -341,8 +357,21 @@ public static partial class GameStandIn
         AddStatusEffect<SE_Rested>("Rested", "Rested");
         AddStatusEffect<SE_Stats>("Resting", "Resting");
         AddStatusEffect<SE_Stats>("Spirit", "Spirit");
+        AddStatusEffect<SE_Stats>("Smoked", "Smoked");
+        AddStatusEffect<SE_Stats>("CampFire", "Warm");
+        // The world's effects (Player.UpdateEnvStatusEffects): wet for a while, smoked for a moment, cold and resting while they last.
+        SetStats("Wet").m_ttl = 120f;
+        SetStats("Wet").m_healthRegenMultiplier = 0.75f;
+        SetStats("Wet").m_staminaRegenMultiplier = 0.85f;
+        SetStats("Smoked").m_ttl = 2f;
+        SetStats("Smoked").m_healthRegenMultiplier = 0.5f;
+        SetStats("Cold").m_healthRegenMultiplier = 0.5f;
+        SetStats("Cold").m_staminaRegenMultiplier = 0.75f;
+        SetStats("Resting").m_staminaRegenMultiplier = 2f;
         AddStatusEffect<SE_Stats>("SetEffect_FenringArmor", "Fenring set");
         AddStatusEffect<SE_Stats>("SetEffect_BerserkerArmor", "Berserker set");
+        AddStatusEffect<SE_Stats>("SetEffect_RootArmor", "Root set");
+        AddStatusEffect<SE_Stats>("SetEffect_TrollArmor", "Troll set");
 
         // Materials, food and other items.
         ItemDrop stone = Model(Item("Stone", Type.Material, "Stone"), "model");
@@ -408,6 +437,15 @@ public static partial class GameStandIn
         ItemDrop belt = Item("BeltStrength", Type.Utility, "Megingjord", 1, 1f);
         Rename(belt, "item_beltstrength");
 
+        // Armour sets: the set's effect comes on while all its pieces are worn (root: bows +15 and slower legs and chest; troll: sneak +15).
+        ArmorSet("fenring_armor", "SetEffect_FenringArmor", 0f, ("HelmetFenring", Type.Helmet, "Fenris hood"), ("ArmorFenringChest", Type.Chest, "Fenris coat"), ("ArmorFenringLegs", Type.Legs, "Fenris leggings"));
+        ArmorSet("root_armor", "SetEffect_RootArmor", -0.05f, ("HelmetRoot", Type.Helmet, "Root mask"), ("ArmorRootChest", Type.Chest, "Root harnesk"), ("ArmorRootLegs", Type.Legs, "Root leggings"));
+        ArmorSet("troll", "SetEffect_TrollArmor", 0f, ("HelmetTrollLeather", Type.Helmet, "Troll leather helmet"), ("ArmorTrollLeatherChest", Type.Chest, "Troll leather tunic"), ("ArmorTrollLeatherLegs", Type.Legs, "Troll leather pants"), ("CapeTrollHide", Type.Shoulder, "Troll hide cape"));
+        SetStats("SetEffect_RootArmor").m_skillLevel = Skills.SkillType.Bows;
+        SetStats("SetEffect_RootArmor").m_skillLevelModifier = 15f;
+        SetStats("SetEffect_TrollArmor").m_skillLevel = Skills.SkillType.Sneak;
+        SetStats("SetEffect_TrollArmor").m_skillLevelModifier = 15f;
+
         // Fish: items that swim (a Fish component beside the ItemDrop).
         ItemDrop fish1 = null;
         foreach (string fishName in new[] { "Fish1", "Fish2", "Fish4_cave", "Fish5", "Fish6", "Fish7", "Fish8", "Fish9", "Fish10", "Fish11" })
@@ -469,9 +507,6 @@ public static partial class GameStandIn
         Projectile("projectile_meteor");
         GameObject clusterBomb = Prefab("DvergerStaffFire_clusterbomb_aoe");
         clusterBomb.AddComponent<Aoe>();
-        TimedDestruction clusterTimed = clusterBomb.AddComponent<TimedDestruction>();
-        clusterTimed.m_timeout = 1f;
-        clusterTimed.m_triggerOnAwake = true;
 
         // The player.
         GameObject playerPrefab = Prefab("Player");
@@ -544,6 +579,7 @@ public static partial class GameStandIn
         ward.AddComponent<PrivateArea>();
         Word("piece_guardstone", "Ward");
         GameObject chest = Prefab("piece_chest_wood");
+        chest.layer = LayerMask.NameToLayer("piece");
         chest.AddComponent<Piece>().m_name = "$piece_chestwood";
         chest.AddComponent<SphereCollider>();
         chest.AddComponent<WearNTear>();
@@ -567,6 +603,7 @@ public static partial class GameStandIn
         Word("msg_cantupgrade", "Can't upgrade");
         Word("msg_added", "Added");
         Prefab("Lake").AddComponent<WaterVolume>(); // a round lake 10 m wide: fish swim in it
+        Prefab("fire_pit").AddComponent<Fireplace>(); // a campfire: warm within 3 m, smoky within 1.5 m
         hammer.m_itemData.m_shared.m_buildPieces = pieceTable;
 
         // World objects: trees and logs, rocks, pickables, a plant, a trader, a cart, a ship, a lore stone, tar.
@@ -586,6 +623,18 @@ public static partial class GameStandIn
         mineRock.m_health = 50f;
         mineRock.m_minToolTier = 0;
         mineRock.m_dropItems.m_drops.Add(new DropTable.DropData { m_item = stone.gameObject, m_stackMin = 3, m_stackMax = 6, m_weight = 1f });
+        // An ore vein: a rock of two veins, each a mesh collider (a 1 m cube) with its own health.
+        GameObject vein = Prefab("MineRock_Copper");
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject area = new GameObject("area" + i);
+            area.AddComponent<MeshCollider>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-0.5f, 0f, -0.5f), new Vector3(0.5f, 0f, -0.5f), new Vector3(-0.5f, 1f, -0.5f), new Vector3(0.5f, 1f, -0.5f), new Vector3(-0.5f, 0f, 0.5f), new Vector3(0.5f, 0f, 0.5f), new Vector3(-0.5f, 1f, 0.5f), new Vector3(0.5f, 1f, 0.5f) } };
+            area.transform.SetParent(vein.transform, false);
+            area.transform.localPosition = new Vector3(i - 0.5f, 0f, 0f);
+        }
+        MineRock5 veinRock = vein.AddComponent<MineRock5>();
+        veinRock.m_health = 30f;
+        veinRock.m_dropItems.m_drops.Add(new DropTable.DropData { m_item = s_prefabs.Find(g => g.name == "CopperOre"), m_stackMin = 2, m_stackMax = 2, m_weight = 1f });
         GameObject pickMushroom = Prefab("Pickable_Mushroom");
         pickMushroom.AddComponent<SphereCollider>();
         pickMushroom.AddComponent<Pickable>().m_itemPrefab = mushroom.gameObject;

@@ -387,6 +387,8 @@ public partial class ZNetView : MonoBehaviour
 
     /// <summary>Set by ZNetScene.CreateObject so that the next ZNetView to wake takes this ZDO instead of a new one.</summary>
     public static ZDO m_initZDO;
+    /// <summary>While set, a waking view stays invalid (an item instance made only for its data).</summary>
+    public static bool m_forceDisableInit;
     private static uint s_nextId = 1;
 
     public bool m_persistent = true;
@@ -399,7 +401,7 @@ public partial class ZNetView : MonoBehaviour
     private void Awake()
     {
         // Without a network scene (before boot, or objects made offline) the view stays invalid.
-        if (ZNetScene.instance == null)
+        if (ZNetScene.instance == null || m_forceDisableInit)
         {
             return;
         }

@@ -1297,9 +1297,15 @@ public partial class SpawnSystem : MonoBehaviour
         public float m_spawnChance = 100f;
         public int m_groupSizeMin = 1;
         public int m_groupSizeMax = 1;
+        public float m_groupRadius = 3f;
     }
 
     public List<SpawnSystemList> m_spawnLists = new List<SpawnSystemList>();
+    public float m_zoneSize = 64f;
+    public float m_spawnDistanceMin = 40f;
+    public float m_spawnDistanceMax = 80f;
+    private float m_updateTimer;
+    private readonly Dictionary<SpawnData, float> m_lastSpawn = new Dictionary<SpawnData, float>();
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Awake()
@@ -1308,6 +1314,47 @@ public partial class SpawnSystem : MonoBehaviour
         foreach (SpawnSystemList list in m_spawnLists)
         {
             list.m_spawners.RemoveAll(s => s == null || s.m_prefab == null);
+        }
+    }
+
+    /// <summary>Every 4 seconds, while a player is in this spawner's zone: each spawn data whose interval has passed since its last spawn, below its maximum alive and winning its chance, spawns a group 40-80 m from that player.</summary>
+    private void Update()
+    {
+        m_updateTimer += Time.deltaTime;
+        if (m_updateTimer < 4f)
+        {
+            return;
+        }
+        m_updateTimer = 0f;
+        Player player = Player.GetAllPlayers().Find(p => Mathf.Abs(p.transform.position.x - transform.position.x) <= m_zoneSize / 2f && Mathf.Abs(p.transform.position.z - transform.position.z) <= m_zoneSize / 2f);
+        if (player == null)
+        {
+            return;
+        }
+        foreach (SpawnSystemList list in m_spawnLists)
+        {
+            foreach (SpawnData data in list.m_spawners)
+            {
+                if (!data.m_enabled || (m_lastSpawn.TryGetValue(data, out float last) && Time.time - last < data.m_spawnInterval))
+                {
+                    continue;
+                }
+                m_lastSpawn[data] = Time.time;
+                int alive = Character.GetAllCharacters().FindAll(c => !c.IsDead() && c.name.StartsWith(data.m_prefab.name + "(")).Count;
+                if (alive >= data.m_maxSpawned || UnityEngine.Random.Range(0f, 100f) > data.m_spawnChance)
+                {
+                    continue;
+                }
+                Vector2 direction = UnityEngine.Random.insideUnitCircle.normalized * UnityEngine.Random.Range(m_spawnDistanceMin, m_spawnDistanceMax);
+                Vector3 center = player.transform.position + new Vector3(direction.x, 0f, direction.y);
+                int count = UnityEngine.Random.Range(data.m_groupSizeMin, data.m_groupSizeMax + 1);
+                for (int i = 0; i < count; i++)
+                {
+                    Vector2 offset = UnityEngine.Random.insideUnitCircle * data.m_groupRadius;
+                    UnityEngine.Object.Instantiate(data.m_prefab, center + new Vector3(offset.x, 0f, offset.y), Quaternion.identity);
+                }
+                System.Console.WriteLine($"Spawned {data.m_prefab.name} x{count}");
+            }
         }
     }
 }
@@ -1367,6 +1414,24 @@ public partial class EnvMan : MonoBehaviour
     }
 
     public static bool IsDay() { return !IsNight(); }
+
+    /// <summary>The nights are cold (the world's one biome is cold at night, not freezing).</summary>
+    public static bool IsCold() { return IsNight(); }
+}
+
+/// <summary>A burning fire: it warms what is within its heat radius, and its smoke reaches what is within its smoke radius.</summary>
+public partial class Fireplace : MonoBehaviour
+{
+    public static readonly List<Fireplace> s_fires = new List<Fireplace>();
+
+    public float m_heatRadius = 3f;
+    public float m_smokeRadius = 1.5f;
+
+    private void Awake() { s_fires.Add(this); }
+    private void OnDestroy() { s_fires.Remove(this); }
+
+    public static bool IsPointInHeat(Vector3 point) { return s_fires.Exists(f => Vector3.Distance(f.transform.position, point) <= f.m_heatRadius); }
+    public static bool IsPointInSmoke(Vector3 point) { return s_fires.Exists(f => Vector3.Distance(f.transform.position, point) <= f.m_smokeRadius); }
 }
 
 /// <summary>Footstep effects of a creature.</summary>
