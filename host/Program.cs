@@ -167,6 +167,9 @@ namespace NorseDemigods.Host
                 case "tooltip" when item != null: // the inventory's tooltip of an item, as hovering it shows
                     Console.WriteLine(Localization.instance.Localize(item.GetTooltip()));
                     return true;
+                case "tooltip" when args.Length > 0 && player.GetSEMan().GetStatusEffect(args[0].GetStableHashCode()) is StatusEffect effect: // a status effect's tooltip, as hovering its icon shows
+                    Console.WriteLine(Localization.instance.Localize((effect.m_name + ": " + effect.GetTooltipString().Trim().Replace("\n", ", ")).TrimEnd(' ', ':')));
+                    return true;
                 case "store" when item != null: // into the nearest chest, as its window does
                     Container chest = GameStandIn.Nearest<Container>(player.transform.position);
                     return chest != null && chest.GetInventory().AddItem(item) && player.GetInventory().RemoveItem(item);
@@ -266,7 +269,14 @@ namespace NorseDemigods.Host
                 Console.WriteLine("no visible button: " + label);
                 return;
             }
-            button.onClick.Invoke();
+            try
+            {
+                button.onClick.Invoke();
+            }
+            catch (Exception e) // the event system logs a handler's exception, as the engine does
+            {
+                Debug.LogException(e);
+            }
             StandIn.Step();
         }
     }

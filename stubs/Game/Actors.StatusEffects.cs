@@ -443,6 +443,7 @@ public partial class SE_Rested : SE_Stats
     public float m_TTLPerComfortLevel = 60f;
     public float m_updateTimer;
     public float m_timeSinceComfortUpdate;
+    public int m_comfortLevel;
 
     public override void Setup(Character character)
     {
@@ -459,7 +460,7 @@ public partial class SE_Rested : SE_Stats
         {
             m_updateTimer = 0f;
             m_timeSinceComfortUpdate = 0f;
-            UpdateTTL();
+            if (m_character is Player player && CalculateComfortLevel(player) != m_comfortLevel) UpdateTTL(); // the time left follows a change of comfort, else runs down
         }
     }
 
@@ -468,6 +469,7 @@ public partial class SE_Rested : SE_Stats
         Player player = m_character as Player;
         if (player == null) return;
         int comfort = CalculateComfortLevel(player);
+        m_comfortLevel = comfort;
         float ttl = m_baseTTL + (comfort - 1) * m_TTLPerComfortLevel;
         float left = m_ttl - m_time;
         if (ttl > left)

@@ -368,6 +368,9 @@ public static partial class GameStandIn
         SetStats("Cold").m_healthRegenMultiplier = 0.5f;
         SetStats("Cold").m_staminaRegenMultiplier = 0.75f;
         SetStats("Resting").m_staminaRegenMultiplier = 2f;
+        Word("se_healthregen", "Health regen");
+        Word("se_staminaregen", "Stamina regen");
+        Word("se_eitrregen", "Eitr regen");
         AddStatusEffect<SE_Stats>("SetEffect_FenringArmor", "Fenring set");
         AddStatusEffect<SE_Stats>("SetEffect_BerserkerArmor", "Berserker set");
         AddStatusEffect<SE_Stats>("SetEffect_RootArmor", "Root set");
