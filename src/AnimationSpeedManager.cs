@@ -41,11 +41,6 @@ namespace NorseDemigods
         /// </summary>
         public static void Add(Func<Character, float, float> handler, int priority = HarmonyLib.Priority.Normal)
         {
-            if (handler == null)
-            {
-                throw new ArgumentNullException(nameof(handler));
-            }
-
             int index = handlers.FindIndex(x => x.Priority < priority);
             handlers.Insert(index < 0 ? handlers.Count : index, new Handler { Modify = handler, Priority = priority });
         }

@@ -289,7 +289,6 @@ public partial class BaseAI : MonoBehaviour
     public void ResetPatrolPoint() { m_patrol = false; }
     public bool GetPatrolPoint(out Vector3 point) { point = m_patrolPoint; return m_patrol; }
 
-    public bool HuntPlayer() { return false; }
 }
 
 public partial class MonsterAI : BaseAI

@@ -195,13 +195,9 @@ public partial class Character : MonoBehaviour, IDestructible
 
     private float GetLevelHealthFactor() { return m_level <= 1 ? 1f : m_level; }
 
-    public bool InGodMode() { return false; }
-    public bool InGhostMode() { return false; }
     public virtual bool IsDebugFlying() { return false; }
     public virtual bool InCutscene() { return false; }
-    public virtual bool InIntro() { return false; }
     public virtual bool IsSitting() { return false; }
-    public virtual bool IsAttached() { return false; }
     public virtual bool IsEncumbered() { return false; }
     public virtual bool IsCrouching() { return false; }
     public virtual bool InAttack() { return false; }
@@ -212,13 +208,9 @@ public partial class Character : MonoBehaviour, IDestructible
     public bool IsPVPEnabled() { return m_pvp; }
     public virtual void SetPVP(bool enabled) { m_pvp = enabled; }
     public bool IsSwimming() { return false; }
-    public bool InWater() { return false; }
     public bool IsFlying() { return m_flying; }
     public bool IsRunning() { return m_run && m_moveDir.magnitude > 0.1f; }
-    public bool IsWalking() { return !m_run && m_moveDir.magnitude > 0.1f; }
-    public virtual bool IsHoldingAttack() { return false; }
     public virtual bool InMinorAction() { return false; }
-    public virtual bool InEmote() { return false; }
     public virtual float GetTimeSinceLastAttack() { return 99999f; }
 
     // ---- health ---------------------------------------------------------------------------------

@@ -203,7 +203,6 @@ public partial class Attack
 
     public bool IsDone() { return m_done; }
     public void Stop() { m_done = true; }
-    public bool CanStartChainAttack() { return false; }
 
     public void OnAttackTrigger()
     {

@@ -288,7 +288,6 @@ public partial class Hud : MonoBehaviour
 
     public void EitrBarEmptyFlash() { m_eitrFlashTime = Time.time; m_eitrFlashes++; }
     public void StaminaBarEmptyFlash() { m_staminaFlashTime = Time.time; m_staminaFlashes++; }
-    public static bool IsUserHidden() { return false; }
 }
 
 /// <summary>The raven's tutorial texts: shown by name, once each unless forced.</summary>

@@ -16,10 +16,7 @@ namespace Jotunn.Entities
         public abstract string Name { get; }
         public abstract string Help { get; }
         public virtual bool IsCheat => false;
-        public virtual bool IsNetwork => false;
-        public virtual bool IsSecret => false;
         public abstract void Run(string[] args);
-        public virtual List<string> CommandOptionList() => null;
     }
 
     /// <summary>An item made by cloning a vanilla item prefab (or wrapping a given prefab), with an optional recipe.</summary>

@@ -492,7 +492,6 @@ namespace UnityEngine
         public int shortNameHash => Animator.StringToHash(m_Name ?? "");
         public int fullPathHash => Animator.StringToHash("Base Layer." + (m_Name ?? ""));
         public bool IsName(string name) => name == m_Name || name == "Base Layer." + m_Name;
-        public bool IsTag(string tag) => false;
     }
 
     /// <summary>Parameters by name; the current clip (Play or a trigger that names a clip of the controller) runs its length over speed.</summary>

@@ -10,7 +10,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name => StandIn.SceneName;
-        public bool IsValid() => true;
     }
 }
 

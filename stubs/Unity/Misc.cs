@@ -41,7 +41,6 @@ namespace UnityEngine
     public static partial class Application
     {
         public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static bool isBatchMode { get; set; }
         public static RuntimePlatform platform => Environment.OSVersion.Platform == PlatformID.Win32NT ? RuntimePlatform.WindowsPlayer : RuntimePlatform.LinuxPlayer;
         public static string version { get; set; } = "0.0.0";
@@ -219,7 +218,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) => m_Listeners.Add(call);
         public void RemoveListener(UnityAction call) => m_Listeners.Remove(call);
         public void RemoveAllListeners() => m_Listeners.Clear();
-        public int GetPersistentEventCount() => 0;
 
         public void Invoke()
         {
