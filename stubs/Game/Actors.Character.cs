@@ -207,7 +207,8 @@ public partial class Character : MonoBehaviour, IDestructible
     public virtual bool IsTeleporting() { return m_teleporting; }
     public bool IsPVPEnabled() { return m_pvp; }
     public virtual void SetPVP(bool enabled) { m_pvp = enabled; }
-    public bool IsSwimming() { return false; }
+    /// <summary>Swimming: the water at the character stands more than its swim depth above its feet.</summary>
+    public bool IsSwimming() { return m_canSwim && WaterVolume.GetWaterLevel(transform.position) - transform.position.y > m_swimDepth; }
     public bool IsFlying() { return m_flying; }
     public bool IsRunning() { return m_run && m_moveDir.magnitude > 0.1f; }
     public virtual bool InMinorAction() { return false; }

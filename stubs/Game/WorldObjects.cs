@@ -847,7 +847,7 @@ public partial class WaterVolume : MonoBehaviour
     public static readonly List<WaterVolume> s_volumes = new List<WaterVolume>();
 
     public float m_radius = 5f;
-    public float m_surface = 1.5f;
+    public float m_surface = 2.5f; // deeper than a body (Character.m_swimDepth): one swims in it
 
     private void Awake() { s_volumes.Add(this); }
     private void OnDestroy() { s_volumes.Remove(this); }
