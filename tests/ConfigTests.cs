@@ -34,8 +34,6 @@ namespace NorseDemigods.Tests
             return lines[Find(lines, section, key)].Substring(key.Length + 3);
         }
 
-        private static int Count(string output, string text) => Regex.Matches(output, Regex.Escape(text)).Count;
-
         [Fact]
         public void FirstStartWritesEveryEntryAndNextStartUsesEditedValues()
         {
@@ -54,7 +52,7 @@ namespace NorseDemigods.Tests
             string output = session.Run("use DemigodRunestone; click Thor; status; key Mouse4; key K");
 
             Assert.Contains("demigod: Thor energy 0/5 ", output);
-            Assert.Equal(1, Count(output, "Not enough energy for Dash (0/1)."));
+            Assert.Equal(1, HostSession.Count(output, "Not enough energy for Dash (0/1)."));
         }
 
         [Fact]
@@ -91,8 +89,8 @@ namespace NorseDemigods.Tests
             session.Send("wait 0.6; wait 3");
             string output = session.Stop();
 
-            Assert.Equal(1, Count(output, Reloaded));
-            Assert.Equal(2, Count(output, "Config entry 'DisabledDemigodsList' parsed successfully."));
+            Assert.Equal(1, HostSession.Count(output, Reloaded));
+            Assert.Equal(2, HostSession.Count(output, "Config entry 'DisabledDemigodsList' parsed successfully."));
         }
 
         [Fact]
@@ -116,8 +114,8 @@ namespace NorseDemigods.Tests
             session.Send("wait 1.5");
             output = session.Stop();
 
-            Assert.Equal(1, Count(output, "Could not reload the config file."));
-            Assert.Equal(1, Count(output, Reloaded));
+            Assert.Equal(1, HostSession.Count(output, "Could not reload the config file."));
+            Assert.Equal(1, HostSession.Count(output, Reloaded));
             Assert.Contains("Could not parse config entry 'HitsRequiredPerStar' for entity 'AbilityWolf'.", output);
         }
 
@@ -135,7 +133,7 @@ namespace NorseDemigods.Tests
             string output = session.Stop();
 
             Assert.DoesNotContain(Reloaded, output);
-            Assert.Equal(1, Count(output, "Config entry 'DisabledDemigodsList' parsed successfully."));
+            Assert.Equal(1, HostSession.Count(output, "Config entry 'DisabledDemigodsList' parsed successfully."));
         }
 
         [Fact]

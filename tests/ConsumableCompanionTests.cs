@@ -39,9 +39,9 @@ namespace NorseDemigods.Tests
 
             Assert.Contains("[Center] Only demigods can use this.", output);
             // Grand before the first tier, then the first tier again: both at the wrong level.
-            Assert.Equal(2, Count(output, "[Center] You cannot use this upgrade yet."));
+            Assert.Equal(2, HostSession.Count(output, "[Center] You cannot use this upgrade yet."));
             // Earthbreaker past its last tier and Hard Antlers past level 5.
-            Assert.Equal(2, Count(output, "[Center] This attribute is already at its highest level."));
+            Assert.Equal(2, HostSession.Count(output, "[Center] This attribute is already at its highest level."));
             Assert.Contains("[Center] You already have this attribute.", output);
             Assert.Contains("inventory: DemigodRunestone x1, InfusedChitin x1, InfusedEarthbreakerGrand x1, InfusedEarthbreaker x1, InfusedHardAntlers x1, InfusedEitr x1", output);
             Assert.Contains("attribute InfusedHardAntlers level 5", output);
@@ -92,11 +92,11 @@ namespace NorseDemigods.Tests
             Assert.Contains("Ghost_Friendly(Clone) (Players, tamed) health 40/40 at", output);
             Assert.Contains("following SE_Minion", output);
             // Two skeletons reach the cap; infused, one ghost more; then the limit again.
-            Assert.Equal(2, Count(output, "[Center] You cannot control any more minions."));
+            Assert.Equal(2, HostSession.Count(output, "[Center] You cannot control any more minions."));
             Assert.Contains("$enemy_greyling takes 7 damage (slash 7)", output);
             Assert.Contains("$enemy_greyling died", output);
             // Teleporting stops the ability, which destroys every summon.
-            Assert.Equal(2, Count(output, "$enemy_skeleton_friendly died"));
+            Assert.Equal(2, HostSession.Count(output, "$enemy_skeleton_friendly died"));
             Assert.Contains("$enemy_ghost died", output);
             Assert.EndsWith("nearby:", Last(output, "nearby:"));
         }
@@ -120,16 +120,6 @@ namespace NorseDemigods.Tests
             Assert.Contains("Neck_Friendly(Clone) (Players) health 20/20", output);
             Assert.Contains("objects: Beech1(Clone)", output);
             Assert.Equal("objects: Wood(Clone)", Last(output, "objects:"));
-        }
-
-        private static int Count(string text, string part)
-        {
-            int count = 0;
-            for (int i = text.IndexOf(part); i >= 0; i = text.IndexOf(part, i + part.Length))
-            {
-                count++;
-            }
-            return count;
         }
 
         /// <summary>The last line that starts with the prefix.</summary>

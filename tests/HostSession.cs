@@ -8,6 +8,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace NorseDemigods.Tests
@@ -19,6 +20,25 @@ namespace NorseDemigods.Tests
         public string PluginFolder => Path.Combine(Game, "BepInEx", "plugins", "NorseDemigods");
 
         public string ConfigFile => Path.Combine(Game, "BepInEx", "config", "NorseDemigods.cfg");
+
+        /// <summary>A session whose .cfg exists (a first run wrote it) with the given "Key = value" lines set.</summary>
+        public static HostSession WithConfig(params string[] settings)
+        {
+            var session = new HostSession();
+            session.Run("status");
+            string config = File.ReadAllText(session.ConfigFile);
+            foreach (string setting in settings)
+            {
+                string key = setting.Substring(0, setting.IndexOf(" = "));
+                Xunit.Assert.Matches(new Regex("^" + Regex.Escape(key) + " = ", RegexOptions.Multiline), config);
+                config = Regex.Replace(config, "^" + Regex.Escape(key) + " = .*$", setting, RegexOptions.Multiline);
+            }
+            File.WriteAllText(session.ConfigFile, config);
+            return session;
+        }
+
+        /// <summary>How often the text stands in the output.</summary>
+        public static int Count(string output, string text) => Regex.Matches(output, Regex.Escape(text)).Count;
 
         private Process host;
         private readonly StringBuilder printed = new StringBuilder();

@@ -16,24 +16,6 @@ namespace NorseDemigods.Tests
 {
     public class WorldSettingsTests
     {
-        /// <summary>A session whose .cfg exists (a first run wrote it) with the given "Key = value" lines set.</summary>
-        private static HostSession WithConfig(params string[] settings)
-        {
-            var session = new HostSession();
-            session.Run("status");
-            string config = File.ReadAllText(session.ConfigFile);
-            foreach (string setting in settings)
-            {
-                string key = setting.Substring(0, setting.IndexOf(" = "));
-                Assert.Matches(new Regex("^" + Regex.Escape(key) + " = ", RegexOptions.Multiline), config);
-                config = Regex.Replace(config, "^" + Regex.Escape(key) + " = .*$", setting, RegexOptions.Multiline);
-            }
-            File.WriteAllText(session.ConfigFile, config);
-            return session;
-        }
-
-        private static int Count(string output, string text) { return Regex.Matches(output, Regex.Escape(text)).Count; }
-
         private static string Line(string output, string start) =>
             output.Split('\n').Select(l => l.TrimEnd('\r')).Last(l => l.StartsWith(start));
 
@@ -48,7 +30,7 @@ namespace NorseDemigods.Tests
             Assert.Contains("Player takes 25 damage (slash 25)", vanilla);
 
             // Insane: weapons of creatures x1.5 when they get them, every hit and its burning x2 at the end.
-            string insane = WithConfig("Difficulty = Insane").Run(run);
+            string insane = HostSession.WithConfig("Difficulty = Insane").Run(run);
             Assert.Contains("Player takes 8 damage (fire 8)", insane);
             Assert.Contains("Player takes 1.6 damage (fire 1.6)", insane);
             Assert.Contains("Player takes 75 damage (slash 75)", insane);
@@ -62,15 +44,15 @@ namespace NorseDemigods.Tests
         {
             const string run = "goto 192 192; wait 30; status";
             // Deer and hares are exempt by default: groups of 2, once in 30 s (every 120 s).
-            string exempt = WithConfig("World Creatures Spawn Amount (%) = 300", "World Creatures Spawn Frequency (%) = 500").Run(run);
-            Assert.Equal(1, Count(exempt, "Spawned Deer x2"));
-            Assert.Equal(1, Count(exempt, "Spawned Hare x2"));
+            string exempt = HostSession.WithConfig("World Creatures Spawn Amount (%) = 300", "World Creatures Spawn Frequency (%) = 500").Run(run);
+            Assert.Equal(1, HostSession.Count(exempt, "Spawned Deer x2"));
+            Assert.Equal(1, HostSession.Count(exempt, "Spawned Hare x2"));
 
             // Deer no longer exempt: groups of 6 (up to 12 alive), every 24 s.
-            string scaled = WithConfig("World Creatures Spawn Amount (%) = 300", "World Creatures Spawn Frequency (%) = 500", "World Creatures Exempt = Hare").Run(run);
-            Assert.Equal(2, Count(scaled, "Spawned Deer x6"));
-            Assert.Equal(1, Count(scaled, "Spawned Hare x2"));
-            Assert.Equal(12, Count(Line(scaled, "nearby:"), "Deer(Clone)"));
+            string scaled = HostSession.WithConfig("World Creatures Spawn Amount (%) = 300", "World Creatures Spawn Frequency (%) = 500", "World Creatures Exempt = Hare").Run(run);
+            Assert.Equal(2, HostSession.Count(scaled, "Spawned Deer x6"));
+            Assert.Equal(1, HostSession.Count(scaled, "Spawned Hare x2"));
+            Assert.Equal(12, HostSession.Count(Line(scaled, "nearby:"), "Deer(Clone)"));
         }
 
         [Fact]
@@ -78,7 +60,7 @@ namespace NorseDemigods.Tests
         {
             const string run = "spawn Deer 20; wait 1; status";
             float before = float.Parse(Regex.Match(Line(new HostSession().Run(run), "nearby:"), @"at ([\d.]+)m").Groups[1].Value, CultureInfo.InvariantCulture);
-            float after = float.Parse(Regex.Match(Line(WithConfig("Deer Run Speed Modifier (%) = 200").Run(run), "nearby:"), @"at ([\d.]+)m").Groups[1].Value, CultureInfo.InvariantCulture);
+            float after = float.Parse(Regex.Match(Line(HostSession.WithConfig("Deer Run Speed Modifier (%) = 200").Run(run), "nearby:"), @"at ([\d.]+)m").Groups[1].Value, CultureInfo.InvariantCulture);
             Assert.InRange(20f - after, 1.8f * (20f - before), 2.2f * (20f - before));
         }
 
@@ -90,7 +72,7 @@ namespace NorseDemigods.Tests
             Assert.Matches(@"Feathers x[12]\b", Line(vanilla, "inventory:"));
             Assert.Contains("ArrowWood x8", Line(vanilla, "inventory:"));
 
-            string changed = WithConfig("Feather Drop Multiplier = 3", "Ammo Consumption (%) = 0").Run(run);
+            string changed = HostSession.WithConfig("Feather Drop Multiplier = 3", "Ammo Consumption (%) = 0").Run(run);
             Assert.Matches(@"Feathers x[3-6]\b", Line(changed, "inventory:"));
             Assert.Contains("ArrowWood x10", Line(changed, "inventory:"));
         }
@@ -100,7 +82,7 @@ namespace NorseDemigods.Tests
         {
             const string run = "give AxeBronze; equip AxeBronze; spawn Greyling 1.5; attack; wait 1";
             Assert.Matches(@"\$enemy_greyling takes [\d.]+ damage \(slash [\d.]+\),", new HostSession().Run(run));
-            Assert.Matches(@"\$enemy_greyling takes [\d.]+ damage \(slash [\d.]+, chop [\d.]+\),", WithConfig("Enemies Ignore Chop Damage = false").Run(run));
+            Assert.Matches(@"\$enemy_greyling takes [\d.]+ damage \(slash [\d.]+, chop [\d.]+\),", HostSession.WithConfig("Enemies Ignore Chop Damage = false").Run(run));
         }
 
         [Fact]
@@ -111,8 +93,8 @@ namespace NorseDemigods.Tests
             Assert.DoesNotContain("shield flashes", open);
             Assert.DoesNotContain("piece_chest_wood", Line(open, "objects:"));
 
-            string warded = WithConfig("Protect Pieces Covered By Ward = true").Run(run);
-            Assert.Equal(4, Count(warded, "Guardstone: the ward's shield flashes"));
+            string warded = HostSession.WithConfig("Protect Pieces Covered By Ward = true").Run(run);
+            Assert.Equal(4, HostSession.Count(warded, "Guardstone: the ward's shield flashes"));
             Assert.Contains("piece_chest_wood", Line(warded, "objects:"));
         }
 
@@ -122,7 +104,7 @@ namespace NorseDemigods.Tests
             // Hraesvelgr's Whirlwind (un-hidden by a Demigods.yaml) beside a tree and a hare.
             string Run(params string[] settings)
             {
-                HostSession session = WithConfig(settings);
+                HostSession session = HostSession.WithConfig(settings);
                 using (var reader = new StreamReader(typeof(NorseDemigods).Assembly.GetManifestResourceStream("NorseDemigods.DefaultDemigods.yaml")))
                 {
                     File.WriteAllText(Path.Combine(session.PluginFolder, "Demigods.yaml"), reader.ReadToEnd().Replace("\r\n", "\n").Replace("  - id: Hraesvelgr\n    hidden: true", "  - id: Hraesvelgr\n    hidden: false"));
@@ -142,7 +124,7 @@ namespace NorseDemigods.Tests
         [Fact]
         public void SetChangesAndTheDemigodSetBonusShowWornAndInTheTooltip()
         {
-            string fenring = WithConfig("Fenris Armor Set Granted Armor = 20").Run("give HelmetFenring; give ArmorFenringChest; give ArmorFenringLegs; use DemigodRunestone; click Fenrir; "
+            string fenring = HostSession.WithConfig("Fenris Armor Set Granted Armor = 20").Run("give HelmetFenring; give ArmorFenringChest; give ArmorFenringLegs; use DemigodRunestone; click Fenrir; "
                 + "equip HelmetFenring; equip ArmorFenringChest; status; equip ArmorFenringLegs; status; tooltip ArmorFenringLegs");
             string[] worn = fenring.Split('\n').Where(l => l.StartsWith("carry weight")).ToArray();
             Assert.Contains("body armor 0", worn[0]);
@@ -171,7 +153,7 @@ namespace NorseDemigods.Tests
             File.WriteAllText(Path.Combine(session.PluginFolder, "SFX.json"), Regex.Replace(sfx, @"\{[^{}]*""SfxBirdsFlapping""[^{}]*\},?", ""));
             string missing = session.Run("use DemigodRunestone; click Thor; status");
             Assert.Contains("Properties not found for audio clip 'SfxBirdsFlapping'.", missing);
-            Assert.Equal(1, Count(missing, "Properties not found"));
+            Assert.Equal(1, HostSession.Count(missing, "Properties not found"));
             Assert.Contains("sounds: SfxHorn(Clone) sfx_horn", missing);
         }
     }

@@ -12,24 +12,6 @@ namespace NorseDemigods.Tests
 {
     public class WorldTests
     {
-        /// <summary>A session whose .cfg exists (a first run wrote it) with the given "Key = value" lines set.</summary>
-        private static HostSession WithConfig(params string[] settings)
-        {
-            var session = new HostSession();
-            session.Run("status");
-            string config = File.ReadAllText(session.ConfigFile);
-            foreach (string setting in settings)
-            {
-                string key = setting.Substring(0, setting.IndexOf(" = "));
-                Assert.Matches(new Regex("^" + Regex.Escape(key) + " = ", RegexOptions.Multiline), config);
-                config = Regex.Replace(config, "^" + Regex.Escape(key) + " = .*$", setting, RegexOptions.Multiline);
-            }
-            File.WriteAllText(session.ConfigFile, config);
-            return session;
-        }
-
-        private static int Count(string output, string text) { return Regex.Matches(output, Regex.Escape(text)).Count; }
-
         [Fact]
         public void RunestoneRecipeTakesItsRequirementsOrRefuses()
         {
@@ -43,7 +25,7 @@ namespace NorseDemigods.Tests
         [Fact]
         public void InfusedMegingjordNeedsForgeLevelSevenWhichBlacksmithReachesAndGivesWeightAndEnergy()
         {
-            var session = WithConfig("Bonus Crafting Station Level = 6", "Infused Megingjord Cost Item Name = Wood", "Infused Megingjord Cost Item Quantity = 5");
+            var session = HostSession.WithConfig("Bonus Crafting Station Level = 6", "Infused Megingjord Cost Item Name = Wood", "Infused Megingjord Cost Item Quantity = 5");
             string output = session.Run("give BeltStrength; give Wood 5; spawn forge 2; craft InfusedBeltStrength; use DemigodRunestone; click Brokkr; craft InfusedBeltStrength; status; "
                 + "use InfusedBeltStrength; wait 0.5; RestoreEnergy; status; use InfusedBeltStrength; wait 0.5; status").Replace("\r", "");
 
@@ -60,7 +42,7 @@ namespace NorseDemigods.Tests
         [Fact]
         public void BlacksmithLeavesIgnoredStationsAtTheirLevel()
         {
-            string output = WithConfig("Bonus Crafting Station Level = 6", "Ignored Crafting Stations List = $piece_forge").Run("give BeltStrength; give Thunderstone 20; spawn forge 2; use DemigodRunestone; click Brokkr; craft InfusedBeltStrength");
+            string output = HostSession.WithConfig("Bonus Crafting Station Level = 6", "Ignored Crafting Stations List = $piece_forge").Run("give BeltStrength; give Thunderstone 20; spawn forge 2; use DemigodRunestone; click Brokkr; craft InfusedBeltStrength");
 
             Assert.Contains("Requires a crafting station Forge level 7", output);
             Assert.DoesNotContain("Crafted Infused Megingjord", output);
@@ -74,11 +56,11 @@ namespace NorseDemigods.Tests
             Assert.DoesNotContain("SpearChitin", output);
             Assert.DoesNotContain("QueenBee x1", output);
 
-            output = WithConfig("Enable Custom Merchant Items = true", "Queen Bee Price = 0", "Abyssal Harpoon Price = 275").Run("spawn Haldor 2; trade; trade");
-            Assert.Equal(2, Count(output, "SpearChitin x1: 275 coins"));
+            output = HostSession.WithConfig("Enable Custom Merchant Items = true", "Queen Bee Price = 0", "Abyssal Harpoon Price = 275").Run("spawn Haldor 2; trade; trade");
+            Assert.Equal(2, HostSession.Count(output, "SpearChitin x1: 275 coins"));
             Assert.DoesNotContain("QueenBee x1", output);
 
-            output = WithConfig("Enable Custom Merchant Items = true", "Abyssal Harpoon Price = 0").Run("spawn Haldor 2; trade");
+            output = HostSession.WithConfig("Enable Custom Merchant Items = true", "Abyssal Harpoon Price = 0").Run("spawn Haldor 2; trade");
             Assert.Contains("QueenBee x1: 150 coins", output);
             Assert.DoesNotContain("SpearChitin", output);
         }
@@ -86,7 +68,7 @@ namespace NorseDemigods.Tests
         [Fact]
         public void HarpoonCatchesAFishInWaterAndUpgradesForChitinOnlyUpToTheConfiguredQuality()
         {
-            string output = WithConfig("Harpoon Upgrade Chitin Per Level = 10", "Bonus Crafting Station Level = 3").Run("use DemigodRunestone; click Brokkr; give SpearChitin; equip SpearChitin; spawn Lake 5; spawn Fish1 5; secondary; wait 2; "
+            string output = HostSession.WithConfig("Harpoon Upgrade Chitin Per Level = 10", "Bonus Crafting Station Level = 3").Run("use DemigodRunestone; click Brokkr; give SpearChitin; equip SpearChitin; spawn Lake 5; spawn Fish1 5; secondary; wait 2; "
                 + "give Chitin 40; spawn forge 2; craft SpearChitin 2; craft SpearChitin 3; craft SpearChitin 4; craft FishCooked; status").Replace("\r", "");
 
             Assert.Contains("Added Fish (Fish1)", output);
@@ -100,7 +82,7 @@ namespace NorseDemigods.Tests
         [Fact]
         public void WithoutHarpoonFishingTheFishStaysAndUpgradesCostEverything()
         {
-            string output = WithConfig("Enable Harpoon Fishing = false").Run("use DemigodRunestone; click Brokkr; give SpearChitin; equip SpearChitin; spawn Lake 5; spawn Fish1 5; secondary; wait 2; "
+            string output = HostSession.WithConfig("Enable Harpoon Fishing = false").Run("use DemigodRunestone; click Brokkr; give SpearChitin; equip SpearChitin; spawn Lake 5; spawn Fish1 5; secondary; wait 2; "
                 + "give Chitin 40; spawn forge 2; craft SpearChitin 2; status").Replace("\r", "");
 
             Assert.DoesNotContain("Added Fish", output);
@@ -125,7 +107,7 @@ namespace NorseDemigods.Tests
             Assert.Contains("Added Honey x4", output);
             Assert.DoesNotContain("QueenBee(Clone)", output);
 
-            output = WithConfig("Max Honey Produced By Beehive = 2", "Queen Bee Spawn Chance (%) = 100").Run("spawn piece_beehive 4; wait 6000; interact; wait 1; goto 0 6; interact; status");
+            output = HostSession.WithConfig("Max Honey Produced By Beehive = 2", "Queen Bee Spawn Chance (%) = 100").Run("spawn piece_beehive 4; wait 6000; interact; wait 1; goto 0 6; interact; status");
             Assert.Contains("Added Honey x2", output);
             Assert.Contains("QueenBee(Clone)", output);
         }
@@ -137,11 +119,11 @@ namespace NorseDemigods.Tests
             Assert.Contains("[Tutorial] Demigods:", output);
             Assert.DoesNotContain("pin ", output);
 
-            output = WithConfig("Find Closest Bosses = true").Run("map");
+            output = HostSession.WithConfig("Find Closest Bosses = true").Run("map");
             Assert.Contains("pin Eikthyr Boss", output);
             Assert.DoesNotContain("pin Haldor", output);
 
-            output = WithConfig("Find Closest Merchants = true").Run("map");
+            output = HostSession.WithConfig("Find Closest Merchants = true").Run("map");
             Assert.Contains("pin Haldor Icon3", output);
             Assert.DoesNotContain(" Boss (", output);
         }
@@ -153,7 +135,7 @@ namespace NorseDemigods.Tests
 
             foreach (string name in new[] { "Brokkr", "Eir", "Fenrir", "Freyja", "Hel", "Kvasir", "Njord", "Surtr", "Thor", "Ullr" })
             {
-                Assert.Equal(2, Count(output, "text: " + name + "\n"));
+                Assert.Equal(2, HostSession.Count(output, "text: " + name + "\n"));
             }
             Assert.DoesNotContain("text: Hraesvelgr", output);
             Assert.DoesNotContain("text: Saiyan", output);
