@@ -1,7 +1,7 @@
 /*
  * Multiplayer: a --server host and --connect hosts on 127.0.0.1, each its own process. The data-file
  * check on joining, an admin changing an online player's Demigod skill, and a player's events that
- * reach its demigod through the routed RPCs.
+ * reach its demigod through the routed RPCs; the server's admin-only config values on its clients.
  */
 using System.IO;
 using System.Net;
@@ -119,6 +119,29 @@ namespace NorseDemigods.Tests
             Assert.StartsWith("demigod: Ullr energy 2/2", output.Substring(output.LastIndexOf("demigod: Ullr")));
             Assert.Contains("ZNet: Player of peer", astridOutput);
             Assert.DoesNotContain("Exception:", output + astridOutput);
+        }
+
+        [Fact]
+        public void ClientsTakeTheServersAdminOnlyValuesOnJoiningAndAfterItsFileChangesWithoutSavingThem()
+        {
+            int port = FreePort();
+            HostSession server = HostSession.WithConfig("Energy At Base Level = 7");
+            server.Start("--server --port " + port);
+            server.WaitFor("server listening");
+            HostSession astrid = Client("--connect 127.0.0.1:" + port, "Astrid", "use DemigodRunestone; click Thor");
+            File.WriteAllText(server.ConfigFile, File.ReadAllText(server.ConfigFile).Replace("Energy At Base Level = 7", "Energy At Base Level = 4"));
+            Thread.Sleep(500);
+            server.Send("wait 2");
+            server.WaitFor("Config file reloaded");
+            Thread.Sleep(500);
+            astrid.Send("status");
+            astrid.WaitFor("player Astrid", 2);
+
+            string output = astrid.Stop();
+            server.Stop();
+            Assert.Contains("demigod: Thor energy 0/7 ", output);
+            Assert.StartsWith("demigod: Thor energy 0/4 ", output.Substring(output.LastIndexOf("demigod: Thor")));
+            Assert.Contains("\nEnergy At Base Level = 2\n", File.ReadAllText(astrid.ConfigFile));
         }
     }
 }

@@ -195,7 +195,9 @@ public partial class ZNet
             return false;
         }
         System.Console.WriteLine("ZNet: connecting to 127.0.0.1:" + port);
-        OnNewConnection(new ZNetPeer(socket, true));
+        ZNetPeer server = new ZNetPeer(socket, true);
+        Jotunn.Managers.SynchronizationManager.Instance.RegisterClient(server.m_rpc);
+        OnNewConnection(server);
         Stopwatch watch = Stopwatch.StartNew();
         while (m_connectionStatus == ConnectionStatus.Connecting && GetServerPeer() != null && watch.ElapsedMilliseconds < 10000)
         {
@@ -210,7 +212,8 @@ public partial class ZNet
         return GetServerPeer() != null && m_connectionStatus == ConnectionStatus.Connected;
     }
 
-    /// <summary>Accepts new connections (server) and handles what every peer sent; a closed peer is removed.</summary>
+    /// <summary>Accepts new connections (server) and handles what every peer sent; a closed peer is removed. A peer that
+    /// has told who it is has joined: the server's Jotunn sends it the admin-only config values.</summary>
     public void PollNetwork()
     {
         for (int i = 0; i < 16 && m_listener != null && m_listener.Pending(); i++)
@@ -219,9 +222,14 @@ public partial class ZNet
         }
         foreach (ZNetPeer peer in m_peers.ToArray())
         {
+            bool joined = peer.IsReady();
             if (!peer.m_rpc.Update())
             {
                 Disconnect(peer);
+            }
+            else if (!joined && peer.IsReady() && m_isServer)
+            {
+                Jotunn.Managers.SynchronizationManager.Instance.OnPeerJoined(peer);
             }
         }
         SendZDOs();
