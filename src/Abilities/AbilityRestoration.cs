@@ -261,11 +261,12 @@ namespace NorseDemigods.Abilities
                 if (this.energyBlastTimer <= 0)
                 {
                     this.Stop(false);
+                    float blastDamage = this.GetBlastDamage();
                     this.Demigod.DemigodStatusEffect.RemoveEnergy(this.Demigod.DemigodStatusEffect.Energy);
 
                     // Inflict damage
                     HitData hit = new HitData();
-                    hit.m_damage.m_lightning = this.GetBlastDamage();
+                    hit.m_damage.m_lightning = blastDamage;
                     hit.m_point = this.Owner.GetCenterPoint();
                     hit.SetAttacker(this.Owner);
                     float damageInflitcted = 0f;
