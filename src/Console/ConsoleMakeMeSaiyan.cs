@@ -27,7 +27,12 @@ namespace NorseDemigods.Console
                     continue;
                 }
 
+                Helper.TryGetDemigod(Player.m_localPlayer, out Demigod current);
                 Demigod.RevokeDemigod(Player.m_localPlayer);
+                if (current != null)
+                {
+                    UnityEngine.Object.DestroyImmediate(current); // At once, so that SetupDemigod doesn't find it
+                }
                 Demigod.SetupDemigod(Player.m_localPlayer, demigodDefaults, true);
                 Jotunn.Logger.LogInfo(
                     $"Command '{Name}' executed by player '{Player.m_localPlayer.GetPlayerName()}'.");
