@@ -321,7 +321,8 @@ namespace NorseDemigods
         }
 
         /// <summary>
-        /// The demigod's description, its abilities with their inputs and its attributes.
+        /// The demigod's description, its abilities with their inputs and descriptions, and its
+        /// attributes with their descriptions.
         /// </summary>
         private static string GetDemigodTooltip(DemigodDefaults defaults)
         {
@@ -336,11 +337,21 @@ namespace NorseDemigods
                 foreach (DemigodAbility ability in defaults.DefaultAbilities)
                 {
                     builder.Append(ability.DisplayName).Append(" » ").AppendLine(ability.GetInputTooltip());
+                    builder.AppendLine(ability.GetTooltip());
+                    string infused = ability.GetInfusedTooltip();
+                    if (infused != null)
+                    {
+                        builder.AppendLine(infused);
+                    }
                 }
             }
             if (defaults.DefaultAttributes != null && defaults.DefaultAttributes.Count > 0)
             {
-                builder.Append(Translate("$ui_attributes", "Attributes")).Append(": ").Append(string.Join(", ", defaults.DefaultAttributes.Select(x => x.DisplayName).ToArray()));
+                builder.Append(Translate("$ui_attributes", "Attributes")).AppendLine(":");
+                foreach (DemigodAttribute attribute in defaults.DefaultAttributes)
+                {
+                    builder.Append(attribute.DisplayName).Append(" » ").AppendLine(attribute.GetTooltip());
+                }
             }
             return builder.ToString().TrimEnd();
         }
