@@ -681,10 +681,10 @@ public partial class Player : Humanoid
 
     // ---- save and load --------------------------------------------------------------------------
 
-    /// <summary>Writes the player's state: health, stamina, eitr, custom data, foods, inventory with equipment, and skills.</summary>
+    /// <summary>Writes the player's state: health, stamina, eitr, custom data, foods, inventory with equipment, skills and the tutorials shown.</summary>
     public void Save(ZPackage pkg)
     {
-        pkg.Write(1);
+        pkg.Write(2);
         pkg.Write(GetHealth());
         pkg.Write(m_stamina);
         pkg.Write(m_eitr);
@@ -721,6 +721,8 @@ public partial class Player : Humanoid
             }
         }
         m_skills.Save(pkg);
+        pkg.Write(m_shownTutorials.Count);
+        foreach (string tutorial in m_shownTutorials) pkg.Write(tutorial);
     }
 
     public void Load(ZPackage pkg)
@@ -780,6 +782,8 @@ public partial class Player : Humanoid
         }
         foreach (ItemDrop.ItemData item in toEquip) EquipItem(item, false);
         m_skills.Load(pkg);
+        m_shownTutorials.Clear();
+        for (int i = version >= 2 ? pkg.ReadInt() : 0; i > 0; i--) m_shownTutorials.Add(pkg.ReadString());
         UpdateFood(0f, true);
         SetHealth(health > 0f ? health : GetMaxHealth());
         m_stamina = Mathf.Min(stamina, m_maxStamina);

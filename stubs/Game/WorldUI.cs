@@ -290,7 +290,7 @@ public partial class Hud : MonoBehaviour
     public void StaminaBarEmptyFlash() { m_staminaFlashTime = Time.time; m_staminaFlashes++; }
 }
 
-/// <summary>The raven's tutorial texts: shown by name, once each unless forced.</summary>
+/// <summary>The raven's tutorial texts: shown by name (the player keeps which were shown, Player.ShowTutorial).</summary>
 public partial class Tutorial : MonoBehaviour
 {
     [Serializable]
@@ -308,7 +308,6 @@ public partial class Tutorial : MonoBehaviour
     public static Tutorial instance;
 
     public List<TutorialText> m_texts = new List<TutorialText>();
-    public readonly List<string> m_shown = new List<string>();
 
     private void Awake() { instance = this; }
     private void OnDestroy() { if (instance == this) instance = null; }
@@ -319,10 +318,6 @@ public partial class Tutorial : MonoBehaviour
         if (text == null)
         {
             return;
-        }
-        if (!m_shown.Contains(name))
-        {
-            m_shown.Add(name);
         }
         Localization loc = Localization.instance;
         System.Console.WriteLine("[Tutorial] " + Terminal.OneLine(loc.Localize(text.m_topic)) + ": " + Terminal.OneLine(loc.Localize(text.m_text)));
@@ -374,9 +369,9 @@ public partial class TextsDialog : MonoBehaviour
                 m_texts.Add(new TextInfo(Localization.instance.Localize(known.Key), Localization.instance.Localize(known.Value)));
             }
         }
-        if (Tutorial.instance != null)
+        if (Tutorial.instance != null && Player.m_localPlayer != null)
         {
-            foreach (string name in Tutorial.instance.m_shown)
+            foreach (string name in Player.m_localPlayer.m_shownTutorials)
             {
                 Tutorial.TutorialText text = Tutorial.instance.m_texts.Find(t => t.m_name == name);
                 if (text != null)
