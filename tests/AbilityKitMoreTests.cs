@@ -26,8 +26,8 @@ namespace NorseDemigods.Tests
 
             Assert.Contains("ability AbilityFireAura (SLOT_1)", output);
             Assert.Contains("ability AbilityTarBomb (SLOT_2)", output);
-            Assert.Single(Regex.Matches(output, @"\$enemy_boar takes 11\.4 damage \(blunt 11\.4\)"));
-            Assert.Contains("$enemy_deer takes 0.6 damage (fire 0.6)", output);
+            Assert.Single(Regex.Matches(output, @"Boar takes 11\.4 damage \(blunt 11\.4\)"));
+            Assert.Contains("Deer takes 0.6 damage (fire 0.6)", output);
             Assert.Contains("Not enough energy for Fire Aura (0/1).", output);
         }
 

@@ -58,7 +58,7 @@ namespace NorseDemigods.Tests
         {
             string output = new HostSession().Run("use DemigodRunestone; click Freyja; RestoreEnergy; wait 10; spawn Boar 6; secondary; wait 2; status");
 
-            Assert.Contains("$enemy_boar takes", output);
+            Assert.Contains("Boar takes", output);
             Assert.Contains("damage (pierce", output);
             Assert.Contains("damage (poison", output);
             string boar = Lines(output, "nearby:")[0];
@@ -90,7 +90,7 @@ namespace NorseDemigods.Tests
             string output = new HostSession().Run("use DemigodRunestone; click Eir; RestoreEnergy; NoEnergyCost; NoAbilityCooldown; key Mouse4; spawn Boar 5; look 20; key Mouse4; wait 1; key Mouse3; wait 0.5; key Mouse3; status");
 
             Assert.Contains("The target is out of range.", output);
-            Assert.Contains("$enemy_boar takes", output);
+            Assert.Contains("Boar takes", output);
             Assert.Contains("damage (fire", output);
             Assert.Contains("Your shield cannot grow any stronger.", output);
             Assert.Contains("SE_ElementalShield 3", output);

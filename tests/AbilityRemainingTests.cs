@@ -47,8 +47,8 @@ namespace NorseDemigods.Tests
 
             // The tap (under MinDurationForExplosion) damages nothing and leaves no cooldown.
             Assert.DoesNotContain("AbilityVortexCooldown", Lines(output, "status effects:")[0]);
-            Assert.Single(Regex.Matches(output, @"\$enemy_deer takes"));
-            Assert.Contains("$enemy_deer takes 15 damage (blunt 15), health 0/10", output);
+            Assert.Single(Regex.Matches(output, @"Deer takes"));
+            Assert.Contains("Deer takes 15 damage (blunt 15), health 0/10", output);
             Assert.Contains("Mushroom(Clone)", Lines(output, "objects:")[1]);
             Assert.Contains("AbilityVortexCooldown", Lines(output, "status effects:")[1]);
         }
@@ -60,8 +60,8 @@ namespace NorseDemigods.Tests
 
             Assert.Contains("ability AbilityEnergyWisp (SLOT_3) energy 0 cooldown 15s active", output);
             Assert.Contains("vfx_energy_wisp(Clone)", Lines(output, "effects:")[0]);
-            Assert.Contains("$enemy_boar takes 1 damage (lightning 1), health 9/10", output);
-            Assert.Contains("$enemy_boar takes 1 damage (lightning 1), health 5/10", output);
+            Assert.Contains("Boar takes 1 damage (lightning 1), health 9/10", output);
+            Assert.Contains("Boar takes 1 damage (lightning 1), health 5/10", output);
             Assert.Contains("vfx_energy_wisp(Clone)", Lines(output, "effects:")[1]);
         }
 
@@ -70,8 +70,8 @@ namespace NorseDemigods.Tests
         {
             string output = Hraesvelgr().Run("use DemigodRunestone; click Hraesvelgr; RestoreEnergy; give SwordBronze; equip SwordBronze; spawn Hare 2; attack; wait 1.5; block on; secondary; wait 1; block off; status");
 
-            Assert.Matches(@"\$enemy_hare takes [\d.]+ damage \(slash [\d.]+\), health [\d.]+/20", output);
-            Assert.Contains("$enemy_hare takes 35 damage (blunt 17.5, slash 17.5)", output);
+            Assert.Matches(@"Hare takes [\d.]+ damage \(slash [\d.]+\), health [\d.]+/20", output);
+            Assert.Contains("Hare takes 35 damage (blunt 17.5, slash 17.5)", output);
             Assert.Contains("AbilityWhirlwindCooldown", Lines(output, "status effects:")[0]);
         }
 
@@ -84,8 +84,8 @@ namespace NorseDemigods.Tests
             Assert.Contains("vfx_stars_red(Clone)", effects);
             Assert.DoesNotContain("vfx_stars_red(Clone) x", effects);
             Assert.DoesNotContain("vfx_stars_purple", effects);
-            Assert.Contains("$enemy_boar takes 5 damage (blunt 5), health 5/10", output);
-            Assert.Contains("$enemy_greyling takes 5 damage (blunt 5), health 15/20", output);
+            Assert.Contains("Boar takes 5 damage (blunt 5), health 5/10", output);
+            Assert.Contains("Greyling takes 5 damage (blunt 5), health 15/20", output);
         }
 
         [Fact]
@@ -94,7 +94,7 @@ namespace NorseDemigods.Tests
             string output = new HostSession().Run("use DemigodRunestone; click Ullr; RestoreEnergy; give Bow; give ArrowWood 20; equip Bow; equip ArrowWood; look 5; " +
                 "spawn Hare 8; attack; wait 1.5; spawn Hare 8; secondary; wait 0.5; status; attack; wait 1.5; status; secondary; wait 1.2; secondary; wait 0.3; status");
 
-            string[] hits = Regex.Matches(output, @"\$enemy_hare takes .*").Cast<Match>().Select(m => m.Value.TrimEnd('\r')).ToArray();
+            string[] hits = Regex.Matches(output, @"Hare takes .*").Cast<Match>().Select(m => m.Value.TrimEnd('\r')).ToArray();
             Assert.DoesNotContain("frost", hits[0]);
             Assert.Matches(@"\(pierce [\d.]+, frost [\d.]+\)", hits[1]);
             string[] arrow = Lines(output, "  ability AbilityInfusedArrow");
@@ -122,9 +122,9 @@ namespace NorseDemigods.Tests
         {
             string output = new HostSession().Run("use DemigodRunestone; click Freyja; RestoreEnergy; spawn Greyling 3; key Mouse3; wait 0.5; status; wait 2; status");
 
-            Assert.Contains("$enemy_greyling takes 1.7 damage (poison 1.7)", output);
+            Assert.Contains("Greyling takes 1.7 damage (poison 1.7)", output);
             Assert.Equal(3, Regex.Matches(Lines(output, "nearby:")[0], @"Deathsquito_Friendly\(Clone\) \(Players, tamed\) health 10/10 at [\d.]+m( height [\d.]+m)? fighting Greyling\(Clone\) SE_Minion").Count);
-            Assert.Contains("$enemy_greyling died", output);
+            Assert.Contains("Greyling died", output);
         }
 
         [Fact]

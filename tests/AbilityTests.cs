@@ -24,7 +24,7 @@ namespace NorseDemigods.Tests
 
             Assert.Contains("Not enough energy for Dash (0/1).", Until(output, "Command 'RestoreEnergy'"));
             string dashed = From(output, "spawned Greyling");
-            Assert.Contains("$enemy_greyling takes 10 damage (lightning 10)", dashed);
+            Assert.Contains("Greyling takes 10 damage (lightning 10)", dashed);
             Assert.Contains("position (0, 0, 12)", dashed);
             Assert.Contains("AbilityDashCooldown 3s", dashed);
             Assert.Contains("demigod: Thor energy 1/2", dashed);
@@ -75,7 +75,7 @@ namespace NorseDemigods.Tests
             string output = new HostSession().Run("use DemigodRunestone; click Thor; wait 30; key LeftAlt on; secondary; key LeftAlt off; status; spawn Greyling 5; secondary; wait 1; status");
 
             Assert.Contains("eitr 50/50", Until(output, "spawned Greyling"));
-            Assert.Contains("$enemy_greyling takes 10 damage (lightning 10)", output);
+            Assert.Contains("Greyling takes 10 damage (lightning 10)", output);
             Assert.DoesNotContain("eitr 50/50", From(output, "spawned Greyling"));
         }
 
@@ -97,8 +97,8 @@ namespace NorseDemigods.Tests
         {
             string output = new HostSession().Run("use DemigodRunestone; click Brokkr; wait 30; spawn Deer 35; secondary; wait 3; status; block on; key Mouse4; block off; status");
 
-            Assert.Contains("$enemy_deer takes 40 damage (blunt 20, lightning 20), health 0/10", output);
-            string summoned = From(output, "$enemy_deer died");
+            Assert.Contains("Deer takes 40 damage (blunt 20, lightning 20), health 0/10", output);
+            string summoned = From(output, "Deer died");
             Assert.Contains("StoneGolem_Friendly(Clone) (Players, tamed) health 50/50", summoned);
             Assert.Contains("AbilityElementalGolemCooldown", summoned);
             Assert.Contains("demigod: Brokkr energy 0/3", summoned);

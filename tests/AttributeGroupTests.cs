@@ -3,7 +3,7 @@
  * Ullr's bows, Hel's minions, Hraesvelgr's time in the air) and the passive attribute groups that
  * change the world around the player: crafting level, comfort, sailing, drops, returning spears and
  * sneaking up for a backstab, all through the host. The Demigod skill shows in `status` as
- * "531660301 <level> +<accumulated XP>".
+ * "Demigod <level> +<accumulated XP>".
  */
 using System.Globalization;
 using System.IO;
@@ -15,7 +15,7 @@ namespace NorseDemigods.Tests
 {
     public class AttributeGroupTests
     {
-        private const string Skill = "531660301";
+        private const string Skill = "Demigod";
 
         private static float Xp(string output) => float.Parse(Regex.Match(output, $@"skills: {Skill} 0 \+([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
 
@@ -27,9 +27,9 @@ namespace NorseDemigods.Tests
             string njord = new HostSession().Run("use DemigodRunestone; click Njord; wait 20; spawn Lox 6; secondary; wait 2; status");
 
             // 0.75 per 100 dealt plus 0.5 per 100 of the element: 5 * 0.0075 + 2.5 * 0.005 = 0.05 a hit.
-            Assert.Contains("$enemy_lox takes 3.8 damage (blunt 2.5, fire 1.3)", surtr);
+            Assert.Contains("Lox takes 3.8 damage (blunt 2.5, fire 1.3)", surtr);
             Assert.Contains($"skills: {Skill} 0 +0.05\n", surtr.Replace("\r", ""));
-            Assert.Equal(2, Regex.Matches(njord, @"\$enemy_lox takes 5 damage \(blunt 2.5, lightning 2.5\)").Count);
+            Assert.Equal(2, Regex.Matches(njord, @"Lox takes 5 damage \(blunt 2.5, lightning 2.5\)").Count);
             Assert.Contains($"skills: {Skill} 0 +0.1\n", njord.Replace("\r", ""));
         }
 
@@ -39,7 +39,7 @@ namespace NorseDemigods.Tests
             string output = new HostSession().Run("use DemigodRunestone; click Ullr; give Bow; give ArrowWood 10; equip Bow; spawn Lox 6; attack; wait 0.8; status");
 
             // The arrow's pierce and Hunter's poison (6% of it) both count: 0.75 + 0.5 per 100.
-            float pierce = float.Parse(Regex.Match(output, @"\$enemy_lox takes [\d.]+ damage \(pierce ([\d.]+)\)").Groups[1].Value, CultureInfo.InvariantCulture);
+            float pierce = float.Parse(Regex.Match(output, @"Lox takes [\d.]+ damage \(pierce ([\d.]+)\)").Groups[1].Value, CultureInfo.InvariantCulture);
             Assert.InRange(Xp(output), pierce * 1.06f * 0.0125f - 0.002f, pierce * 1.06f * 0.0125f + 0.002f);
             Assert.Contains("ArrowWood x9", output);
         }
@@ -50,7 +50,7 @@ namespace NorseDemigods.Tests
             string output = new HostSession().Run("use DemigodRunestone; click Hel; RestoreEnergy; block on; key Mouse4; wait 2; block off; spawn Greyling 8; wait 6; status");
 
             // 1.5 per 100 damage the skeleton deals; Hel herself dealt none.
-            float dealt = Regex.Matches(output, @"\$enemy_greyling takes ([\d.]+) damage").Cast<Match>().Sum(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture));
+            float dealt = Regex.Matches(output, @"Greyling takes ([\d.]+) damage").Cast<Match>().Sum(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture));
             Assert.True(dealt > 0);
             Assert.Equal(dealt * 0.015f, Xp(output), 3);
         }
@@ -97,7 +97,7 @@ namespace NorseDemigods.Tests
             string ullr = new HostSession().Run("use DemigodRunestone; click Ullr; " + hunt);
             string thor = new HostSession().Run("use DemigodRunestone; click Thor; " + hunt);
 
-            Assert.Contains("$enemy_deer died", ullr);
+            Assert.Contains("Deer died", ullr);
             Assert.Contains("SwordBronze x1 (equipped), DeerHide x2", ullr);
             Assert.Contains("SwordBronze x1 (equipped), DeerHide x1", thor);
         }
@@ -125,7 +125,7 @@ namespace NorseDemigods.Tests
 
             // Crouched, the player makes 2 m of noise; Sneaky halves it, so the greyling 1.7 m away
             // does not hear Ullr: his hit is a backstab (x4), earns 2.25 per 100 and 2 energy.
-            Assert.Contains("$enemy_greyling takes 59.9 damage (slash 59.9)", ullr);
+            Assert.Contains("Greyling takes 59.9 damage (slash 59.9)", ullr);
             Assert.DoesNotContain("Player takes", ullr);
             Assert.Contains($"skills: {Skill} 0 +0.4491", ullr);
             Assert.Contains("demigod: Ullr energy 2/2", ullr);

@@ -93,11 +93,11 @@ namespace NorseDemigods.Tests
             Assert.Contains("following SE_Minion", output);
             // Two skeletons reach the cap; infused, one ghost more; then the limit again.
             Assert.Equal(2, HostSession.Count(output, "[Center] You cannot control any more minions."));
-            Assert.Contains("$enemy_greyling takes 7 damage (slash 7)", output);
-            Assert.Contains("$enemy_greyling died", output);
+            Assert.Contains("Greyling takes 7 damage (slash 7)", output);
+            Assert.Contains("Greyling died", output);
             // Teleporting stops the ability, which destroys every summon.
-            Assert.Equal(2, HostSession.Count(output, "$enemy_skeleton_friendly died"));
-            Assert.Contains("$enemy_ghost died", output);
+            Assert.Equal(2, HostSession.Count(output, "Skelett died"));
+            Assert.Contains("Ghost died", output);
             Assert.EndsWith("nearby:", Last(output, "nearby:"));
         }
 
@@ -108,7 +108,7 @@ namespace NorseDemigods.Tests
 
             Assert.Contains("Surtling_Friendly(Clone) (Players, tamed)", output);
             Assert.Contains("Player died", output);
-            Assert.Contains("$enemy_surtling died", output);
+            Assert.Contains("Surtling died", output);
             Assert.EndsWith("nearby:", Last(output, "nearby:"));
         }
 

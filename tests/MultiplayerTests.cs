@@ -108,7 +108,7 @@ namespace NorseDemigods.Tests
             ulla.WaitFor("ZNet: Boar of peer");
 
             ulla.Send("goto 0 58.5; status; attack; wait 1");
-            astrid.WaitFor("$enemy_boar died");
+            astrid.WaitFor("Boar died");
             Thread.Sleep(500);
             ulla.Send("status");
             ulla.WaitFor("player Ulla", 3);

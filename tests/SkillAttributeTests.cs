@@ -1,7 +1,7 @@
 /*
  * The Demigod skill (XP from combat events, the console command, the cap by boss trophies, the loss
  * on death), passive attributes of each kind, attack speed, and Kvasir's infusion, all through the
- * host. The Demigod skill shows in `status` as "531660301 <level> +<accumulated XP>".
+ * host. The Demigod skill shows in `status` as "Demigod <level> +<accumulated XP>".
  */
 using System.IO;
 using System.Linq;
@@ -12,7 +12,7 @@ namespace NorseDemigods.Tests
 {
     public class SkillAttributeTests
     {
-        private const string Skill = "531660301";
+        private const string Skill = "Demigod";
 
         private static string Repeat(string line, int times) => string.Concat(Enumerable.Repeat(line + "; ", times));
 
@@ -108,7 +108,7 @@ namespace NorseDemigods.Tests
             Assert.Contains("health 25/40", eir);
             Assert.Contains("carry weight 306 speed 4.4 ", thor);
             // Damage dealt: Static Body adds lightning to Thor's sword.
-            Assert.Contains("$enemy_boar takes 15 damage (slash 14.3, lightning 0.7)", thor);
+            Assert.Contains("Boar takes 15 damage (slash 14.3, lightning 0.7)", thor);
             // Damage taken: Wolf Fur takes a share off per level.
             Assert.Contains("Player takes 8.9 damage", ullr);
             // Forbidden equipment.
@@ -124,7 +124,7 @@ namespace NorseDemigods.Tests
             SetConfig(session, "Enemy Token To Infuse Abilities", "$enemy_boar");
             string output = session.Run("use DemigodRunestone; click Kvasir; give SwordBronze; equip SwordBronze; spawn Boar 1.5; attack; wait 1; status; InfuseAbilities; status");
 
-            Assert.Contains("$enemy_boar died", output);
+            Assert.Contains("Boar died", output);
             Assert.Single(Regex.Matches(output, @"\[Center\] Your abilities are now infused!").Cast<Match>());
             Assert.Equal(2, Regex.Matches(output, "attribute InfusedAbilities").Count);
             Assert.DoesNotContain("Command 'InfuseAbilities' executed", output);

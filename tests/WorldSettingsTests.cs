@@ -81,8 +81,8 @@ namespace NorseDemigods.Tests
         public void EnemiesHitByAPlayerIgnoreChopDamageUnlessDisabled()
         {
             const string run = "give AxeBronze; equip AxeBronze; spawn Greyling 1.5; attack; wait 1";
-            Assert.Matches(@"\$enemy_greyling takes [\d.]+ damage \(slash [\d.]+\),", new HostSession().Run(run));
-            Assert.Matches(@"\$enemy_greyling takes [\d.]+ damage \(slash [\d.]+, chop [\d.]+\),", HostSession.WithConfig("Enemies Ignore Chop Damage = false").Run(run));
+            Assert.Matches(@"Greyling takes [\d.]+ damage \(slash [\d.]+\),", new HostSession().Run(run));
+            Assert.Matches(@"Greyling takes [\d.]+ damage \(slash [\d.]+, chop [\d.]+\),", HostSession.WithConfig("Enemies Ignore Chop Damage = false").Run(run));
         }
 
         [Fact]
@@ -113,11 +113,11 @@ namespace NorseDemigods.Tests
             }
 
             string kept = Run();
-            Assert.Contains("$enemy_hare died", kept);
+            Assert.Contains("Hare died", kept);
             Assert.Contains("Beech1(Clone)", Line(kept, "objects:"));
 
             string felled = Run("Protect Resources From Collateral Damage = false");
-            Assert.Contains("$enemy_hare died", felled);
+            Assert.Contains("Hare died", felled);
             Assert.Contains("beech_log(Clone)", Line(felled, "objects:"));
         }
 

@@ -103,7 +103,7 @@ namespace NorseDemigods.Tests
         public void BeehiveHoldsTheConfiguredHoneyAndMaySpawnAQueenBee()
         {
             string output = new HostSession().Run("spawn piece_beehive 4; interact; wait 6000; interact; wait 1; goto 0 6; interact; status");
-            Assert.Contains("Beehive [piece_beehive_notready]", output);
+            Assert.Contains("Beehive is not ready", output);
             Assert.Contains("Added Honey x4", output);
             Assert.DoesNotContain("QueenBee(Clone)", output);
 

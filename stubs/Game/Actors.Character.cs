@@ -166,7 +166,7 @@ public partial class Character : MonoBehaviour, IDestructible
     public virtual Faction GetFaction() { return m_faction; }
     public string GetGroup() { return m_group; }
     public virtual string GetHoverName() { return Localization.instance != null ? Localization.instance.Localize(m_name) : m_name; }
-    public string GetLogName() { return IsPlayer() ? GetHoverName() : (string.IsNullOrEmpty(m_name) ? name : m_name); }
+    public string GetLogName() { return IsPlayer() || !string.IsNullOrEmpty(m_name) ? GetHoverName() : name; }
     public bool IsOwner() { return m_nview != null && m_nview.IsValid() && m_nview.IsOwner(); }
 
     public virtual bool IsTamed()

@@ -125,7 +125,7 @@ public partial class Skills : MonoBehaviour
             {
                 m_player.Message(MessageHud.MessageType.TopLeft, "$msg_skillup $skill_" + skill.m_info.m_skill.ToString().ToLower() + ": " + (int)skill.m_level, 0, skill.m_info.m_icon);
             }
-            System.Console.WriteLine("Skill " + skill.m_info.m_skill + " raised from " + before + " to " + skill.m_level);
+            System.Console.WriteLine("Skill " + Localization.instance.Localize("$skill_" + skill.m_info.m_skill.ToString().ToLower()) + " raised from " + before + " to " + skill.m_level);
         }
     }
 

@@ -696,6 +696,9 @@ public static partial class GameStandIn
             "enemy_eikthyr", "Eikthyr", "enemy_gdking", "The Elder", "enemy_bonemass", "Bonemass", "enemy_dragon", "Moder", "enemy_goblinking", "Yagluth",
             "enemy_seekerqueen", "The Queen", "enemy_fader", "Fader", "enemy_skeletonfire", "Charred warrior", "item_chitin", "Chitin", "item_torch", "Torch",
             "item_knife_butcher", "Butcher knife", "item_spear_chitin", "Abyssal harpoon", "item_atgeir_himminafl", "Atgeir Himminafl",
+            "msg_skills_lowered", "Skills lowered", "msg_ate", "Ate", "msg_nostamina", "Not enough stamina", "item_weight", "Weight", "item_seteffect", "Set effect",
+            "item_parts", "parts", "item_armor", "Armor", "item_blockpower", "Block power", "item_food_health", "Health", "inventory_damage", "Damage",
+            "inventory_dmgmod", "Damage modifier", "piece_beehive_notready", "is not ready",
         };
         for (int i = 0; i < words.Length; i += 2)
         {
