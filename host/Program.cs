@@ -162,8 +162,9 @@ namespace NorseDemigods.Host
                 case "use" when item != null:
                     player.UseItem(player.GetInventory(), item, true);
                     return true;
-                case "equip" when item != null:
-                    return player.EquipItem(item, true);
+                case "equip" when item != null: // a refused item shows only the game's (or plug-in's) own message
+                    player.EquipItem(item, true);
+                    return true;
                 case "tooltip" when item != null: // the inventory's tooltip of an item, as hovering it shows
                     Console.WriteLine(Localization.instance.Localize(item.GetTooltip()));
                     return true;
