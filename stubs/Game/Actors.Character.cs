@@ -117,7 +117,6 @@ public partial class Character : MonoBehaviour, IDestructible
         m_tameable = GetComponent<Tameable>();
         m_seman = new SEMan(this, m_nview);
         if (m_maxHealth < 0f) m_maxHealth = m_health * GetLevelHealthFactor();
-        if (m_currentHealth < 0f) m_currentHealth = m_maxHealth;
         m_lookDir = transform.forward;
         m_maxAirAltitude = transform.position.y;
     }
@@ -187,10 +186,8 @@ public partial class Character : MonoBehaviour, IDestructible
     public void SetLevel(int level)
     {
         if (level < 1) return;
-        float fraction = GetMaxHealth() > 0f ? GetHealth() / GetMaxHealth() : 1f;
         m_level = level;
         SetMaxHealth(m_health * GetLevelHealthFactor());
-        SetHealth(GetMaxHealth() * fraction);
     }
 
     private float GetLevelHealthFactor() { return m_level <= 1 ? 1f : m_level; }
@@ -216,9 +213,9 @@ public partial class Character : MonoBehaviour, IDestructible
 
     // ---- health ---------------------------------------------------------------------------------
 
-    public float GetHealth() { return m_currentHealth; }
+    public float GetHealth() { return m_currentHealth < 0f ? m_maxHealth : m_currentHealth; } // health never set reads as the maximum
     public float GetMaxHealth() { return m_maxHealth; }
-    public float GetHealthPercentage() { return m_maxHealth > 0f ? m_currentHealth / m_maxHealth : 0f; }
+    public float GetHealthPercentage() { return m_maxHealth > 0f ? GetHealth() / m_maxHealth : 0f; }
 
     public void SetHealth(float health)
     {

@@ -288,6 +288,7 @@ public static partial class GameStandIn
         ItemDrop attack = Weapon(name, Type.OneHandedWeapon, name, Skills.SkillType.Unarmed, damages);
         attack.m_itemData.m_shared.m_attack.m_attackRange = range;
         attack.m_itemData.m_shared.m_aiAttackRange = range;
+        attack.m_itemData.m_shared.m_blockable = true;
         return attack;
     }
 

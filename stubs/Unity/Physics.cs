@@ -363,8 +363,38 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        /// <summary>A box sweep, done as a sphere sweep with the radius of the box's largest half extent.</summary>
+        /// <summary>A box sweep: the box (half extents, turned by orientation) moves from center along direction and hits the nearest
+        /// sphere it meets (stepping each sphere's gap off: the gap shrinks no faster than the box moves) or the ground (its lowest point).
+        /// Colliders the box already touches at the start are not hit, as in Unity.</summary>
         public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => SphereCast(center, Math.Max(halfExtents.x, Math.Max(halfExtents.y, halfExtents.z)), direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+        {
+            hitInfo = default;
+            Vector3 dir = direction.normalized, localDir = Quaternion.Inverse(orientation) * dir;
+            float best = maxDistance;
+            foreach (Collider c in Live(layerMask, queryTriggerInteraction))
+            {
+                Vector3 local = Quaternion.Inverse(orientation) * (c.SphereCenter - center);
+                float t = 0f, gap = BoxGap(local, halfExtents, out Vector3 nearest) - c.SphereRadius;
+                if (gap <= 0f || dir == Vector3.zero) continue;
+                for (int i = 0; i < 200 && gap > 1E-04f && t <= best; i++) gap = BoxGap(local - localDir * (t += gap), halfExtents, out nearest) - c.SphereRadius;
+                if (gap > 1E-04f || t > best) continue;
+                Vector3 point = center + dir * t + orientation * nearest;
+                hitInfo = new RaycastHit { point = point, normal = (point - c.SphereCenter).normalized, distance = best = t, collider = c };
+            }
+            float lowest = center.y - Math.Abs((orientation * new Vector3(halfExtents.x, 0f, 0f)).y) - Math.Abs((orientation * new Vector3(0f, halfExtents.y, 0f)).y) - Math.Abs((orientation * new Vector3(0f, 0f, halfExtents.z)).y);
+            if (GroundIn(layerMask) && dir.y < -1E-06f && lowest > 0f && lowest / -dir.y <= best)
+            {
+                Vector3 at = center + dir * (lowest / -dir.y);
+                hitInfo = new RaycastHit { point = new Vector3(at.x, 0f, at.z), normal = Vector3.up, distance = lowest / -dir.y, collider = Ground.GetComponent<GroundCollider>() };
+            }
+            return hitInfo.collider != null;
+        }
+
+        /// <summary>How far p lies outside the box of half extents h about the origin; nearest is the box's point nearest to p.</summary>
+        private static float BoxGap(Vector3 p, Vector3 h, out Vector3 nearest)
+        {
+            nearest = new Vector3(Mathf.Clamp(p.x, -h.x, h.x), Mathf.Clamp(p.y, -h.y, h.y), Mathf.Clamp(p.z, -h.z, h.z));
+            return Vector3.Distance(p, nearest);
+        }
     }
 }
