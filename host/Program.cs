@@ -113,7 +113,7 @@ namespace NorseDemigods.Host
                     return false;
                 case "help":
                     CommandManager.Instance.CustomCommands.ForEach(c => Console.WriteLine(c.Name + " - " + c.Help));
-                    Console.WriteLine("game: status ui click give use equip store spawn key block attack secondary jump look hit goto interact craft trade map texts wait save quit");
+                    Console.WriteLine("game: status ui click give use equip store spawn key block pvp attack secondary jump look hit goto interact craft trade map texts wait save quit");
                     return true;
                 case "status":
                     Status(player);
@@ -180,6 +180,9 @@ namespace NorseDemigods.Host
                     return spawned != null;
                 case "block" when args.Length == 1 && (args[0] == "on" || args[0] == "off"):
                     Input.Hold(KeyCode.Mouse1, args[0] == "on");
+                    return true;
+                case "pvp" when args.Length == 1 && (args[0] == "on" || args[0] == "off"): // the game's PvP switch
+                    player.SetPVP(args[0] == "on");
                     return true;
                 case "attack":
                     Input.Press(KeyCode.Mouse0);

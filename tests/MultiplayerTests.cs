@@ -1,7 +1,8 @@
 /*
  * Multiplayer: a --server host and --connect hosts on 127.0.0.1, each its own process. The data-file
- * check on joining, an admin changing an online player's Demigod skill, and a player's events that
- * reach its demigod through the routed RPCs; the server's admin-only config values on its clients.
+ * check on joining, an admin changing an online player's Demigod skill, a player's events that
+ * reach its demigod through the routed RPCs, abilities against another player with PvP on, and
+ * the server's admin-only config values on its clients.
  */
 using System.IO;
 using System.Net;
@@ -142,6 +143,28 @@ namespace NorseDemigods.Tests
             Assert.Contains("demigod: Thor energy 0/7 ", output);
             Assert.StartsWith("demigod: Thor energy 0/4 ", output.Substring(output.LastIndexOf("demigod: Thor")));
             Assert.Contains("\nEnergy At Base Level = 2\n", File.ReadAllText(astrid.ConfigFile));
+        }
+
+        [Fact]
+        public void ThorsDashHurtsAnotherPvpPlayerOnlyWithPvpForAbilities()
+        {
+            HostSession server = Server(out string connect, "127.0.0.1");
+            HostSession bjorn = Client(connect, "Bjorn", "use DemigodRunestone; click Thor; RestoreEnergy; pvp on; goto 0 5");
+            HostSession astrid = HostSession.WithConfig("Enable Pvp For Abilities = false");
+            astrid.Start(connect + " --profile Astrid");
+            astrid.Send("use DemigodRunestone; click Thor; RestoreEnergy; pvp on; status");
+            astrid.WaitFor("ZNet: Player of peer");
+            bjorn.WaitFor("ZNet: Player of peer");
+            Thread.Sleep(500);
+            astrid.Send("key Mouse4; status"); // through Bjorn, 5 m ahead, to beyond him: her config leaves players out
+            astrid.WaitFor("player Astrid", 2);
+            Thread.Sleep(500);
+            bjorn.Send("key Mouse4; wait 1"); // through Astrid, now ahead of him: his config (the default) counts players
+            astrid.WaitFor("Astrid takes");
+
+            astrid.Stop();
+            server.Stop();
+            Assert.DoesNotContain("Bjorn takes", bjorn.Stop());
         }
     }
 }

@@ -155,7 +155,7 @@ public partial class BaseAI : MonoBehaviour
         bool bTamed = b.IsTamed();
         bool aPlayerSide = fa == Character.Faction.Players || fa == Character.Faction.PlayerSpawned || aTamed;
         bool bPlayerSide = fb == Character.Faction.Players || fb == Character.Faction.PlayerSpawned || bTamed;
-        if (aPlayerSide && bPlayerSide) return a.IsPlayer() && b.IsPlayer() && a.IsPVPEnabled() && b.IsPVPEnabled();
+        if (aPlayerSide && bPlayerSide) return false;
         if (aPlayerSide != bPlayerSide)
         {
             Character other = aPlayerSide ? b : a;

@@ -202,8 +202,8 @@ public partial class Character : MonoBehaviour, IDestructible
     public virtual bool IsDodgeInvincible() { return false; }
     public virtual bool IsStaggering() { return m_staggerTimer > 0f; }
     public virtual bool IsTeleporting() { return m_teleporting; }
-    public bool IsPVPEnabled() { return m_pvp; }
-    public virtual void SetPVP(bool enabled) { m_pvp = enabled; }
+    public bool IsPVPEnabled() { return m_nview != null && m_nview.IsValid() && !m_nview.IsOwner() ? m_nview.GetZDO().GetBool("pvp") : m_pvp; }
+    public virtual void SetPVP(bool enabled) { m_pvp = enabled; if (m_nview != null && m_nview.IsValid()) m_nview.GetZDO().Set("pvp", enabled); }
     /// <summary>Swimming: the water at the character stands more than its swim depth above its feet.</summary>
     public bool IsSwimming() { return m_canSwim && WaterVolume.GetWaterLevel(transform.position) - transform.position.y > m_swimDepth; }
     public bool IsFlying() { return m_flying; }
