@@ -148,18 +148,24 @@ namespace NorseDemigods.Tests
         [Fact]
         public void ThorsDashHurtsAnotherPvpPlayerOnlyWithPvpForAbilities()
         {
-            HostSession server = Server(out string connect, "127.0.0.1");
-            HostSession bjorn = Client(connect, "Bjorn", "use DemigodRunestone; click Thor; RestoreEnergy; pvp on; goto 0 5");
-            HostSession astrid = HostSession.WithConfig("Enable Pvp For Abilities = false");
-            astrid.Start(connect + " --profile Astrid");
-            astrid.Send("use DemigodRunestone; click Thor; RestoreEnergy; pvp on; status");
-            astrid.WaitFor("ZNet: Player of peer");
+            // The setting is the server's (admin-only): off at first, then on through the server's file.
+            int port = FreePort();
+            HostSession server = HostSession.WithConfig("Enable Pvp For Abilities = false");
+            server.Start("--server --port " + port);
+            server.WaitFor("server listening");
+            HostSession bjorn = Client("--connect 127.0.0.1:" + port, "Bjorn", "use DemigodRunestone; click Thor; RestoreEnergy; pvp on; goto 0 5");
+            HostSession astrid = Client("--connect 127.0.0.1:" + port, "Astrid", "use DemigodRunestone; click Thor; RestoreEnergy; pvp on");
             bjorn.WaitFor("ZNet: Player of peer");
+            astrid.WaitFor("ZNet: Player of peer");
             Thread.Sleep(500);
-            astrid.Send("key Mouse4; status"); // through Bjorn, 5 m ahead, to beyond him: her config leaves players out
+            astrid.Send("key Mouse4; status"); // through Bjorn, 5 m ahead, to beyond him
             astrid.WaitFor("player Astrid", 2);
+            File.WriteAllText(server.ConfigFile, File.ReadAllText(server.ConfigFile).Replace("Enable Pvp For Abilities = false", "Enable Pvp For Abilities = true"));
             Thread.Sleep(500);
-            bjorn.Send("key Mouse4; wait 1"); // through Astrid, now ahead of him: his config (the default) counts players
+            server.Send("wait 2");
+            server.WaitFor("Config file reloaded");
+            Thread.Sleep(500);
+            bjorn.Send("key Mouse4; wait 1"); // through Astrid, now ahead of him
             astrid.WaitFor("Astrid takes");
 
             astrid.Stop();

@@ -15,7 +15,7 @@ namespace NorseDemigods.Tests
             // Blast: 20 base at skill 0, +5% per energy point: 2 points give 22.
             string output = new HostSession().Run("use DemigodRunestone; click Thor; RestoreEnergy; spawn Deer 3; block on; key Mouse3 11; block off");
 
-            Assert.Contains("$enemy_deer takes 22 damage (lightning 22)", output);
+            Assert.Contains("Deer takes 22 damage (lightning 22)", output);
         }
 
         [Fact]

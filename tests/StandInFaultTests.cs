@@ -22,8 +22,8 @@ namespace NorseDemigods.Tests
             // 20 m ahead is out of Blink's range: a plain blink; then the Greyling, 7 m ahead, is struck.
             string output = new HostSession().Run("MakeMeSaiyan; GiveDemigodExperience 100; NoAbilityCooldown; RestoreEnergy; spawn Greyling 20; key Mouse4; status; key Mouse4; status");
 
-            Assert.DoesNotContain("$enemy_greyling takes", output.Substring(0, output.IndexOf("position (0, 0, 12.1)")));
-            Assert.Contains("$enemy_greyling takes 11.9 damage (lightning 11.9)", output);
+            Assert.DoesNotContain("Greyling takes", output.Substring(0, output.IndexOf("position (0, 0, 12.1)")));
+            Assert.Contains("Greyling takes 11.9 damage (lightning 11.9)", output);
         }
 
         [Fact]
@@ -33,7 +33,7 @@ namespace NorseDemigods.Tests
 
             // The bite's 8 slash, blocked: 2 taken; Eir gets 3 XP per 100 blocked.
             Assert.Contains("Player takes 2 damage (slash 2)", output);
-            Assert.Contains("skills: 531660301 0 +0.24", output);
+            Assert.Contains("skills: Demigod 0 +0.24", output);
         }
     }
 }
