@@ -119,12 +119,11 @@ namespace NorseDemigods.Tests
         [Fact]
         public void KvasirKillingTheNamedCreatureInfusesHisAbilitiesOnce()
         {
-            var session = new HostSession();
-            session.Run("status");
-            SetConfig(session, "Enemy Token To Infuse Abilities", "$enemy_boar");
-            string output = session.Run("use DemigodRunestone; click Kvasir; give SwordBronze; equip SwordBronze; spawn Boar 1.5; attack; wait 1; status; InfuseAbilities; status");
+            // Brenna carries the default token; two Blood Slashes at the highest base damage kill her.
+            string output = HostSession.WithConfig("Base Damage = 500").Run("use DemigodRunestone; click Kvasir; RestoreEnergy; NoAbilityCooldown; spawn Skeleton_Hildir 5; hit 10; "
+                + "secondary; wait 0.5; secondary; wait 1; status; InfuseAbilities; status");
 
-            Assert.Contains("Boar died", output);
+            Assert.Contains("Brenna died", output);
             Assert.Single(Regex.Matches(output, @"\[Center\] Your abilities are now infused!").Cast<Match>());
             Assert.Equal(2, Regex.Matches(output, "attribute InfusedAbilities").Count);
             Assert.DoesNotContain("Command 'InfuseAbilities' executed", output);

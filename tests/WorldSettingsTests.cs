@@ -125,10 +125,10 @@ namespace NorseDemigods.Tests
         public void SetChangesAndTheDemigodSetBonusShowWornAndInTheTooltip()
         {
             string fenring = HostSession.WithConfig("Fenris Armor Set Granted Armor = 20").Run("give HelmetFenring; give ArmorFenringChest; give ArmorFenringLegs; use DemigodRunestone; click Fenrir; "
-                + "equip HelmetFenring; equip ArmorFenringChest; status; equip ArmorFenringLegs; status; tooltip ArmorFenringLegs");
+                + "tooltip ArmorFenringLegs; equip HelmetFenring; equip ArmorFenringChest; status; equip ArmorFenringLegs; status");
             string[] worn = fenring.Split('\n').Where(l => l.StartsWith("carry weight")).ToArray();
-            Assert.Contains("body armor 0", worn[0]);
-            Assert.Contains("body armor 20", worn[1]);
+            Assert.Contains("body armor 14", worn[0]); // hood 6 and coat 8
+            Assert.Contains("body armor 42", worn[1]); // and leggings 8, and the set's 20
             Assert.Contains("SetEffect_FenringArmor", Line(fenring, "status effects:"));
             Assert.Contains("Demigod set bonus: armor +20", fenring);
             Assert.Contains("Resistant Fire", fenring);

@@ -322,16 +322,17 @@ public static partial class GameStandIn
 
     private static SE_Stats SetStats(string name) => (SE_Stats)s_statusEffects.Find(se => se.name == name);
 
-    /// <summary>Armour pieces of one set: each names the set, its size and its effect; chest and legs move at the given modifier.</summary>
-    private static void ArmorSet(string setName, string effect, float movement, params (string name, Type type, string text)[] pieces)
+    /// <summary>Armour pieces of one set: each has its armour and names the set, its size and its effect; helmet, chest and legs move at the given modifier.</summary>
+    private static void ArmorSet(string setName, string effect, float movement, params (string name, Type type, string text, float armor)[] pieces)
     {
         foreach (var piece in pieces)
         {
             ItemDrop.ItemData.SharedData shared = Item(piece.name, piece.type, piece.text, 1, 3f).m_itemData.m_shared;
+            shared.m_armor = piece.armor;
             shared.m_setName = setName;
             shared.m_setSize = pieces.Length;
             shared.m_setStatusEffect = SetStats(effect);
-            shared.m_movementModifier = piece.type == Type.Chest || piece.type == Type.Legs ? movement : 0f;
+            shared.m_movementModifier = piece.type != Type.Shoulder ? movement : 0f;
         }
     }
 
@@ -441,10 +442,11 @@ public static partial class GameStandIn
         ItemDrop belt = Item("BeltStrength", Type.Utility, "Megingjord", 1, 1f);
         Rename(belt, "item_beltstrength");
 
-        // Armour sets: the set's effect comes on while all its pieces are worn (root: bows +15 and slower legs and chest; troll: sneak +15).
-        ArmorSet("fenring_armor", "SetEffect_FenringArmor", 0f, ("HelmetFenring", Type.Helmet, "Fenris hood"), ("ArmorFenringChest", Type.Chest, "Fenris coat"), ("ArmorFenringLegs", Type.Legs, "Fenris leggings"));
-        ArmorSet("root_armor", "SetEffect_RootArmor", -0.05f, ("HelmetRoot", Type.Helmet, "Root mask"), ("ArmorRootChest", Type.Chest, "Root harnesk"), ("ArmorRootLegs", Type.Legs, "Root leggings"));
-        ArmorSet("troll", "SetEffect_TrollArmor", 0f, ("HelmetTrollLeather", Type.Helmet, "Troll leather helmet"), ("ArmorTrollLeatherChest", Type.Chest, "Troll leather tunic"), ("ArmorTrollLeatherLegs", Type.Legs, "Troll leather pants"), ("CapeTrollHide", Type.Shoulder, "Troll hide cape"));
+        // Armour sets: the set's effect comes on while all its pieces are worn (root: bows +15 and slower; troll: sneak +15); iron is heavy and no set.
+        ArmorSet("fenring_armor", "SetEffect_FenringArmor", 0f, ("HelmetFenring", Type.Helmet, "Fenris hood", 6f), ("ArmorFenringChest", Type.Chest, "Fenris coat", 8f), ("ArmorFenringLegs", Type.Legs, "Fenris leggings", 8f));
+        ArmorSet("root_armor", "SetEffect_RootArmor", -0.05f, ("HelmetRoot", Type.Helmet, "Root mask", 20f), ("ArmorRootChest", Type.Chest, "Root harnesk", 20f), ("ArmorRootLegs", Type.Legs, "Root leggings", 20f));
+        ArmorSet("troll", "SetEffect_TrollArmor", 0f, ("HelmetTrollLeather", Type.Helmet, "Troll leather helmet", 6f), ("ArmorTrollLeatherChest", Type.Chest, "Troll leather tunic", 6f), ("ArmorTrollLeatherLegs", Type.Legs, "Troll leather pants", 6f), ("CapeTrollHide", Type.Shoulder, "Troll hide cape", 1f));
+        ArmorSet("", null, -0.05f, ("HelmetIron", Type.Helmet, "Iron helmet", 20f), ("ArmorIronChest", Type.Chest, "Iron scale mail", 20f), ("ArmorIronLegs", Type.Legs, "Iron greaves", 20f));
         SetStats("SetEffect_RootArmor").m_skillLevel = Skills.SkillType.Bows;
         SetStats("SetEffect_RootArmor").m_skillLevelModifier = 15f;
         SetStats("SetEffect_TrollArmor").m_skillLevel = Skills.SkillType.Sneak;
@@ -478,6 +480,12 @@ public static partial class GameStandIn
         spearFlint.m_itemData.m_shared.m_secondaryAttack.m_attackProjectile = Projectile("projectile_spear_flint");
         spearFlint.m_itemData.m_shared.m_secondaryAttack.m_attackProjectile.GetComponent<global::Projectile>().m_gravity = 5f; // a thrown spear falls and lands
         spearFlint.m_itemData.m_shared.m_secondaryAttack.m_consumeItem = true; // the thrown spear leaves the hand and drops where it hits
+        Rename(Weapon("KnifeFlint", Type.OneHandedWeapon, "Flint knife", Skills.SkillType.Knives, new HitData.DamageTypes { m_slash = 10f, m_pierce = 10f }), "item_knife_flint");
+        ItemDrop shield = Item("ShieldWood", Type.Shield, "Wood shield", 1, 4f);
+        Rename(shield, "item_shield_wood");
+        shield.m_itemData.m_shared.m_skillType = Skills.SkillType.Blocking;
+        shield.m_itemData.m_shared.m_blockPowerPerLevel = 5f;
+        shield.m_itemData.m_shared.m_deflectionForce = 20f;
         ItemDrop claws = Weapon("FistBjornClaw", Type.TwoHandedWeapon, "Bear claws", Skills.SkillType.Unarmed, new HitData.DamageTypes { m_slash = 30f });
         Rename(claws, "item_fistbjornclaw");
         ItemDrop staffFire = Weapon("StaffFireball", Type.TwoHandedWeapon, "Staff of embers", Skills.SkillType.ElementalMagic, new HitData.DamageTypes { m_fire = 60f, m_blunt = 10f }, Attack.AttackType.Projectile);
@@ -544,6 +552,7 @@ public static partial class GameStandIn
         Creature("StoneGolem", "Stone golem", 800f, Character.Faction.MountainMonsters, CreatureAttack("StoneGolem_clubs", 120f, 3f));
         Creature("Surtling", "Surtling", 20f, Character.Faction.Demon, CreatureAttack("imp_fireball_attack", 20f, 10f));
         Creature("Skeleton", "Skeleton", 40f, Character.Faction.Undead, CreatureAttack("skeleton_sword", 25f, 2f));
+        Creature("Skeleton_Hildir", "Brenna", 800f, Character.Faction.Undead, CreatureAttack("skeleton_sword_hildir", 60f, 2f)).m_name = "$enemy_skeletonfire"; // Hildir's fire skeleton: the game names her by that token
         Humanoid skeletonFriendly = Creature("Skeleton_Friendly", "Skelett", 100f, Character.Faction.Players, CreatureAttack("skeleton_sword_friendly", 30f, 2f));
         FootStep footStep = skeletonFriendly.gameObject.AddComponent<FootStep>();
         GameObject step = Effect("vfx_footstep_skeleton");
@@ -695,7 +704,7 @@ public static partial class GameStandIn
             "msg_skillup", "Skill improved", "se_rested_start", "You feel rested", "piece_cauldron", "Cauldron", "npc_hildir", "Hildir", "npc_bogwitch", "Bog Witch",
             "prop_beech", "Beech", "prop_birch", "Birch", "prop_oak", "Oak", "prop_pine", "Pine", "prop_yggashoot", "Yggdrasil shoot",
             "enemy_eikthyr", "Eikthyr", "enemy_gdking", "The Elder", "enemy_bonemass", "Bonemass", "enemy_dragon", "Moder", "enemy_goblinking", "Yagluth",
-            "enemy_seekerqueen", "The Queen", "enemy_fader", "Fader", "enemy_skeletonfire", "Charred warrior", "item_chitin", "Chitin", "item_torch", "Torch",
+            "enemy_seekerqueen", "The Queen", "enemy_fader", "Fader", "enemy_skeletonfire", "Brenna", "item_chitin", "Chitin", "item_torch", "Torch",
             "item_knife_butcher", "Butcher knife", "item_spear_chitin", "Abyssal harpoon", "item_atgeir_himminafl", "Atgeir Himminafl",
             "msg_skills_lowered", "Skills lowered", "msg_ate", "Ate", "msg_nostamina", "Not enough stamina", "item_weight", "Weight", "item_seteffect", "Set effect",
             "item_parts", "parts", "item_armor", "Armor", "item_blockpower", "Block power", "item_food_health", "Health", "inventory_damage", "Damage",

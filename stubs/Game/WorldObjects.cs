@@ -48,6 +48,10 @@ public partial class ObjectDB : MonoBehaviour
                 m_itemByHash[item.name.GetStableHashCode()] = item;
             }
         }
+        foreach (StatusEffect se in m_StatusEffects)
+        {
+            se?.NameHash(); // status effects are registered by their name hash, so each has it from the start
+        }
     }
 
     public GameObject GetItemPrefab(string name)
@@ -1002,8 +1006,17 @@ public partial class Beehive : MonoBehaviour, Interactable
         }
     }
 
-    /// <summary>How much of the sky is covered above the hive: the stand-in world has no roofs.</summary>
-    public float GetCover() { return 0f; }
+    /// <summary>How crowded the hive is: the share of its rays (up and four level ones) that meet a building piece within 4 m.</summary>
+    public float GetCover()
+    {
+        Vector3[] rays = { Vector3.up, Vector3.forward, Vector3.back, Vector3.left, Vector3.right };
+        int covered = 0;
+        foreach (Vector3 ray in rays)
+        {
+            if (Physics.Raycast(transform.position, ray, 4f, LayerMask.GetMask("piece"))) covered++;
+        }
+        return (float)covered / rays.Length;
+    }
 
     public int GetHoneyLevel()
     {
@@ -1018,7 +1031,7 @@ public partial class Beehive : MonoBehaviour, Interactable
         }
         ZDO zdo = m_nview.GetZDO();
         float progress = zdo.GetFloat("product") + Time.deltaTime;
-        if (GetCover() > m_maxCover)
+        if (m_maxCover > 0f && GetCover() >= m_maxCover) // no space check at all when m_maxCover is 0
         {
             return;
         }
