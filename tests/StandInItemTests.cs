@@ -36,7 +36,7 @@ namespace NorseDemigods.Tests
         {
             const string crowded = "spawn piece_beehive 4; spawn piece_chest_wood 3; spawn piece_chest_wood 5; wait 1300; goto 1.2 4; interact; status";
             string output = new HostSession().Run(crowded);
-            Assert.Contains("Beehive [piece_beehive_notready]", output);
+            Assert.Contains("[Center] Beehive is not ready", output);
             Assert.DoesNotContain("Honey(Clone)", output);
 
             output = HostSession.WithConfig("Ignore Beehive Proximity Check = true").Run(crowded);
