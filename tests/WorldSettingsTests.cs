@@ -67,7 +67,7 @@ namespace NorseDemigods.Tests
         [Fact]
         public void FeathersMultiplyAndAmmoIsSpentByTheConfiguredShare()
         {
-            const string run = "give SwordBronze; equip SwordBronze; spawn Crow 1.5; attack; wait 2; interact; give Bow; give ArrowWood 10; equip Bow; attack; wait 2; attack; wait 2; status";
+            const string run = "give SwordBronze; equip SwordBronze; spawn Crow 1.5; look 30; attack; wait 2; interact; give Bow; give ArrowWood 10; equip Bow; attack; wait 2; attack; wait 2; status";
             string vanilla = new HostSession().Run(run);
             Assert.Matches(@"Feathers x[12]\b", Line(vanilla, "inventory:"));
             Assert.Contains("ArrowWood x8", Line(vanilla, "inventory:"));
@@ -88,7 +88,7 @@ namespace NorseDemigods.Tests
         [Fact]
         public void WardProtectsPiecesFromPlayersWhenEnabled()
         {
-            const string run = "give AxeBronze; equip AxeBronze; spawn guard_stone 6; spawn piece_chest_wood 1.5; attack; wait 2; attack; wait 2; attack; wait 2; attack; wait 2; status";
+            const string run = "give AxeBronze; equip AxeBronze; spawn guard_stone 6; spawn piece_chest_wood 1.5; look 30; attack; wait 2; attack; wait 2; attack; wait 2; attack; wait 2; status";
             string open = new HostSession().Run(run);
             Assert.DoesNotContain("shield flashes", open);
             Assert.DoesNotContain("piece_chest_wood", Line(open, "objects:"));

@@ -369,7 +369,7 @@ public partial class Attack
     {
         Transform t = m_character.transform;
         Vector3 origin = t.position + Vector3.up * m_attackHeight + t.forward * m_attackOffset;
-        Vector3 forward = t.forward;
+        Vector3 forward = Vector3.RotateTowards(t.forward, m_character.GetLookDir(), m_maxYAngle * Mathf.Deg2Rad, 0f); // tilted toward the look by at most m_maxYAngle
         float range = m_attackRange + 0.5f;
         IDestructible best = null;
         GameObject bestObject = null;
@@ -379,7 +379,7 @@ public partial class Attack
         {
             if (character == m_character || character.IsDead()) continue;
             if (!m_character.IsPlayer() && !BaseAI.IsEnemy(m_character, character)) continue;
-            if (!InFront(origin, forward, character.GetCenterPoint(), range, out float distance)) continue;
+            if (!InFront(origin, forward, character.GetCenterPoint(), character.GetCollider().SphereRadius, range, out float distance)) continue;
             if (distance < bestDistance)
             {
                 bestDistance = distance;
@@ -395,7 +395,7 @@ public partial class Attack
             if (go == null || go == m_character.gameObject || go.GetComponent<Character>() != null) continue;
             IDestructible destructible = go.GetComponent<IDestructible>();
             if (destructible == null) continue;
-            if (!InFront(origin, forward, collider.transform.position, range, out float distance)) continue;
+            if (!InFront(origin, forward, collider.SphereCenter, collider.SphereRadius, range, out float distance)) continue;
             if (distance < bestDistance)
             {
                 bestDistance = distance;
@@ -416,14 +416,15 @@ public partial class Attack
         if (m_weapon.m_shared.m_useDurability && m_character.IsPlayer()) m_weapon.m_durability -= m_weapon.m_shared.m_useDurabilityDrain;
     }
 
-    private bool InFront(Vector3 origin, Vector3 forward, Vector3 point, float range, out float distance)
+    private bool InFront(Vector3 origin, Vector3 forward, Vector3 point, float radius, float range, out float distance)
     {
         Vector3 delta = point - origin;
         distance = delta.magnitude;
         if (distance > range) return false;
         Vector3 flat = new Vector3(delta.x, 0f, delta.z);
         if (flat.magnitude > 0.01f && Vector3.Angle(new Vector3(forward.x, 0f, forward.z), flat) > Mathf.Max(m_attackAngle, 10f) / 2f) return false;
-        if (m_maxYAngle > 0f && flat.magnitude > 0.01f && Vector3.Angle(flat, delta) > m_maxYAngle) return false;
+        Vector3 ray = flat.normalized * new Vector3(forward.x, 0f, forward.z).magnitude + Vector3.up * forward.y; // the sweep's ray toward the point, at the sweep's tilt
+        if (flat.magnitude > 0.01f && Vector3.Cross(ray, delta).magnitude > radius) return false; // it passes the point's sphere by
         return true;
     }
 }
