@@ -22,15 +22,15 @@ namespace NorseDemigods.Tests
         [Fact]
         public void SurtrAndNjordEarnMoreForElementalDamage()
         {
-            // Fireball: 2.5 blunt + 2.5 fire; lightning bolt: 2.5 blunt + 2.5 lightning, twice.
+            // Fireball: 2.5 blunt + 2.5 fire; lightning bolt: 2.5 blunt + 2.5 lightning.
             string surtr = new HostSession().Run("use DemigodRunestone; click Surtr; wait 20; spawn Lox 6; secondary; wait 2; status");
             string njord = new HostSession().Run("use DemigodRunestone; click Njord; wait 20; spawn Lox 6; secondary; wait 2; status");
 
             // 0.75 per 100 dealt plus 0.5 per 100 of the element: 5 * 0.0075 + 2.5 * 0.005 = 0.05 a hit.
             Assert.Contains("Lox takes 3.8 damage (blunt 2.5, fire 1.3)", surtr);
             Assert.Contains($"skills: {Skill} 0 +0.05\n", surtr.Replace("\r", ""));
-            Assert.Equal(2, Regex.Matches(njord, @"Lox takes 5 damage \(blunt 2.5, lightning 2.5\)").Count);
-            Assert.Contains($"skills: {Skill} 0 +0.1\n", njord.Replace("\r", ""));
+            Assert.Equal(1, Regex.Matches(njord, @"Lox takes 5 damage \(blunt 2.5, lightning 2.5\)").Count);
+            Assert.Contains($"skills: {Skill} 0 +0.05\n", njord.Replace("\r", ""));
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace NorseDemigods.Tests
         [Fact]
         public void TheEnergyWispMinesTheOreVeinItsCasterHit()
         {
-            const string wisp = "use DemigodRunestone; click Hraesvelgr; spawn MineRock_Copper 1.5; block on; key Mouse4; block off; ";
+            const string wisp = "use DemigodRunestone; click Hraesvelgr; InfuseAbilities; spawn MineRock_Copper 1.5; block on; key Mouse4; block off; ";
             string hit = Hraesvelgr().Run(wisp + "attack; wait 60; status");
             string left = Hraesvelgr().Run(wisp + "wait 60; status");
 

@@ -507,7 +507,6 @@ public partial class Projectile : MonoBehaviour, IProjectile
             if (hitData.m_statusEffectHash != 0) m_statusEffectHash = hitData.m_statusEffectHash;
             m_skill = hitData.m_skill;
             m_raiseSkillAmount = hitData.m_skillRaiseAmount;
-            m_toolTier = hitData.m_toolTier;
         }
         if (m_respawnItemOnHit && item != null) m_spawnItem = item.Clone();
         if (velocity.magnitude > 0.001f) transform.rotation = Quaternion.LookRotation(velocity.normalized);
@@ -539,7 +538,7 @@ public partial class Projectile : MonoBehaviour, IProjectile
             {
                 bool enemy = BaseAI.IsEnemy(m_owner, character) || (character.GetBaseAI() != null && character.GetBaseAI().IsAggravatable() && m_owner.IsPlayer());
                 if (!m_owner.IsPlayer() && !enemy) return false;
-                if (m_owner.IsPlayer() && !m_owner.IsPVPEnabled() && character.IsPlayer()) return false;
+                if (m_owner.IsPlayer() && !m_owner.IsPVPEnabled() && !enemy) return false;
             }
             if (m_dodgeable && character.IsDodgeInvincible()) return false;
         }
@@ -641,7 +640,7 @@ public partial class Projectile : MonoBehaviour, IProjectile
         if (destructible != null)
         {
             hitCharacter = destructible is Character;
-            if (IsValidTarget(destructible))
+            if (m_aoe <= 0f && IsValidTarget(destructible))
             {
                 HitData hit = new HitData();
                 hit.m_hitCollider = collider;

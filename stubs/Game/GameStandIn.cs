@@ -647,6 +647,7 @@ public static partial class GameStandIn
         }
         MineRock5 veinRock = vein.AddComponent<MineRock5>();
         veinRock.m_health = 30f;
+        veinRock.m_minToolTier = 2; // copper needs an antler pickaxe or better
         veinRock.m_dropItems.m_drops.Add(new DropTable.DropData { m_item = s_prefabs.Find(g => g.name == "CopperOre"), m_stackMin = 2, m_stackMax = 2, m_weight = 1f });
         GameObject pickMushroom = Prefab("Pickable_Mushroom");
         pickMushroom.AddComponent<SphereCollider>();
