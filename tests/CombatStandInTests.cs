@@ -15,7 +15,7 @@ namespace NorseDemigods.Tests
             string deer = new HostSession().Run("use DemigodRunestone; click Hel; wait 10; spawn Deer 4; secondary; wait 2; status");
             string skeleton = new HostSession().Run("use DemigodRunestone; click Hel; RestoreEnergy; block on; key Mouse4; block off; wait 10; secondary; wait 0.5; status");
 
-            Assert.Equal(1, HostSession.Count(deer, "$enemy_deer takes 5 damage (damage 5)"));
+            Assert.Equal(1, HostSession.Count(deer, "Deer takes 5 damage (damage 5)"));
             Assert.Contains("eitr 35/50", skeleton);
             Assert.Contains("nearby: Skeleton_Friendly(Clone) (Players) health 25/25", skeleton);
         }

@@ -41,7 +41,7 @@ namespace NorseDemigods.Tests
             // An unaware creature is backstabbed: Ullr gets 0.75 per 100 dealt plus 2.25 per 100 backstabbed (15 damage before the bonus).
             string ullr = new HostSession().Run("use DemigodRunestone; click Ullr; give SwordBronze; equip SwordBronze; spawn Skeleton_Friendly 1.5; attack; wait 1; status");
             // Fenrir punching a tree trains Unarmed through the tree event.
-            string fenrir = new HostSession().Run("use DemigodRunestone; click Fenrir; spawn Beech1 1.5; look 30; attack; wait 1; status");
+            string fenrir = new HostSession().Run("use DemigodRunestone; click Fenrir; spawn Beech1 1.5; attack; wait 1; status");
 
             Assert.Contains("takes 59.9 damage", ullr);
             Assert.Contains($"skills: {Skill} 0 +0.4491", ullr);

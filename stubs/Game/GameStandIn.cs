@@ -626,7 +626,7 @@ public static partial class GameStandIn
         treeLog.m_health = 60f;
         treeLog.m_dropWhenDestroyed.m_drops.Add(new DropTable.DropData { m_item = wood.gameObject, m_stackMin = 5, m_stackMax = 5, m_weight = 1f });
         GameObject tree = Prefab("Beech1");
-        tree.AddComponent<SphereCollider>();
+        tree.AddComponent<SphereCollider>().center = new Vector3(0f, 1f, 0f); // the trunk at swing height
         TreeBase treeBase = tree.AddComponent<TreeBase>();
         treeBase.m_health = 30f;
         treeBase.m_logPrefab = log;
