@@ -35,6 +35,27 @@ namespace NorseDemigods.Tests
             return server;
         }
 
+        /// <summary>A listening server whose config has the setting.</summary>
+        private static HostSession ConfiguredServer(out string connect, string setting)
+        {
+            int port = FreePort();
+            HostSession server = HostSession.WithConfig(setting);
+            server.Start("--server --port " + port);
+            server.WaitFor("server listening");
+            connect = "--connect 127.0.0.1:" + port;
+            return server;
+        }
+
+        /// <summary>The running server's file edited, then reloaded by the server.</summary>
+        private static void EditWhileRunning(HostSession server, string from, string to)
+        {
+            File.WriteAllText(server.ConfigFile, File.ReadAllText(server.ConfigFile).Replace(from, to));
+            Thread.Sleep(500);
+            server.Send("wait 2");
+            server.WaitFor("Config file reloaded");
+            Thread.Sleep(500);
+        }
+
         private static HostSession Client(string connect, string profile, string lines = "")
         {
             var client = new HostSession();
@@ -125,16 +146,9 @@ namespace NorseDemigods.Tests
         [Fact]
         public void ClientsTakeTheServersAdminOnlyValuesOnJoiningAndAfterItsFileChangesWithoutSavingThem()
         {
-            int port = FreePort();
-            HostSession server = HostSession.WithConfig("Energy At Base Level = 7");
-            server.Start("--server --port " + port);
-            server.WaitFor("server listening");
-            HostSession astrid = Client("--connect 127.0.0.1:" + port, "Astrid", "use DemigodRunestone; click Thor");
-            File.WriteAllText(server.ConfigFile, File.ReadAllText(server.ConfigFile).Replace("Energy At Base Level = 7", "Energy At Base Level = 4"));
-            Thread.Sleep(500);
-            server.Send("wait 2");
-            server.WaitFor("Config file reloaded");
-            Thread.Sleep(500);
+            HostSession server = ConfiguredServer(out string connect, "Energy At Base Level = 7");
+            HostSession astrid = Client(connect, "Astrid", "use DemigodRunestone; click Thor");
+            EditWhileRunning(server, "Energy At Base Level = 7", "Energy At Base Level = 4");
             astrid.Send("status");
             astrid.WaitFor("player Astrid", 2);
 
@@ -149,22 +163,15 @@ namespace NorseDemigods.Tests
         public void ThorsDashHurtsAnotherPvpPlayerOnlyWithPvpForAbilities()
         {
             // The setting is the server's (admin-only): off at first, then on through the server's file.
-            int port = FreePort();
-            HostSession server = HostSession.WithConfig("Enable Pvp For Abilities = false");
-            server.Start("--server --port " + port);
-            server.WaitFor("server listening");
-            HostSession bjorn = Client("--connect 127.0.0.1:" + port, "Bjorn", "use DemigodRunestone; click Thor; RestoreEnergy; pvp on; goto 0 5");
-            HostSession astrid = Client("--connect 127.0.0.1:" + port, "Astrid", "use DemigodRunestone; click Thor; RestoreEnergy; pvp on");
+            HostSession server = ConfiguredServer(out string connect, "Enable Pvp For Abilities = false");
+            HostSession bjorn = Client(connect, "Bjorn", "use DemigodRunestone; click Thor; RestoreEnergy; pvp on; goto 0 5");
+            HostSession astrid = Client(connect, "Astrid", "use DemigodRunestone; click Thor; RestoreEnergy; pvp on");
             bjorn.WaitFor("ZNet: Player of peer");
             astrid.WaitFor("ZNet: Player of peer");
             Thread.Sleep(500);
             astrid.Send("key Mouse4; status"); // through Bjorn, 5 m ahead, to beyond him
             astrid.WaitFor("player Astrid", 2);
-            File.WriteAllText(server.ConfigFile, File.ReadAllText(server.ConfigFile).Replace("Enable Pvp For Abilities = false", "Enable Pvp For Abilities = true"));
-            Thread.Sleep(500);
-            server.Send("wait 2");
-            server.WaitFor("Config file reloaded");
-            Thread.Sleep(500);
+            EditWhileRunning(server, "Enable Pvp For Abilities = false", "Enable Pvp For Abilities = true");
             bjorn.Send("key Mouse4; wait 1"); // through Astrid, now ahead of him
             astrid.WaitFor("Astrid takes");
 
