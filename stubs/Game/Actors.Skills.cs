@@ -121,11 +121,12 @@ public partial class Skills : MonoBehaviour
         {
             if (m_useSkillCap) RebalanceSkills(skillType);
             m_skillLevelUpEffects.Create(transform.position, transform.rotation, transform);
+            string name = "$skill_" + skill.m_info.m_skill.ToString().ToLower();
             if (m_player != null)
             {
-                m_player.Message(MessageHud.MessageType.TopLeft, "$msg_skillup $skill_" + skill.m_info.m_skill.ToString().ToLower() + ": " + (int)skill.m_level, 0, skill.m_info.m_icon);
+                m_player.Message(MessageHud.MessageType.TopLeft, "$msg_skillup " + name + ": " + (int)skill.m_level, 0, skill.m_info.m_icon);
             }
-            System.Console.WriteLine("Skill " + Localization.instance.Localize("$skill_" + skill.m_info.m_skill.ToString().ToLower()) + " raised from " + before + " to " + skill.m_level);
+            System.Console.WriteLine("Skill " + Localization.instance.Localize(name) + " raised from " + before + " to " + skill.m_level);
         }
     }
 
