@@ -157,7 +157,11 @@ namespace NorseDemigods.Abilities
         private void SpawnBlast()
         {
             if (!Owner.InAttack())
+            {
+                if (HideWeapons.Value)
+                    rearmTimer = PostBlastRearmDelay;
                 return;
+            }
             
             Owner.FaceLookDirection();
             
