@@ -80,7 +80,7 @@ namespace NorseDemigods.Abilities
 
             if (!Helper.IsPlayerBusy(Owner, false, true) && !Owner.IsSitting())
             {
-                if (infusedCastAvailable || base.CanExecute(true))
+                if (infusedCastAvailable || base.CanExecute(showMessage))
                 {
                     if (Physics.BoxCast(Owner.GetCenterPoint() + Owner.GetLookDir(), new Vector3(1.5f, MaxTeleportHeightDifference, 1.5f), Owner.GetLookDir(), out var hitData, Quaternion.identity, GetTeleportRange() - 1, Cache.LayerMaskCharacters))
                     {
