@@ -148,6 +148,7 @@ namespace NorseDemigods.Abilities
                         hitData.m_dir = (hitData.m_point - Owner.GetCenterPoint()).normalized;
                         hitData.m_hitCollider = collider;
                         destructible.Damage(hitData);
+                        damagedGameObjects.Add(hitObject);
                     }
                 }
             }
