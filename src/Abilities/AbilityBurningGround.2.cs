@@ -231,6 +231,7 @@ namespace NorseDemigods.Abilities
                 }
 
                 hit.m_damage.m_damage = 0;
+                hit.m_damage.m_fire = 0;
             }
 
             base.OnTakingDamage(hit);
