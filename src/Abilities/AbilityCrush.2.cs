@@ -116,7 +116,7 @@ namespace NorseDemigods.Abilities
                             case AbilityTheme.LIGHTNING:
                                 // Thunder (base) VFX
                                 for (int i = 1; i <= 3; ++i)
-                                    Helper.DestroyFx(Helper.SpawnGameObject(Resources.FxLightningExpansion, Owner.transform.position + Vector3.up * 0.1f, Quaternion.identity));
+                                    Helper.DestroyFx(Helper.SpawnGameObject(Resources.FxLightningExpansion, Owner.transform.position + Vector3.up * i * 0.1f, Quaternion.identity));
 
                                 // Thunder (layered) SFX
                                 Helper.PlaySoundEffect(Resources.SfxThunder, Owner.transform.position);
