@@ -78,7 +78,7 @@ namespace NorseDemigods.Abilities
 				{
 					if (showMessage)
 					{
-						if (this.IsEnergyFull())
+						if (!Helper.AreAbilitiesInfused(base.Owner))
 						{
 							((Character)base.Owner).Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_drainblood_full_energy"), 0, (Sprite)null, false);
 						}
