@@ -879,7 +879,7 @@ namespace NorseDemigods.Abilities
             }
 
             // Make sure wisp is staying at the target. Might be a new one, from scan
-            var miningPoint = GetBestMiningPoint(this.targetMineRockHitArea, MineOresBelowSurface.Value);
+            var miningPoint = GetBestMiningPoint(this.targetMineRockHitArea, false);
             var minePos = GetMiningPosition(miningPoint);
             this.wispController.UpdateDestination(minePos);
 
@@ -1172,7 +1172,7 @@ namespace NorseDemigods.Abilities
                     // Make sure player is using current best pickaxe
                     if (lastHitMineRock.m_minToolTier <= this.GetToolTier())
                     {
-                        MineRock5.HitArea veinToMine = this.FindBestRockHitArea(this.lastHitMineRock, MineOresBelowSurface.Value);
+                        MineRock5.HitArea veinToMine = this.FindBestRockHitArea(this.lastHitMineRock, false);
                         if (veinToMine != null)
                         {
                             this.SetStateMovingToOre(veinToMine, resetActionTimer);
@@ -1244,7 +1244,7 @@ namespace NorseDemigods.Abilities
         /// <returns>Position vector in world coordinates that wisp should fly to, to start mining</returns>
         private Vector3 GetMiningPosition(MineRock5.HitArea mineRockHitArea)
         {
-            return GetMiningPosition(GetBestMiningPoint(mineRockHitArea, MineOresBelowSurface.Value));
+            return GetMiningPosition(GetBestMiningPoint(mineRockHitArea, false));
         }
 
         /// <summary>
