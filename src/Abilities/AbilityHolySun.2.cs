@@ -54,6 +54,7 @@ namespace NorseDemigods.Abilities
 		private const float SunSpawnHeight = 9f;
 		private const float InfusedSizeModifier = 1.35f;
 		private const float TarPuddleUpdateInterval = 0.1f;
+		private const float TarBurnFactor = 1f / 6f;
 
 		private static ConfigEntry<int> AbilityCooldown;
 		private static ConfigEntry<int> AbilityEnergyCost;
@@ -205,7 +206,7 @@ namespace NorseDemigods.Abilities
 				{
 					foreach (var tarPuddle in tarPuddles)
 					{
-						var amount = ((TarVolumeBurned.Value / tarPuddle.Volume) * (dt / TarPuddleUpdateInterval));
+						var amount = ((TarVolumeBurned.Value / tarPuddle.Volume) * TarBurnFactor);
 						
 						if (Helper.AreAbilitiesInfused(Owner))
 							amount *= InfusedSizeModifier;
