@@ -99,6 +99,7 @@ namespace NorseDemigods.Abilities
 				return false;
 			}
 
+			EitrCost = GetAbilityEitrCost();
 			return base.CanExecute(showMessage);
 		}
 
@@ -138,6 +139,7 @@ namespace NorseDemigods.Abilities
 				Helper.SpawnGameObject("sfx_dverger_fireball_rain_shot", Owner.GetCenterPoint(), Quaternion.identity);
 				Owner.AddNoise(100f);
 
+				EitrCost = GetAbilityEitrCost();
 				base.Execute();
 			}
 		}
