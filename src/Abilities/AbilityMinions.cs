@@ -214,7 +214,7 @@ namespace NorseDemigods.Abilities
         }
 
         /// <summary>
-        /// Counts down the pending spawn. The summon happens on the frame spawnTimer drops below
+        /// Counts down the pending spawn. The summon happens on the frame spawnTimer reaches or drops below
         /// zero and only once, because the outer check fails on later frames; with dt of 0.016 a
         /// timer of 1.5 lasts about 94 frames.
         /// </summary>
@@ -224,7 +224,7 @@ namespace NorseDemigods.Abilities
             {
                 spawnTimer -= dt;
 
-                if (spawnTimer < 0)
+                if (spawnTimer <= 0)
                 {
                     this.Demigod.LockedMovement = false;
 
