@@ -61,7 +61,7 @@ namespace NorseDemigods.Abilities
 
       public override bool CanExecute(bool showMessage = true)
       {
-         if(IsHealthTooLow() && (!Helper.TryGetDemigodAbility(Owner, out AbilityMinions abilityMinions) || abilityMinions.SkeletonCharacters.Count == 0))
+         if(IsHealthTooLow() && (!Helper.TryGetDemigodAbility(Owner, out AbilityMinions abilityMinions) || (abilityMinions.SkeletonCharacters.Count == 0 && abilityMinions.ghostCharacter == null)))
          {
             if (showMessage)
                Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_sacrifice_low_health"));
