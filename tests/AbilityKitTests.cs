@@ -1,9 +1,12 @@
 /*
- * The kits of Eir, Fenrir, Freyja and Hel used as a player does: a heal, a summon with its limit,
- * a sacrifice of the summons, a poison that a projectile leaves on its target, a melee special that
- * spares its caster, a wisp that gathers wood, and the refusals of their own checks.
+ * The kits of Eir, Fenrir, Freyja and Hel used as a player does: a heal, a spear's stagger, a
+ * summon with its limit, a sacrifice of the summons, a poison that a projectile leaves on its
+ * target, a melee special that spares its caster, a wisp that gathers wood, and the refusals of
+ * their own checks.
  */
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace NorseDemigods.Tests
@@ -23,6 +26,18 @@ namespace NorseDemigods.Tests
             Assert.Contains("Player takes 15 damage (blunt 15), health 10/25", output);
             Assert.Contains("player Player: health 25/25", output);
             Assert.Contains("demigod: Eir energy 0/2", output);
+        }
+
+        [Fact]
+        public void StaggerStrikesWithSeventyPercentOfTheSpearsDamageEachTime()
+        {
+            string output = new HostSession().Run("use DemigodRunestone; click Eir; RestoreEnergy; NoEnergyCost; NoAbilityCooldown; give SpearFlint; equip SpearFlint; spawn Hare 1.5; block on; key Mouse2; wait 3; key Mouse2; wait 3");
+
+            // The flint spear's 20 pierce at 70 % and the random skill factor of 0.4 to 0.5 at level 0.
+            MatchCollection hits = Regex.Matches(output, @"Hare takes [\d.]+ damage \(pierce ([\d.]+)");
+            Assert.Equal(2, hits.Count);
+            foreach (Match hit in hits)
+                Assert.InRange(double.Parse(hit.Groups[1].Value, CultureInfo.InvariantCulture), 5.5, 7.0);
         }
 
         [Fact]

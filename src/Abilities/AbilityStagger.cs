@@ -103,7 +103,7 @@ namespace NorseDemigods.Abilities
 			// If currently equipped weapon has a special secondary attack, overwrite that
 			if (modifiedData.m_secondaryAttack.m_attackProjectile != null)
 			{
-				modifiedData.m_secondaryAttack = modifiedData.m_attack;
+				modifiedData.m_secondaryAttack = modifiedData.m_attack.Clone();
 			}
 
 			modifiedData.m_secondaryAttack.m_damageMultiplier = modifiedData.m_attack.m_damageMultiplier * (WeaponDamageModifier.Value / 100f) *
