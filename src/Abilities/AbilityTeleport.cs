@@ -93,7 +93,7 @@ namespace NorseDemigods.Abilities
          if (chargeTimer > 0.0f || Helper.IsPlayerBusy(Owner))
             return false;
 
-         if (Game.instance.GetPlayerProfile().GetCustomSpawnPoint() == Vector3.zero)
+         if (!SavedPosition.HasValue && Game.instance.GetPlayerProfile().GetCustomSpawnPoint() == Vector3.zero)
          {
             if (showMessage)
                Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_teleport_no_bed"));
