@@ -94,7 +94,7 @@ namespace NorseDemigods.Abilities
 
             if (!Helper.IsPlayerBusy(Owner, false, true, false) && !Owner.IsSitting())
             {
-                if (base.CanExecute(true))
+                if (base.CanExecute(showMessage))
                 {
                     List<Vector3> list = new List<Vector3>();
 
