@@ -75,7 +75,7 @@ namespace NorseDemigods.Abilities
         {
             if (modifiedData.m_secondaryAttack.m_attackProjectile != null)
             {
-                modifiedData.m_secondaryAttack = modifiedData.m_attack;
+                modifiedData.m_secondaryAttack = modifiedData.m_attack.Clone();
             }
             modifiedData.m_secondaryAttack.m_attackAnimation = SecondaryAttackAnimTrigger;
             modifiedData.m_secondaryAttack.m_damageMultiplier = 0f;
