@@ -42,7 +42,7 @@ namespace NorseDemigods.Attributes
 
         public override void OnPlayerSpawned()
         {
-            if (AlteredSwimSpeed.Value > 2.0f)
+            if (AlteredSwimSpeed.Value != 2.0f)
             {
                 this.Owner.m_swimSpeed = AlteredSwimSpeed.Value;
             }
