@@ -123,7 +123,7 @@ namespace NorseDemigods.Attributes {
             SkillHimminaflXpModifier = config.Bind(category, Configs.GenerateConfigKey(nameof(SkillHimminaflXpModifier), Configs.PercentageKey), 300,
                 new ConfigDescription(
                     "Multiplies the experience obtained with polearms skill by this amount when using Himminafl (applicable up to level 50 only).",
-                    new AcceptableValueRange<int>(100, 200),
+                    new AcceptableValueRange<int>(100, 300),
                     Configs.IsAdminOnly
                 )
             );
