@@ -52,6 +52,12 @@ namespace NorseDemigods.Attributes
 
         public override void OnDestroy()
         {
+            if (this.vfxFeathers != null && !this.isDestroyingEffect)
+            {
+                Helper.DestroyFx(this.vfxFeathers, true);
+                this.isDestroyingEffect = true;
+            }
+
             if (this.Owner != null
                 && this.Owner.GetSEMan().HaveStatusEffect(Cache.s_statusEffectSlowFall)
             )
