@@ -176,7 +176,7 @@ namespace NorseDemigods.Attributes
                         Character.GetCharactersInRange(Owner.transform.position, RemoveSightMaxRange, characterList);
                         foreach (Character character in characterList)
                         {
-                            if (character.GetBaseAI() != null)
+                            if (character.GetBaseAI() != null && Vector3.Distance(character.transform.position, Owner.transform.position) >= RemoveSightMinRange.Value)
                             {
                                 if (character.GetBaseAI() is MonsterAI monsterAI && monsterAI.m_targetCreature == Owner && UnityEngine.Random.Range(0f, 1f) <= (RemoveSightChance.Value / RemoveSightMaxRange))
                                 {
