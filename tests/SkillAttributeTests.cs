@@ -101,6 +101,7 @@ namespace NorseDemigods.Tests
             string thor = new HostSession().Run("use DemigodRunestone; click Thor; " + Repeat("GiveDemigodExperience 100", 3) + "give SwordBronze; equip SwordBronze; spawn Boar 1.5; attack; wait 1; status");
             string ullr = new HostSession().Run("use DemigodRunestone; click Ullr; " + Repeat("GiveDemigodExperience 100", 5) + "hit 10");
             string fenrir = new HostSession().Run("use DemigodRunestone; click Fenrir; give SwordBronze; equip SwordBronze; status");
+            string punch = HostSession.WithConfig("Display Natural Claws When Unarmed = false").Run("use DemigodRunestone; click Fenrir; spawn Deer 1.5; attack; wait 1");
 
             Assert.Contains("health 25/25", none);
             Assert.Contains("carry weight 300 speed 4 ", none);
@@ -114,6 +115,8 @@ namespace NorseDemigods.Tests
             // Forbidden equipment.
             Assert.Contains("[Center] Your titan arms cannot wield this weapon.", fenrir);
             Assert.DoesNotContain("SwordBronze x1 (equipped)", fenrir);
+            // Titan Arms: without the natural claws a punch stays blunt and frost.
+            Assert.Matches(@"Deer takes [\d.]+ damage \(blunt [\d.]+, frost [\d.]+\)", punch);
         }
 
         [Fact]

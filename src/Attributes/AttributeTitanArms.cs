@@ -289,7 +289,7 @@ namespace NorseDemigods.Attributes
                 float damagePerDamageType = GetUnarmedDamagePerDamageType();
                 if (AbilityProperties.AttributeTheme == AttributeTheme.FROST)
                 {
-                    if (!ReplacePunchingWithClawing.Value)
+                    if (!ShouldReplaceUnarmedAttackPunchingWithClawing())
                     {
                         modifiedData.m_damages.m_blunt = damagePerDamageType;
                         modifiedData.m_damages.m_frost = damagePerDamageType;
@@ -359,7 +359,7 @@ namespace NorseDemigods.Attributes
                     foreach (var effect in Cache.UnarmedClawAttack.m_hitEffect.m_effectPrefabs)
                         if (effect.m_prefab.name != "vfx_HitSparks")
                             effectsToKeep.Add(effect);
-                    Cache.UnarmedClawAttack.m_hitEffect.m_effectPrefabs = effectsToKeep.ToArray();
+                    Cache.UnarmedClawAttack.m_hitEffect = new EffectList { m_effectPrefabs = effectsToKeep.ToArray() };
                 }
                 ReplacePunchingAttackWithClawingAttack(Cache.UnarmedClawAttack);
             }
