@@ -218,7 +218,7 @@ namespace NorseDemigods.Attributes
                             {
                                 float distance = Vector3.Distance(hitData.m_point, hitObject.transform.position);
                                 float damage = GetLandingAreaOfEffectDamage(force, distance, Owner.GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
-                                hitData.m_dir = (hitData.m_point - hitObject.transform.position).normalized;
+                                hitData.m_dir = (hitObject.transform.position - hitData.m_point).normalized;
                                 hitData.m_pushForce = GetLandingPushForce(force, distance);
                                 hitData.m_damage.m_blunt = damage;
                                 destructible.Damage(hitData);
