@@ -195,7 +195,7 @@ namespace NorseDemigods.Attributes
 
                             float damageToInflict = GetLandingAreaOfEffectDamage(force, distanceFromImpact,
                                 Owner.GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
-                            hitData.m_dir = (hitData.m_point - hitObject.transform.position).normalized;
+                            hitData.m_dir = (hitObject.transform.position - hitData.m_point).normalized;
                             hitData.m_pushForce = GetLandingPushForce(force, distanceFromImpact);
                             hitData.m_damage.m_blunt = damageToInflict;
                             iDestructible.Damage(hitData);
