@@ -126,7 +126,7 @@ namespace NorseDemigods.Attributes
                     Demigod.DemigodStatusEffect.AddEnergy(1);
                 }
 
-                if (Owner.m_leftItem.m_shared.m_timedBlockBonus < 1.0f && UnityEngine.Random.Range(0.0f, 1.0f) <= BlockStaggerChance.Value / 100.0f)
+                if (Owner.m_leftItem.m_shared.m_timedBlockBonus <= 1.0f && UnityEngine.Random.Range(0.0f, 1.0f) <= BlockStaggerChance.Value / 100.0f)
                 {
                     hit.GetAttacker().Stagger(hit.m_dir * -1);
                 }
