@@ -91,9 +91,9 @@ namespace NorseDemigods.Attributes
                     Demigod.DemigodStatusEffect.AddEnergy(1);
                 }
 
-                // Stagger is limited to left-hand items with a timed block bonus below 1 and never
+                // Stagger is limited to left-hand items with a timed block bonus of at most 1 and never
                 // applies to bosses. The stagger direction is the reverse of the hit direction.
-                if (Owner.m_leftItem.m_shared.m_timedBlockBonus < 1f && !(hit.GetAttacker().IsBoss()) && UnityEngine.Random.Range(0f, 1f) <= BlockStaggerChance.Value / 100f) {
+                if (Owner.m_leftItem.m_shared.m_timedBlockBonus <= 1f && !(hit.GetAttacker().IsBoss()) && UnityEngine.Random.Range(0f, 1f) <= BlockStaggerChance.Value / 100f) {
                     hit.GetAttacker().Stagger(hit.m_dir * -1);
                 }
             }
