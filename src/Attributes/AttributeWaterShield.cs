@@ -209,6 +209,12 @@ namespace NorseDemigods.Attributes
         public override void OnDestroy()
         {
             Helper.DestroyGameObject(vfxShield);
+            if (Activated)
+            {
+                Owner.m_tolerateFire = false;
+                Activated = false;
+            }
+
             base.OnDestroy();
         }
 
