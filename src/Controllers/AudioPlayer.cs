@@ -78,6 +78,7 @@ namespace NorseDemigods.Controllers
             var audio = new Audio(this);
             audio.AudioSource = gameObject.AddComponent<AudioSource>();
             audio.AudioSource.rolloffMode = AudioRolloffMode.Linear;
+            audio.AudioSource.spatialBlend = reference.AudioSource.spatialBlend;
             audio.AudioSource.minDistance = reference.AudioSource.minDistance;
             audio.AudioSource.maxDistance = reference.AudioSource.maxDistance;
             audio.AudioSource.playOnAwake = reference.AudioSource.playOnAwake;
