@@ -174,7 +174,7 @@ public class Torpedo : MonoBehaviour
             // radians, with no change in magnitude, so the speed from Setup is kept.
             projectile.m_vel = Vector3.RotateTowards(projectile.m_vel,
                 (target.GetCenterPoint() - transform.position).normalized * projectile.m_vel.magnitude,
-                rotationSpeed * Time.fixedDeltaTime, 0f);
+                rotationSpeed * Time.deltaTime, 0f);
         }
     }
 }
