@@ -47,6 +47,13 @@ namespace NorseDemigods
                     mismatches.Add(serverHash.Key);
                 }
             }
+            foreach (var localEntry in localHashes)
+            {
+                if (localEntry.Value != MissingFileHash && !serverHashes.ContainsKey(localEntry.Key))
+                {
+                    mismatches.Add(localEntry.Key);
+                }
+            }
 
             if (mismatches.Count == 0)
             {
