@@ -621,6 +621,7 @@ namespace NorseDemigods
             {
                 var dynamicAttribute = (DemigodAttribute) Activator.CreateInstance(type, this.Owner, this, null);
                 this.DynamicAttributes.Add(type, dynamicAttribute);
+                entitiesHashCodes.Remove(nameof(DynamicAttributes));
 
                 dynamicAttribute.Awake();
 
@@ -653,6 +654,7 @@ namespace NorseDemigods
             var dynamicAttribute = (T)Activator.CreateInstance(typeof(T), this.Owner, this);
 
             DynamicAttributes?.Add(typeof(T), dynamicAttribute);
+            entitiesHashCodes.Remove(nameof(DynamicAttributes));
 
             return dynamicAttribute;
         }
@@ -818,7 +820,7 @@ namespace NorseDemigods
                 }
             }
 
-            // Rebuild the entities only when one of the collections was replaced and cache the result. The demigod entities are the collection
+            // Rebuild the entities only when one of the collections was replaced or a dynamic attribute was added, and cache the result. The demigod entities are the collection
             // of abilities and attributes, containing both default types as well as potential dynamic types.
             if (hasUpdatedEntities)
             {
