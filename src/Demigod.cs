@@ -458,7 +458,7 @@ namespace NorseDemigods
                 }
             }
             
-            if (changed)
+            if (changed || entities.Count != (Abilities?.Count ?? 0) + (DefaultAttributes?.Count ?? 0) + (DynamicAttributes?.Count ?? 0))
             {
                 var list = new List<IDemigodEntity>();
                 if (Abilities != null)
