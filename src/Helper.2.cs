@@ -993,7 +993,7 @@ namespace NorseDemigods
                     if (split2.Length == 2)
                     {
                         var item = split2[0].Trim();
-                        if (!string.IsNullOrEmpty(item) && int.TryParse(split2[1].Trim(), out var quantity) && quantity > 0)
+                        if (!string.IsNullOrEmpty(item) && !result.ContainsKey(item) && int.TryParse(split2[1].Trim(), out var quantity) && quantity > 0)
                         {
                             result.Add(item, quantity);
                         }
