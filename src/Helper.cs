@@ -1659,7 +1659,7 @@ namespace NorseDemigods
                     {
                         string prefabName = recipeComponents[0].Trim();
 
-                        if (!string.IsNullOrEmpty(prefabName) && int.TryParse(recipeComponents[1].Trim(), out int amount) && amount > 0)
+                        if (!string.IsNullOrEmpty(prefabName) && !result.ContainsKey(prefabName) && int.TryParse(recipeComponents[1].Trim(), out int amount) && amount > 0)
                         {
                             result.Add(prefabName, amount);
 

@@ -74,12 +74,14 @@ namespace NorseDemigods.Tests
             Assert.Contains("inventory: Stone x1, Resin x1, DemigodRunestone x1\n", output.Replace("\r", ""));
         }
 
-        [Fact]
-        public void AnUnparsableRecipeFallsBackToStoneAndResin()
+        [Theory]
+        [InlineData("Wood:many")]
+        [InlineData("Stone:1,Stone:2")]
+        public void AnUnparsableRecipeFallsBackToStoneAndResin(string recipe)
         {
             var session = new HostSession();
             Directory.CreateDirectory(Path.GetDirectoryName(session.ConfigFile));
-            File.WriteAllText(session.ConfigFile, "[Runestone]\nRunestone Crafting Recipe = Wood:many\n");
+            File.WriteAllText(session.ConfigFile, "[Runestone]\nRunestone Crafting Recipe = " + recipe + "\n");
 
             string output = session.Run("give Stone; give Resin; craft DemigodRunestone; status");
 
