@@ -1047,7 +1047,7 @@ namespace NorseDemigods
 
                 // A new TutorialText is built on every spawn with the translations current at that
                 // moment, then shown by name.
-                if (!Tutorial.instance.m_texts.Contains(tutorialText))
+                if (!Tutorial.instance.m_texts.Any(x => x.m_name == tutorialText.m_name))
                 {
                     Tutorial.instance.m_texts.Add(tutorialText);
                 }
