@@ -219,7 +219,7 @@ namespace NorseDemigods.Abilities
                         {
                             case AbilityTheme.FIRE:
                                 // Three fire expansions are stacked at 0.1, 0.2 and 0.3 above the
-                                // feet, whereas the lightning loop places all three at 0.1.
+                                // feet, as are the lightning ones.
                                 for (int k = 1; k <= 3; k++)
                                 {
                                     Helper.DestroyFx(Helper.SpawnGameObject(Resources.FxFireExpansion, Owner.transform.position + Vector3.up * k * 0.1f, Quaternion.identity));
@@ -230,7 +230,7 @@ namespace NorseDemigods.Abilities
                             case AbilityTheme.LIGHTNING:
                                 for (int k = 1; k <= 3; k++)
                                 {
-                                    Helper.DestroyFx(Helper.SpawnGameObject(Resources.FxLightningExpansion, Owner.transform.position + Vector3.up * 0.1f, Quaternion.identity));
+                                    Helper.DestroyFx(Helper.SpawnGameObject(Resources.FxLightningExpansion, Owner.transform.position + Vector3.up * k * 0.1f, Quaternion.identity));
                                 }
 
                                 Helper.PlaySoundEffect(Resources.SfxThunder, Owner.transform.position);
