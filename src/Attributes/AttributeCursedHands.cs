@@ -72,7 +72,7 @@ namespace NorseDemigods.Attributes
             if (damageTimer > 0)
             {
                 damageTimer -= dt;
-                if (damageTimer < 0)
+                if (damageTimer <= 0)
                 {
                     if (IsTargetStillAlive())
                     {
