@@ -46,7 +46,7 @@ namespace NorseDemigods.Attributes {
                 Owner.m_crouchSpeed = AlteredSneakSpeed.Value;
             }
 
-            if (AlteredSwimSpeed.Value > 2f) {
+            if (AlteredSwimSpeed.Value != 2f) {
                 Owner.m_swimSpeed = AlteredSwimSpeed.Value;
             }
 
