@@ -113,6 +113,7 @@ namespace NorseDemigods.Attributes
     public override void OnDestroy()
     {
       fxFlame?.Stop();
+      Owner.m_tolerateFire = false;
 
       base.OnDestroy();
     }
