@@ -244,9 +244,9 @@ namespace NorseDemigods.Controllers {
             }
 
             if (target != null) {
-                // Turns the velocity by at most rotationSpeed times Time.fixedDeltaTime radians
+                // Turns the velocity by at most rotationSpeed times Time.deltaTime radians
                 // per Update. A magnitude delta of 0 keeps the speed unchanged.
-                projectile.m_vel = Vector3.RotateTowards(projectile.m_vel, (target.GetCenterPoint() - transform.position).normalized * projectile.m_vel.magnitude, rotationSpeed * Time.fixedDeltaTime, 0.0f);
+                projectile.m_vel = Vector3.RotateTowards(projectile.m_vel, (target.GetCenterPoint() - transform.position).normalized * projectile.m_vel.magnitude, rotationSpeed * Time.deltaTime, 0.0f);
             }
         }
     }
