@@ -79,7 +79,7 @@ namespace NorseDemigods.Abilities
                 spawnTimer -= dt;
 
                 // Spawn delay expired
-                if (spawnTimer < 0)
+                if (spawnTimer <= 0)
                 {
                     Demigod.LockedMovement = false;
 
