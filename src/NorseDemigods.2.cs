@@ -786,7 +786,7 @@ namespace NorseDemigods
                     m_topic = Localization.TryTranslate("$tutorial_topic"),
                     m_text = Localization.TryTranslate("$tutorial_text")
                 };
-                if (!Tutorial.instance.m_texts.Contains(tutorialMessage))
+                if (!Tutorial.instance.m_texts.Any(x => x.m_name == tutorialMessage.m_name))
                 {
                     Tutorial.instance.m_texts.Add(tutorialMessage);
                 }
