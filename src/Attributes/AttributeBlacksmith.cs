@@ -17,8 +17,8 @@ public class AttributeBlacksmith : DemigodAttribute
 
 	private static void SetupConfigs(ConfigFile config, string category)
 	{
-		BonusBlockArmorTwoHanded = config.Bind(category, Configs.GenerateConfigKey("BonusBlockArmorTwoHanded", "%"), 50, new ConfigDescription("Determines the increase, as a percentage, to the damage blocked with two-handed weapons.", new AcceptableValueRange<int>(0, 200), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
-		BonusCraftingStationLevel = config.Bind(category, Configs.GenerateConfigKey("BonusCraftingStationLevel"), 1, new ConfigDescription("Determines the increased value to any crafting station level.", new AcceptableValueRange<int>(0, 10), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
+		BonusBlockArmorTwoHanded = config.Bind(category, Configs.GenerateConfigKey("BonusBlockArmorTwoHanded", "%"), 50, new ConfigDescription("Determines the increase, as a percentage, to the damage blocked with two-handed weapons.", new AcceptableValueRange<int>(0, 200), new object[] { Configs.IsAdminOnlyAndAdvanced }));
+		BonusCraftingStationLevel = config.Bind(category, Configs.GenerateConfigKey("BonusCraftingStationLevel"), 1, new ConfigDescription("Determines the increased value to any crafting station level.", new AcceptableValueRange<int>(0, 10), new object[] { Configs.IsAdminOnlyAndAdvanced }));
 		IgnoredCraftingStationsList = config.Bind(category, Configs.GenerateConfigKey("IgnoredCraftingStationsList"), "$piece_cauldron,$bca_cookingpot,$custom_piece_apiary", new ConfigDescription("Names of the tokens separated by commas.", null, new ConfigurationManagerAttributes
 		{
 			IsAdminOnly = true,
