@@ -67,7 +67,7 @@ public class AttributeBlacksmith : DemigodAttribute
 
 	public float GetBonusBlockArmor()
 	{
-		return (float)BonusBlockArmorTwoHanded.Value / 100f;
+		return BonusBlockArmorTwoHanded.Value / 100f;
 	}
 
 	public List<string> GetIgnoredCraftingStationsTokens()
