@@ -171,31 +171,31 @@ namespace NorseDemigods.Attributes
 
         public float GetUpdatedMovementModifier( float originalMovementModifier )
         {
-             float num = 0;
+             float armorMovementPenalty = 0;
 
             if (Owner.m_helmetItem != null)
             {
                 if (Owner.m_helmetItem.m_shared.m_movementModifier < 0)
                 {
-                    num -= Owner.m_helmetItem.m_shared.m_movementModifier;
+                    armorMovementPenalty -= Owner.m_helmetItem.m_shared.m_movementModifier;
                 }
             }
             if (Owner.m_chestItem != null)
             {
                 if (Owner.m_chestItem.m_shared.m_movementModifier < 0)
                 {
-                    num -= Owner.m_chestItem.m_shared.m_movementModifier;
+                    armorMovementPenalty -= Owner.m_chestItem.m_shared.m_movementModifier;
                 }
             }
             if (Owner.m_legItem != null)
             {
                 if (Owner.m_legItem.m_shared.m_movementModifier < 0)
                 {
-                    num -= Owner.m_legItem.m_shared.m_movementModifier;
+                    armorMovementPenalty -= Owner.m_legItem.m_shared.m_movementModifier;
                 }
             }
 
-            return originalMovementModifier + num;
+            return originalMovementModifier + armorMovementPenalty;
         }
     }
 }
