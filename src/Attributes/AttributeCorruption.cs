@@ -283,10 +283,10 @@ namespace NorseDemigods.Attributes
             Collider[] colliders = Physics.OverlapSphere(this.ActivePrivateArea.m_piece.transform.position, Attributes.AttributeCorruption.MaxDistanceBetweenWardAndChest.Value, Cache.LayerMaskPieces);
             foreach (Collider collider in colliders)
             {
-                GameObject obj = collider.gameObject;
-                if (obj != null)
+                GameObject colliderObject = collider.gameObject;
+                if (colliderObject != null)
                 {
-                    Container c = obj.GetComponentInParent<Container>();
+                    Container c = colliderObject.GetComponentInParent<Container>();
                     if (c != null)
                         validContainers.Add(c);
                 }
