@@ -92,7 +92,7 @@ namespace NorseDemigods.Attributes
                     HitData aoeHit = hit.Clone();
                     aoeHit.m_damage = new HitData.DamageTypes()
                     {
-                        m_frost = hit.GetTotalBlockableDamage() * AoeDamageFactor.Value / 100 * (float)Helper.GetDamageModifier()
+                        m_frost = hit.GetTotalBlockableDamage() * AoeDamageFactor.Value / 100 * Helper.GetDamageModifier()
                     };
                     aoeHit.m_skill = Skills.SkillType.None;
                     Helper.DoAreaDamage(aoeHit, AoeDamageRadius.Value, true, false, false, false, victim);
