@@ -67,7 +67,7 @@ namespace NorseDemigods.StatusEffects
             }
 
             // Rescale health if necessary
-            float demigodSkillLevel = ((Character)Ability.Owner).GetSkillLevel(NorseDemigods.Instance.SkillDemigod);
+            float demigodSkillLevel = Ability.Owner.GetSkillLevel(NorseDemigods.Instance.SkillDemigod);
             float summonHealthModifier = Helper.GetSummonHealthModifier(Ability.Owner);
 
             if (lastDemigodSkillLevel != demigodSkillLevel || lastHealthModifier != summonHealthModifier)
