@@ -16,7 +16,7 @@ namespace NorseDemigods.Attributes
         private static ConfigEntry<int> ChanceToRegEnergyOutOfCombat;
         private static ConfigEntry<int> TimeToBeConsideredOutOfCombat;
         private float outOfCombatTimer;
-        private float buffUpdateTimer = 0.2f;
+        private float buffUpdateTimer = BUFF_UPDATE_PERIOD;
         private float tickTimer;
         private float healthRegenerationTimer = 2f;
         private float fireProximityCooldownTimer;
