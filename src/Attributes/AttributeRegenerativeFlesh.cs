@@ -18,7 +18,7 @@ namespace NorseDemigods.Attributes
         public AttributeRegenerativeFlesh(Player owner, Demigod demigod, object properties) : base(owner, demigod, properties) { }
 
         // Misc
-        private float healthRenegerationTimer = -1f;
+        private float healthRegenerationTimer = -1f;
         private float fxUpdateTimer = Random.Range(2.5f, 5f);
 
         private AuraEffect fxAura = null;
@@ -79,12 +79,12 @@ namespace NorseDemigods.Attributes
                 if (SlashDamageHealingCap.Value > 0)
                 {
                     // Heal for slashing damage over time, capped at a certain maximum per second
-                    if (healthRenegerationTimer > 0f && slashDamageHealingRemaining > 0f && Owner.GetHealth() < Owner.GetMaxHealth())
+                    if (healthRegenerationTimer > 0f && slashDamageHealingRemaining > 0f && Owner.GetHealth() < Owner.GetMaxHealth())
                     {
                         // Track time for healing
-                        healthRenegerationTimer -= dt;
+                        healthRegenerationTimer -= dt;
 
-                        if (healthRenegerationTimer <= 0f)
+                        if (healthRegenerationTimer <= 0f)
                         {
                             // Only heal for it the total remaining amount, for 1 second (so be lenient of framerates higher than 1/s)
                             // Only heal if there is something remaining, obviously
@@ -96,14 +96,14 @@ namespace NorseDemigods.Attributes
                             // Track total amount of damage healed
                             slashDamageHealingRemaining -= healing;
 
-                            healthRenegerationTimer++; // prevent time drift
+                            healthRegenerationTimer++; // prevent time drift
                         }
                     }
                     else
                     {
                         // After the time has expired or all the healing is completed, reset everything
                         slashDamageHealingRemaining = 0;
-                        healthRenegerationTimer = -1f;
+                        healthRegenerationTimer = -1f;
                     }
                 }
             }
@@ -117,9 +117,9 @@ namespace NorseDemigods.Attributes
             slashDamageHealingRemaining += hit.m_damage.m_slash;
 
             // Start the healing timer if it's not already running, as the victim takes slash damage
-            if (healthRenegerationTimer < 0)
+            if (healthRegenerationTimer < 0)
             {
-                healthRenegerationTimer = 1f;
+                healthRegenerationTimer = 1f;
             }
 
             base.OnTakingDamage(hit);
