@@ -342,8 +342,8 @@ namespace NorseDemigods.Attributes
                 // through to null.
                 if (dataVersion == 1) {
                     ZDOID characterID = package.ReadZDOID();
-                    GameObject player = ZNetScene.instance.FindInstance(characterID);
-                    if (player != null && player.TryGetComponent(out Player playerComponent)) {
+                    GameObject playerObject = ZNetScene.instance.FindInstance(characterID);
+                    if (playerObject != null && playerObject.TryGetComponent(out Player playerComponent)) {
                         return playerComponent;
                     }
                 }
