@@ -316,7 +316,7 @@ namespace NorseDemigods.Controllers {
             }
 
             ZDO zdo = nView.GetZDO();
-            zdo.Set(PlayerKey, ((Character)player).GetZDOID());
+            zdo.Set(PlayerKey, player.GetZDOID());
             zdo.Set(BoneHash, (int)bone);
             zdo.Set(LocalPositionHash, fx.transform.localPosition);
             zdo.Set(LocalRotationHash, fx.transform.localRotation);
