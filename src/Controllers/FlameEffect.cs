@@ -81,7 +81,7 @@ public class FlameEffect : MonoBehaviour
     {
         // The source is the scene's vfx_Burning prefab when ZNetScene exists, otherwise the first
         // start-effect prefab of the burning status effect from ObjectDB.
-        var victharShockEffectPrefab = ZNetScene.instance != null
+        var burningEffectPrefab = ZNetScene.instance != null
             ? ZNetScene.instance.GetPrefab("vfx_Burning")
             : ObjectDB.instance?.GetStatusEffect(SEMan.s_statusEffectBurning)?.m_startEffects
                 ?.m_effectPrefabs?[0]?.m_prefab;
@@ -90,28 +90,28 @@ public class FlameEffect : MonoBehaviour
         if (Cache.FxFlameOnline == null)
         {
             Cache.FxFlameOnline =
-                PrefabManager.Instance.CreateClonedPrefab("FxFlameOnline", victharShockEffectPrefab);
+                PrefabManager.Instance.CreateClonedPrefab("FxFlameOnline", burningEffectPrefab);
             AlterFlameEffect(Cache.FxFlameOnline, 0.75f, false);
         }
 
         if (Cache.FxFlameWithSoundOnline == null)
         {
             Cache.FxFlameWithSoundOnline =
-                PrefabManager.Instance.CreateClonedPrefab("FxFlameWithSoundOnline", victharShockEffectPrefab);
+                PrefabManager.Instance.CreateClonedPrefab("FxFlameWithSoundOnline", burningEffectPrefab);
             AlterFlameEffect(Cache.FxFlameWithSoundOnline, 0.75f, true);
         }
 
         if (Cache.FxFlameTransparentOnline == null)
         {
             Cache.FxFlameTransparentOnline =
-                PrefabManager.Instance.CreateClonedPrefab("FxFlameTransparentOnline", victharShockEffectPrefab);
+                PrefabManager.Instance.CreateClonedPrefab("FxFlameTransparentOnline", burningEffectPrefab);
             AlterFlameEffect(Cache.FxFlameTransparentOnline, 0.25f, false);
         }
 
         if (Cache.FxFlameTransparentOffline == null)
         {
             Cache.FxFlameTransparentOffline =
-                PrefabManager.Instance.CreateClonedPrefab("FxFlameTransparentOffline", victharShockEffectPrefab);
+                PrefabManager.Instance.CreateClonedPrefab("FxFlameTransparentOffline", burningEffectPrefab);
             AlterFlameEffect(Cache.FxFlameTransparentOffline, 0.25f, false);
             // The offline variant loses its ZNetView and ZSyncTransform, and it is the only one
             // not registered with ZNetScene below.
