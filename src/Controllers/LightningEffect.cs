@@ -52,9 +52,9 @@ public class LightningEffect : MonoBehaviour
 
     public void Stop()
     {
-        foreach (var gameObject in lightningEffects)
+        foreach (var lightningEffect in lightningEffects)
         {
-            Helper.DestroyFx(gameObject, true, false);
+            Helper.DestroyFx(lightningEffect, true, false);
         }
 
         Destroy(this);
