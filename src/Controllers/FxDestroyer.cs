@@ -50,9 +50,9 @@ namespace NorseDemigods.Controllers
 
             if (DestroyParent)
             {
-                if (transform.parent.gameObject.TryGetComponent<ZNetView>(out var netView1))
+                if (transform.parent.gameObject.TryGetComponent<ZNetView>(out var parentNetView))
                 {
-                    if (netView1.IsOwner())
+                    if (parentNetView.IsOwner())
                     {
                         Helper.DestroyGameObject(transform.parent.gameObject);
                     }
@@ -67,9 +67,9 @@ namespace NorseDemigods.Controllers
             }
             else
             {
-                if (gameObject.TryGetComponent<ZNetView>(out var netView2))
+                if (gameObject.TryGetComponent<ZNetView>(out var netView))
                 {
-                    if (netView2.IsOwner())
+                    if (netView.IsOwner())
                     {
                         Helper.DestroyGameObject(gameObject);
                     }
