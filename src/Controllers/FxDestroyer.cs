@@ -12,8 +12,7 @@ namespace NorseDemigods.Controllers
 
         private void Awake()
         {
-            var tmp = gameObject.GetComponentsInChildren<ParticleSystem>();
-            foreach (var particleSystem in tmp)
+            foreach (var particleSystem in gameObject.GetComponentsInChildren<ParticleSystem>())
             {
                 particleSystems.Add(particleSystem);
             }
