@@ -135,10 +135,10 @@ namespace NorseDemigods
             public string TrophyName;
             public int SkillCap;
 
-            public SkillDemigodCapStruct(string bossName, string keyName, int skillCap)
+            public SkillDemigodCapStruct(string bossName, string trophyName, int skillCap)
             {
                 BossName = bossName;
-                TrophyName = keyName;
+                TrophyName = trophyName;
                 SkillCap = skillCap;
             }
         }
