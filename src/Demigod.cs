@@ -180,7 +180,7 @@ namespace NorseDemigods
 
             if (softReset)
             {
-                var endLevel = (float)(Mathf.Max(Mathf.Floor(player.GetSkillLevel(NorseDemigods.Instance.SkillDemigod) - Configs.LevelsLostWhenSwitchingDemigod.Value), 0));
+                var endLevel = Mathf.Max(Mathf.Floor(player.GetSkillLevel(NorseDemigods.Instance.SkillDemigod) - Configs.LevelsLostWhenSwitchingDemigod.Value), 0);
                 player.m_skills.ResetSkill(NorseDemigods.Instance.SkillDemigod);
                 player.m_skills.GetSkill(NorseDemigods.Instance.SkillDemigod).m_level = endLevel;
             }
