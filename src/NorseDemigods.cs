@@ -245,9 +245,9 @@ namespace NorseDemigods
             // constructor and cast to ConsoleCommand. Any class placed in that namespace must
             // derive from ConsoleCommand and have such a constructor; otherwise the cast or the
             // activation throws.
-            foreach (Type item in Assembly.GetExecutingAssembly().GetTypes().Where(t => t.IsClass && t.Namespace == "NorseDemigods.Console").ToArray())
+            foreach (Type commandType in Assembly.GetExecutingAssembly().GetTypes().Where(t => t.IsClass && t.Namespace == "NorseDemigods.Console").ToArray())
             {
-                CommandManager.Instance.AddConsoleCommand((ConsoleCommand)Activator.CreateInstance(item));
+                CommandManager.Instance.AddConsoleCommand((ConsoleCommand)Activator.CreateInstance(commandType));
             }
             Jotunn.Logger.LogInfo("Console commands loaded successfully.");
         }
@@ -439,12 +439,12 @@ namespace NorseDemigods
                 //
                 // Perform language fallback
                 //
-                string language2 = PlayerPrefs.GetString("language", "English");
+                string selectedLanguage = PlayerPrefs.GetString("language", "English");
                 // The selected language, read from the saved "language" preference, is added after
                 // English, so English remains for any key the selected file lacks.
-                if (!String.Equals(language2, "English"))
+                if (!String.Equals(selectedLanguage, "English"))
                 {
-                    foreach (KeyValuePair<string, string> translation in Localization.GetTranslations(language2))
+                    foreach (KeyValuePair<string, string> translation in Localization.GetTranslations(selectedLanguage))
                     {
                         localization.AddWord(translation.Key, translation.Value);
                     }
@@ -825,14 +825,14 @@ namespace NorseDemigods
                 //
                 // Registers the custom effects to the network scene so they are synchronized to the other clients
                 //
-                foreach (FieldInfo item in typeof(Resources).GetFields(BindingFlags.Public | BindingFlags.Static))
+                foreach (FieldInfo field in typeof(Resources).GetFields(BindingFlags.Public | BindingFlags.Static))
                 {
                     // Every public static field on Resources whose name starts with "Fx" is taken
                     // as an effect prefab, except names ending in "Offline", which stay local.
                     // Such a field must hold a GameObject or the cast fails.
-                    if (item.Name.StartsWith("Fx") && !item.Name.EndsWith("Offline"))
+                    if (field.Name.StartsWith("Fx") && !field.Name.EndsWith("Offline"))
                     {
-                        GameObject effect = (GameObject)item.GetValue(null);
+                        GameObject effect = (GameObject)field.GetValue(null);
                         // The ContainsValue check keeps a prefab from being registered twice when
                         // ZNetScene.Awake runs again, for instance on the next world load.
                         if (effect != null && !__instance.m_namedPrefabs.ContainsValue(effect))
@@ -2695,7 +2695,7 @@ namespace NorseDemigods
                 //
                 // Coin drop chance
                 //
-                if (Helper.FindClosestPlayerWithAttribute(__instance.transform.position, 50f, out Player player2, out AttributeRaider attributeRaider) && Helper.AreCharactersEnemies(player2, __instance.m_character))
+                if (Helper.FindClosestPlayerWithAttribute(__instance.transform.position, 50f, out Player raiderPlayer, out AttributeRaider attributeRaider) && Helper.AreCharactersEnemies(raiderPlayer, __instance.m_character))
                 {
                     // Coins need a dying humanoid holding a weapon, a positive chance and a
                     // successful roll. The count is coins per health point times max health,
@@ -2760,8 +2760,8 @@ namespace NorseDemigods
                 // units higher per honey, with up to 0.5 units of random horizontal offset.
                 if (Configs.QueenBeeSpawnChance.Value > 0 && UnityEngine.Random.Range(0f, 1f) <= (Configs.QueenBeeSpawnChance.Value / 100f) * __instance.GetHoneyLevel())
                 {
-                    var sycnOffset = UnityEngine.Random.insideUnitCircle * 0.5f;
-                    var spawnPoint = __instance.m_spawnPoint.position + new Vector3(sycnOffset.x, 0.25f * __instance.GetHoneyLevel(), sycnOffset.y);
+                    var randomOffset = UnityEngine.Random.insideUnitCircle * 0.5f;
+                    var spawnPoint = __instance.m_spawnPoint.position + new Vector3(randomOffset.x, 0.25f * __instance.GetHoneyLevel(), randomOffset.y);
 
                     UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab("QueenBee"), spawnPoint, Quaternion.identity);
                 }
@@ -3079,13 +3079,13 @@ namespace NorseDemigods
                         //
                         // Fishing
                         //
-                        if (Configs.EnableHarpoonFishing.Value && hitObject != null && hitObject.TryGetComponent(out Fish component) && !component.IsOutOfWater() && __instance.name.StartsWith("projectile_chitinharpoon"))
+                        if (Configs.EnableHarpoonFishing.Value && hitObject != null && hitObject.TryGetComponent(out Fish fish) && !fish.IsOutOfWater() && __instance.name.StartsWith("projectile_chitinharpoon"))
                         {
                             // A harpoon projectile hitting a fish still in water makes the player
                             // pick it up, with a death effect only when the pickup succeeds.
-                            if (component.Pickup(player))
+                            if (fish.Pickup(player))
                             {
-                                Helper.SpawnGameObject("fx_deatsquito_death", component.transform.position, Quaternion.identity);
+                                Helper.SpawnGameObject("fx_deatsquito_death", fish.transform.position, Quaternion.identity);
                             }
                         }
 
