@@ -110,9 +110,9 @@ namespace NorseDemigods {
                     // Checks again after 2 seconds while any character is within 10 units,
                     // otherwise after 10; adding to the timer keeps any overshoot below zero.
                     alertTimer += Character.IsCharacterInRange(m_character.transform.position, 10) ? TimeToSafe : 10;
-                    var e = FindEnemy();
+                    var foundEnemy = FindEnemy();
                     // A check that finds no one keeps the enemy already held.
-                    if (e != null) enemy = e;
+                    if (foundEnemy != null) enemy = foundEnemy;
                 }
 
                 if (enemy != null) {
@@ -237,20 +237,20 @@ namespace NorseDemigods {
             targets.Clear();
             var searchCenter = Master != null ? Master.transform.position : m_character.transform.position;
             var colliders = ResourceColliders;
-            var nr = Physics.OverlapSphereNonAlloc(searchCenter, LookForResourcesRadius, colliders, Cache.LayerMaskEverything, QueryTriggerInteraction.Ignore);
+            var colliderCount = Physics.OverlapSphereNonAlloc(searchCenter, LookForResourcesRadius, colliders, Cache.LayerMaskEverything, QueryTriggerInteraction.Ignore);
             // A full buffer may mean colliders were cut off, so the query is repeated with the
             // allocating version.
-            if (nr >= colliders.Length) {
+            if (colliderCount >= colliders.Length) {
                 colliders = Physics.OverlapSphere(searchCenter, LookForResourcesRadius, Cache.LayerMaskEverything, QueryTriggerInteraction.Ignore);
-                nr = colliders.Length;
+                colliderCount = colliders.Length;
             }
             var resourcesTargetedByOthers = GetResourcesTargetedByOtherWorkers(searchCenter);
-            var hashSet = new HashSet<GameObject>();
-            LookForResources(colliders, nr, resourcesTargetedByOthers, hashSet, typeof(Fish));
-            LookForResources(colliders, nr, resourcesTargetedByOthers, hashSet, typeof(TreeLog));
-            LookForResources(colliders, nr, resourcesTargetedByOthers, hashSet, typeof(TreeBase));
-            LookForResources(colliders, nr, resourcesTargetedByOthers, hashSet, typeof(Destructible), DestructiblesPrefabs);
-            if (colliders == ResourceColliders) Array.Clear(ResourceColliders, 0, nr);
+            var acceptedResources = new HashSet<GameObject>();
+            LookForResources(colliders, colliderCount, resourcesTargetedByOthers, acceptedResources, typeof(Fish));
+            LookForResources(colliders, colliderCount, resourcesTargetedByOthers, acceptedResources, typeof(TreeLog));
+            LookForResources(colliders, colliderCount, resourcesTargetedByOthers, acceptedResources, typeof(TreeBase));
+            LookForResources(colliders, colliderCount, resourcesTargetedByOthers, acceptedResources, typeof(Destructible), DestructiblesPrefabs);
+            if (colliders == ResourceColliders) Array.Clear(ResourceColliders, 0, colliderCount);
             // Nearest to the worker first, regardless of type.
             targets = targets.OrderBy(x => x.DistanceFromCharacter).ToList();
         }
@@ -259,13 +259,13 @@ namespace NorseDemigods {
         /// Adds to targets every collider whose owning object has the given component and passes
         /// the name, tier, water and claim filters.
         /// </summary>
-        private void LookForResources(Collider[] colliders, int colliderCount, HashSet<GameObject> resourcesTargetedByOthers, HashSet<GameObject> hashSet, Type type, string[] nameContains = null) {
+        private void LookForResources(Collider[] colliders, int colliderCount, HashSet<GameObject> resourcesTargetedByOthers, HashSet<GameObject> acceptedResources, Type type, string[] nameContains = null) {
             for (var i = 0; i < colliderCount; i++) {
                 var collider = colliders[i];
                 var resourceGameObject = Projectile.FindHitObject(collider);
                 // The set holds objects already accepted for any type, so several colliders on one
                 // object give a single entry.
-                if (resourceGameObject == null || hashSet.Contains(resourceGameObject)) continue;
+                if (resourceGameObject == null || acceptedResources.Contains(resourceGameObject)) continue;
                 var resource = resourceGameObject.GetComponent(type);
                 if (resource == null) continue;
                 var match = false;
@@ -290,7 +290,7 @@ namespace NorseDemigods {
                 if (newTarget != null) targets.Add(newTarget);
                 // The object is marked even if SetupTarget returned null, so its other colliders
                 // are not tried.
-                hashSet.Add(resourceGameObject);
+                acceptedResources.Add(resourceGameObject);
             }
         }
 
@@ -321,16 +321,16 @@ namespace NorseDemigods {
         /// Collects the objects that other workers within the scan radius currently target.
         /// </summary>
         private HashSet<GameObject> GetResourcesTargetedByOtherWorkers(Vector3 scanCenter) {
-            HashSet<GameObject> hashSet = new HashSet<GameObject>();
+            HashSet<GameObject> targetedResources = new HashSet<GameObject>();
             List<Character> characters = new List<Character>();
             Character.GetCharactersInRange(scanCenter, LookForResourcesRadius, characters);
             foreach (Character character in characters) {
                 if (character == m_character) continue;
                 if (character.m_baseAI is WorkerAI workerAI && workerAI.target != null && workerAI.target.ResourceGameObject != null) {
-                    hashSet.Add(workerAI.target.ResourceGameObject);
+                    targetedResources.Add(workerAI.target.ResourceGameObject);
                 }
             }
-            return hashSet;
+            return targetedResources;
         }
         
         /// <summary>
