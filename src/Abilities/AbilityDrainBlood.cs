@@ -68,7 +68,7 @@ namespace NorseDemigods.Abilities
 			{
 				if (showMessage)
 				{
-					((Character)base.Owner).Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_drainblood_low_health"), 0, (Sprite)null, false);
+					Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_drainblood_low_health"), 0, null, false);
 				}
 				return false;
 			}
@@ -80,11 +80,11 @@ namespace NorseDemigods.Abilities
 					{
 						if (!Helper.AreAbilitiesInfused(base.Owner))
 						{
-							((Character)base.Owner).Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_drainblood_full_energy"), 0, (Sprite)null, false);
+							Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_drainblood_full_energy"), 0, null, false);
 						}
 						else
 						{
-							((Character)base.Owner).Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_drainblood_full_stamina"), 0, (Sprite)null, false);
+							Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_drainblood_full_stamina"), 0, null, false);
 						}
 					}
 					return false;
@@ -95,10 +95,10 @@ namespace NorseDemigods.Abilities
 
 		public override void Execute()
 		{
-			this.flameEffect = ((Component)base.Owner).gameObject.AddComponent<FlameEffect>();
+			this.flameEffect = Owner.gameObject.AddComponent<FlameEffect>();
 			this.flameEffect.CreateFlameEffect(Cache.FxFlameWithSoundOnline, 0f);
-			Helper.SpawnGameObject("sfx_dverger_fireball_rain_start", ((Character)base.Owner).GetCenterPoint(), Quaternion.identity);
-			Helper.SpawnGameObject("sfx_dverger_heal_finish", ((Character)base.Owner).GetCenterPoint(), Quaternion.identity);
+			Helper.SpawnGameObject("sfx_dverger_fireball_rain_start", Owner.GetCenterPoint(), Quaternion.identity);
+			Helper.SpawnGameObject("sfx_dverger_heal_finish", Owner.GetCenterPoint(), Quaternion.identity);
 			base.Execute();
 		}
 
@@ -106,11 +106,11 @@ namespace NorseDemigods.Abilities
 		{
 			if (!this.IsHealthTooLow() && (!this.IsEnergyFull() || (Helper.AreAbilitiesInfused(base.Owner) && !this.IsStaminaFull())))
 			{
-				((Character)base.Owner).SetHealth(((Character)base.Owner).GetHealth() - (float)HealthPointsPerEnergyPoint.Value);
+				Owner.SetHealth(Owner.GetHealth() - (float)HealthPointsPerEnergyPoint.Value);
 				Demigod.DemigodStatusEffect.AddEnergy(1);
 				if (Helper.AreAbilitiesInfused(base.Owner))
 				{
-					((Character)base.Owner).AddStamina((float)InfusedStaminaRegenerationPerTick.Value);
+					Owner.AddStamina((float)InfusedStaminaRegenerationPerTick.Value);
 					if (this.IsEnergyFull() && this.IsStaminaFull())
 					{
 						this.Stop();
@@ -144,7 +144,7 @@ namespace NorseDemigods.Abilities
 
 		private bool IsHealthTooLow()
 		{
-			return ((Character)base.Owner).GetHealth() - (float)HealthPointsPerEnergyPoint.Value < (float)MinHealthBeforeAbilityStops.Value;
+			return Owner.GetHealth() - (float)HealthPointsPerEnergyPoint.Value < (float)MinHealthBeforeAbilityStops.Value;
 		}
 
 		private bool IsEnergyFull()
@@ -154,7 +154,7 @@ namespace NorseDemigods.Abilities
 
 		private bool IsStaminaFull()
 		{
-			return ((Player)base.Owner).GetStamina() >= ((Character)base.Owner).GetMaxStamina();
+			return Owner.GetStamina() >= Owner.GetMaxStamina();
 		}
 	}
 }
