@@ -106,11 +106,11 @@ namespace NorseDemigods.Abilities
 		{
 			if (!this.IsHealthTooLow() && (!this.IsEnergyFull() || (Helper.AreAbilitiesInfused(base.Owner) && !this.IsStaminaFull())))
 			{
-				Owner.SetHealth(Owner.GetHealth() - (float)HealthPointsPerEnergyPoint.Value);
+				Owner.SetHealth(Owner.GetHealth() - HealthPointsPerEnergyPoint.Value);
 				Demigod.DemigodStatusEffect.AddEnergy(1);
 				if (Helper.AreAbilitiesInfused(base.Owner))
 				{
-					Owner.AddStamina((float)InfusedStaminaRegenerationPerTick.Value);
+					Owner.AddStamina(InfusedStaminaRegenerationPerTick.Value);
 					if (this.IsEnergyFull() && this.IsStaminaFull())
 					{
 						this.Stop();
@@ -144,7 +144,7 @@ namespace NorseDemigods.Abilities
 
 		private bool IsHealthTooLow()
 		{
-			return Owner.GetHealth() - (float)HealthPointsPerEnergyPoint.Value < (float)MinHealthBeforeAbilityStops.Value;
+			return Owner.GetHealth() - HealthPointsPerEnergyPoint.Value < MinHealthBeforeAbilityStops.Value;
 		}
 
 		private bool IsEnergyFull()
