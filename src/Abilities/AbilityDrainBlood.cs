@@ -18,10 +18,10 @@ namespace NorseDemigods.Abilities
 
 		private new static void SetupConfigs(ConfigFile config, string category)
 		{
-			AbilityCooldown = config.Bind(category, Configs.GenerateConfigKey("AbilityCooldown", "seconds"), 30, new ConfigDescription("Determines the time, in seconds, that the player must wait before using the ability again.", new AcceptableValueRange<int>(0, 600), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
-			HealthPointsPerEnergyPoint = config.Bind(category, Configs.GenerateConfigKey("HealthPointsPerEnergyPoint"), 15, new ConfigDescription("Number of health points required to convert into one energy point.", new AcceptableValueRange<int>(1, 500), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
-			MinHealthBeforeAbilityStops = config.Bind(category, Configs.GenerateConfigKey("MinHealthBeforeAbilityStops"), 25, new ConfigDescription("Minimum number of health points required for the ability to stay active, so that it does not kill the player.", new AcceptableValueRange<int>(1, 500), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
-			InfusedStaminaRegenerationPerTick = config.Bind(category, Configs.GenerateConfigKey("InfusedStaminaRegenerationPerTick"), 35, new ConfigDescription("Amount of stamina regenerated per tick (every time health is converted into one energy point). Only applicable once the ability has been infused.", new AcceptableValueRange<int>(0, 500), new object[1] { Configs.SetOrder(-1, true, true) }));
+			AbilityCooldown = config.Bind(category, Configs.GenerateConfigKey("AbilityCooldown", "seconds"), 30, new ConfigDescription("Determines the time, in seconds, that the player must wait before using the ability again.", new AcceptableValueRange<int>(0, 600), Configs.IsAdminOnlyAndAdvanced));
+			HealthPointsPerEnergyPoint = config.Bind(category, Configs.GenerateConfigKey("HealthPointsPerEnergyPoint"), 15, new ConfigDescription("Number of health points required to convert into one energy point.", new AcceptableValueRange<int>(1, 500), Configs.IsAdminOnlyAndAdvanced));
+			MinHealthBeforeAbilityStops = config.Bind(category, Configs.GenerateConfigKey("MinHealthBeforeAbilityStops"), 25, new ConfigDescription("Minimum number of health points required for the ability to stay active, so that it does not kill the player.", new AcceptableValueRange<int>(1, 500), Configs.IsAdminOnlyAndAdvanced));
+			InfusedStaminaRegenerationPerTick = config.Bind(category, Configs.GenerateConfigKey("InfusedStaminaRegenerationPerTick"), 35, new ConfigDescription("Amount of stamina regenerated per tick (every time health is converted into one energy point). Only applicable once the ability has been infused.", new AcceptableValueRange<int>(0, 500), Configs.SetOrder(-1, true, true)));
 
 		}
 
