@@ -89,10 +89,10 @@ namespace NorseDemigods.Abilities
 			float num = this.GetDamage();
 			HitData hit = new HitData();
 			hit.m_damage.m_lightning = num;
-			hit.SetAttacker((Character)(object)base.Owner);
+			hit.SetAttacker(Owner);
 			float num2 = 0f;
 			List<Character> list = new List<Character>();
-			Character.GetCharactersInRange(((Character)base.Owner).GetCenterPoint(), (float)LightningStrikeRange.Value, list);
+			Character.GetCharactersInRange(Owner.GetCenterPoint(), (float)LightningStrikeRange.Value, list);
 			if (list.Count > 0)
 			{
 				List<Character> list2 = list.FindAll((Character x) => Helper.AreCharactersEnemies(base.Owner, x));
@@ -102,11 +102,11 @@ namespace NorseDemigods.Abilities
 					hit.m_point = character.GetCenterPoint();
 					character.Damage(hit);
 					num2 += hit.GetTotalDamage();
-					Helper.SpawnGameObject("fx_himminafl_hit", ((Component)character).transform.position, Quaternion.identity);
+					Helper.SpawnGameObject("fx_himminafl_hit", character.transform.position, Quaternion.identity);
 					if (flag && UnityEngine.Random.Range(0f, 1f) <= (float)InfusedChanceToInflictAoeDamage.Value / 100f)
 					{
 						HitData hit2 = new HitData();
-						hit2.SetAttacker((Character)(object)base.Owner);
+						hit2.SetAttacker(Owner);
 						hit2.m_damage.m_fire = num;
 						hit2.m_point = character.GetCenterPoint();
 						Character.GetCharactersInRange(character.GetCenterPoint(), (float)InfusedAoeDamageRadius.Value, list);
@@ -117,9 +117,9 @@ namespace NorseDemigods.Abilities
 							item.Damage(hit2);
 							num2 += hit2.GetTotalDamage();
 						}
-						Helper.SpawnGameObject("fx_shaman_fireball_expl", ((Component)character).transform.position, Quaternion.identity);
+						Helper.SpawnGameObject("fx_shaman_fireball_expl", character.transform.position, Quaternion.identity);
 					}
-					((Character)base.Owner).AddNoise(60f);
+					Owner.AddNoise(60f);
 				}
 			}
 			if (num2 > 0f)
@@ -142,11 +142,11 @@ namespace NorseDemigods.Abilities
 			{
 				return false;
 			}
-			if (((Character)base.Owner).InInterior())
+			if (Owner.InInterior())
 			{
 				if (showMessage)
 				{
-					((Character)base.Owner).Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_lightningstorm_interior"), 0, (Sprite)null, false);
+					Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$ability_lightningstorm_interior"), 0, null, false);
 				}
 				return false;
 			}
@@ -156,14 +156,14 @@ namespace NorseDemigods.Abilities
 		public override void Execute()
 		{
 			this.lightningStrikeTimer = 1f / (float)LightningStrikesPerSecond.Value;
-			Helper.SpawnGameObject("fx_himminafl_aoe", ((Component)base.Owner).transform.position, Quaternion.identity).transform.SetParent(((Component)base.Owner).transform);
+			Helper.SpawnGameObject("fx_himminafl_aoe", Owner.transform.position, Quaternion.identity).transform.SetParent(Owner.transform);
 			if (this.fxLightning != null)
 			{
 				this.fxLightning.Stop();
 			}
-			this.fxLightning = ((Component)base.Owner).gameObject.AddComponent<LightningEffect>();
+			this.fxLightning = Owner.gameObject.AddComponent<LightningEffect>();
 			this.fxLightning.CreateLightningEffects(Cache.FxLightningWithoutSoundOnline, 4, 0f);
-			Helper.PlaySoundEffect(Resources.SfxThunder, ((Component)base.Owner).gameObject.transform.position);
+			Helper.PlaySoundEffect(Resources.SfxThunder, Owner.gameObject.transform.position);
 			base.Execute();
 		}
 
@@ -183,7 +183,7 @@ namespace NorseDemigods.Abilities
 
 		public float GetDamage()
 		{
-			return this.GetDamage(((Character)base.Owner).GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
+			return this.GetDamage(Owner.GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
 		}
 
 		public float GetDamagePerSecond()
