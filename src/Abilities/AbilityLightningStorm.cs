@@ -52,7 +52,7 @@ namespace NorseDemigods.Abilities
 		{
 			base.Icon = Resources.IconAbilityLightningStorm;
 			base.Cooldown = AbilityCooldown.Value;
-			base.EnergyDrainPeriod = (float)EnergyDrainTimePeriod.Value;
+			base.EnergyDrainPeriod = EnergyDrainTimePeriod.Value;
 			base.EnergyRequired = 1;
 			base.IsBuff = true;
 			this.CanBeStopped = true;
@@ -92,7 +92,7 @@ namespace NorseDemigods.Abilities
 			hit.SetAttacker(Owner);
 			float num2 = 0f;
 			List<Character> list = new List<Character>();
-			Character.GetCharactersInRange(Owner.GetCenterPoint(), (float)LightningStrikeRange.Value, list);
+			Character.GetCharactersInRange(Owner.GetCenterPoint(), LightningStrikeRange.Value, list);
 			if (list.Count > 0)
 			{
 				List<Character> list2 = list.FindAll((Character x) => Helper.AreCharactersEnemies(base.Owner, x));
@@ -103,13 +103,13 @@ namespace NorseDemigods.Abilities
 					character.Damage(hit);
 					num2 += hit.GetTotalDamage();
 					Helper.SpawnGameObject("fx_himminafl_hit", character.transform.position, Quaternion.identity);
-					if (flag && UnityEngine.Random.Range(0f, 1f) <= (float)InfusedChanceToInflictAoeDamage.Value / 100f)
+					if (flag && UnityEngine.Random.Range(0f, 1f) <= InfusedChanceToInflictAoeDamage.Value / 100f)
 					{
 						HitData hit2 = new HitData();
 						hit2.SetAttacker(Owner);
 						hit2.m_damage.m_fire = num;
 						hit2.m_point = character.GetCenterPoint();
-						Character.GetCharactersInRange(character.GetCenterPoint(), (float)InfusedAoeDamageRadius.Value, list);
+						Character.GetCharactersInRange(character.GetCenterPoint(), InfusedAoeDamageRadius.Value, list);
 						list2 = list.FindAll((Character x) => Helper.AreCharactersEnemies(base.Owner, x));
 						foreach (Character item in list2)
 						{
@@ -133,7 +133,7 @@ namespace NorseDemigods.Abilities
 			{
 				this.Stop();
 			}
-			this.lightningStrikeTimer += 1f / (float)LightningStrikesPerSecond.Value;
+			this.lightningStrikeTimer += 1f / LightningStrikesPerSecond.Value;
 		}
 
 		public override bool CanExecute(bool showMessage = true)
@@ -155,7 +155,7 @@ namespace NorseDemigods.Abilities
 
 		public override void Execute()
 		{
-			this.lightningStrikeTimer = 1f / (float)LightningStrikesPerSecond.Value;
+			this.lightningStrikeTimer = 1f / LightningStrikesPerSecond.Value;
 			Helper.SpawnGameObject("fx_himminafl_aoe", Owner.transform.position, Quaternion.identity).transform.SetParent(Owner.transform);
 			if (this.fxLightning != null)
 			{
@@ -188,7 +188,7 @@ namespace NorseDemigods.Abilities
 
 		public float GetDamagePerSecond()
 		{
-			return this.GetDamage() * (float)LightningStrikesPerSecond.Value;
+			return this.GetDamage() * LightningStrikesPerSecond.Value;
 		}
 	}
 }
