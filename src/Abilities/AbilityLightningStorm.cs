@@ -85,48 +85,48 @@ namespace NorseDemigods.Abilities
 			{
 				return;
 			}
-			bool flag = Helper.AreAbilitiesInfused(base.Owner);
-			float num = this.GetDamage();
+			bool infused = Helper.AreAbilitiesInfused(base.Owner);
+			float damage = this.GetDamage();
 			HitData hit = new HitData();
-			hit.m_damage.m_lightning = num;
+			hit.m_damage.m_lightning = damage;
 			hit.SetAttacker(Owner);
-			float num2 = 0f;
-			List<Character> list = new List<Character>();
-			Character.GetCharactersInRange(Owner.GetCenterPoint(), LightningStrikeRange.Value, list);
-			if (list.Count > 0)
+			float damageDealt = 0f;
+			List<Character> characters = new List<Character>();
+			Character.GetCharactersInRange(Owner.GetCenterPoint(), LightningStrikeRange.Value, characters);
+			if (characters.Count > 0)
 			{
-				List<Character> list2 = list.FindAll((Character x) => Helper.AreCharactersEnemies(base.Owner, x));
-				if (list2.Count > 0)
+				List<Character> enemies = characters.FindAll((Character x) => Helper.AreCharactersEnemies(base.Owner, x));
+				if (enemies.Count > 0)
 				{
-					Character character = list2[UnityEngine.Random.Range(0, list2.Count)];
+					Character character = enemies[UnityEngine.Random.Range(0, enemies.Count)];
 					hit.m_point = character.GetCenterPoint();
 					character.Damage(hit);
-					num2 += hit.GetTotalDamage();
+					damageDealt += hit.GetTotalDamage();
 					Helper.SpawnGameObject("fx_himminafl_hit", character.transform.position, Quaternion.identity);
-					if (flag && UnityEngine.Random.Range(0f, 1f) <= InfusedChanceToInflictAoeDamage.Value / 100f)
+					if (infused && UnityEngine.Random.Range(0f, 1f) <= InfusedChanceToInflictAoeDamage.Value / 100f)
 					{
-						HitData hit2 = new HitData();
-						hit2.SetAttacker(Owner);
-						hit2.m_damage.m_fire = num;
-						hit2.m_point = character.GetCenterPoint();
-						Character.GetCharactersInRange(character.GetCenterPoint(), InfusedAoeDamageRadius.Value, list);
-						list2 = list.FindAll((Character x) => Helper.AreCharactersEnemies(base.Owner, x));
-						foreach (Character item in list2)
+						HitData aoeHit = new HitData();
+						aoeHit.SetAttacker(Owner);
+						aoeHit.m_damage.m_fire = damage;
+						aoeHit.m_point = character.GetCenterPoint();
+						Character.GetCharactersInRange(character.GetCenterPoint(), InfusedAoeDamageRadius.Value, characters);
+						enemies = characters.FindAll((Character x) => Helper.AreCharactersEnemies(base.Owner, x));
+						foreach (Character item in enemies)
 						{
-							hit2.m_dir = (item.GetCenterPoint() - character.GetCenterPoint()).normalized;
-							item.Damage(hit2);
-							num2 += hit2.GetTotalDamage();
+							aoeHit.m_dir = (item.GetCenterPoint() - character.GetCenterPoint()).normalized;
+							item.Damage(aoeHit);
+							damageDealt += aoeHit.GetTotalDamage();
 						}
 						Helper.SpawnGameObject("fx_shaman_fireball_expl", character.transform.position, Quaternion.identity);
 					}
 					Owner.AddNoise(60f);
 				}
 			}
-			if (num2 > 0f)
+			if (damageDealt > 0f)
 			{
 				if (Demigod is DemigodThor demigodThor)
 				{
-					Demigod.DemigodStatusEffect.RaiseSkill(NorseDemigods.Instance.SkillDemigod, num2 * demigodThor.GetSkillDemigodExperiencePerAbilityDamagePoint());
+					Demigod.DemigodStatusEffect.RaiseSkill(NorseDemigods.Instance.SkillDemigod, damageDealt * demigodThor.GetSkillDemigodExperiencePerAbilityDamagePoint());
 				}
 			}
 			else
