@@ -62,7 +62,7 @@ namespace NorseDemigods.Abilities
 
 		public override bool CanExecute(bool showMessage = true)
 		{
-			if (((Character)base.Owner).GetHealth() >= ((Character)base.Owner).GetMaxHealth())
+			if (Owner.GetHealth() >= Owner.GetMaxHealth())
 			{
 				return false;
 			}
@@ -74,45 +74,45 @@ namespace NorseDemigods.Abilities
 			switch (AbilityProperties.AbilityTheme)
 			{
 				case AbilityTheme.BLOOD:
-					Helper.PlaySoundEffect(Resources.SfxBlood1, ((Component)base.Owner).transform);
-					Helper.PlaySoundEffect(Resources.SfxBlood2, ((Component)base.Owner).transform);
+					Helper.PlaySoundEffect(Resources.SfxBlood1, Owner.transform);
+					Helper.PlaySoundEffect(Resources.SfxBlood2, Owner.transform);
 					break;
 				case AbilityTheme.FROST:
-					Helper.SpawnGameObject("fx_Potion_frostresist", ((Component)base.Owner).transform.position, Quaternion.identity);
+					Helper.SpawnGameObject("fx_Potion_frostresist", Owner.transform.position, Quaternion.identity);
 					break;
 				case AbilityTheme.NATURE:
-					Helper.PlaySoundEffect(Resources.SfxHealing, ((Component)base.Owner).transform);
+					Helper.PlaySoundEffect(Resources.SfxHealing, Owner.transform);
 					break;
 			}
-			if ((Object)(object)fxRegeneration == (Object)null)
+			if (fxRegeneration == null)
 			{
 				switch (AbilityProperties.AbilityTheme)
 				{
 					case AbilityTheme.BLOOD:
-						fxRegeneration = Helper.SpawnGameObject(Resources.FxBloodHealing, ((Character)base.Owner).GetCenterPoint(), Quaternion.identity);
+						fxRegeneration = Helper.SpawnGameObject(Resources.FxBloodHealing, Owner.GetCenterPoint(), Quaternion.identity);
 						break;
 					case AbilityTheme.FROST:
-						fxRegeneration = Helper.SpawnGameObject("vfx_Freezing", ((Character)base.Owner).GetCenterPoint(), Quaternion.identity);
+						fxRegeneration = Helper.SpawnGameObject("vfx_Freezing", Owner.GetCenterPoint(), Quaternion.identity);
 						break;
 					case AbilityTheme.NATURE:
-						fxRegeneration = Helper.SpawnGameObject(Resources.FxNatureHealing, ((Component)base.Owner).transform.position, Quaternion.identity);
+						fxRegeneration = Helper.SpawnGameObject(Resources.FxNatureHealing, Owner.transform.position, Quaternion.identity);
 						break;
 				}
-				fxRegeneration.transform.SetParent(((Component)base.Owner).transform);
+				fxRegeneration.transform.SetParent(Owner.transform);
 			}
 			base.Execute();
 		}
 
 		public override void OnBuffTick()
 		{
-			if (((Character)base.Owner).GetHealth() < ((Character)base.Owner).GetMaxHealth())
+			if (Owner.GetHealth() < Owner.GetMaxHealth())
 			{
-				((Character)base.Owner).Heal(this.GetHealingAmount(), true);
-				if (((Character)base.Owner).GetSEMan().HaveStatusEffect(SEMan.s_statusEffectBurning) && Helper.AreAbilitiesInfused(base.Owner))
+				Owner.Heal(this.GetHealingAmount(), true);
+				if (Owner.GetSEMan().HaveStatusEffect(SEMan.s_statusEffectBurning) && Helper.AreAbilitiesInfused(base.Owner))
 				{
-					((Character)base.Owner).GetSEMan().RemoveStatusEffect(SEMan.s_statusEffectBurning, false);
+					Owner.GetSEMan().RemoveStatusEffect(SEMan.s_statusEffectBurning, false);
 				}
-				if (((Character)base.Owner).GetHealth() >= ((Character)base.Owner).GetMaxHealth())
+				if (Owner.GetHealth() >= Owner.GetMaxHealth())
 				{
 					this.Stop();
 				}
@@ -137,7 +137,7 @@ namespace NorseDemigods.Abilities
 
 		public float GetHealingAmount()
 		{
-			return this.GetHealingAmount(((Character)base.Owner).GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
+			return this.GetHealingAmount(Owner.GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
 		}
 	}
 }
