@@ -132,7 +132,7 @@ namespace NorseDemigods.Abilities
 
 		public float GetHealingAmount(float skillLevel)
 		{
-			return ((float)HealAmountPerSecAtBaseLevel.Value + (float)(HealAmountPerSecAtMaxLevel.Value - HealAmountPerSecAtBaseLevel.Value) * (skillLevel / 100f)) * Helper.GetHealingModifier(base.Owner);
+			return (HealAmountPerSecAtBaseLevel.Value + (HealAmountPerSecAtMaxLevel.Value - HealAmountPerSecAtBaseLevel.Value) * (skillLevel / 100f)) * Helper.GetHealingModifier(base.Owner);
 		}
 
 		public float GetHealingAmount()
