@@ -27,8 +27,8 @@ namespace NorseDemigods.Abilities
 
 		private new static void SetupConfigs(ConfigFile config, string category)
 		{
-			HealAmountPerSecAtBaseLevel = config.Bind(category, Configs.GenerateConfigKey("HealAmountPerSecAtBaseLevel"), 15, new ConfigDescription("Determines the healing amount per second at demigod skill level zero.", new AcceptableValueRange<int>(0, 500), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
-			HealAmountPerSecAtMaxLevel = config.Bind(category, Configs.GenerateConfigKey("HealAmountPerSecAtMaxLevel"), 30, new ConfigDescription("Determines the healing amount per second at the maximum demigod skill level.", new AcceptableValueRange<int>(0, 500), new object[1] { Configs.IsAdminOnlyAndAdvanced }));
+			HealAmountPerSecAtBaseLevel = config.Bind(category, Configs.GenerateConfigKey("HealAmountPerSecAtBaseLevel"), 15, new ConfigDescription("Determines the healing amount per second at demigod skill level zero.", new AcceptableValueRange<int>(0, 500), Configs.IsAdminOnlyAndAdvanced));
+			HealAmountPerSecAtMaxLevel = config.Bind(category, Configs.GenerateConfigKey("HealAmountPerSecAtMaxLevel"), 30, new ConfigDescription("Determines the healing amount per second at the maximum demigod skill level.", new AcceptableValueRange<int>(0, 500), Configs.IsAdminOnlyAndAdvanced));
 		}
 
 		public AbilityHealOverTime(AbilityParametersStruct abilityInfo)
