@@ -64,8 +64,8 @@ namespace NorseDemigods.Abilities
 		public override void Execute()
 		{
 			base.Execute();
-			((Component)base.Owner).gameObject.AddComponent<FlameEffect>().CreateFlameEffect(Cache.FxFlameOnline, 0.5f);
-			Helper.PlaySoundEffect(Resources.SfxFireballWoosh1, ((Component)base.Owner).transform.position);
+			Owner.gameObject.AddComponent<FlameEffect>().CreateFlameEffect(Cache.FxFlameOnline, 0.5f);
+			Helper.PlaySoundEffect(Resources.SfxFireballWoosh1, Owner.transform.position);
 		}
 		public void OnProjectileHitEnemy()
 		{
@@ -82,7 +82,7 @@ namespace NorseDemigods.Abilities
 
 		public float GetDamage()
 		{
-			return this.GetDamage(((Character)base.Owner).GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
+			return this.GetDamage(Owner.GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
 		}
 
 		public float GetDamageToTrees(float skillLevel)
@@ -92,7 +92,7 @@ namespace NorseDemigods.Abilities
 
 		public float GetDamageToTrees()
 		{
-			return this.GetDamageToTrees(((Character)base.Owner).GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
+			return this.GetDamageToTrees(Owner.GetSkillLevel(NorseDemigods.Instance.SkillDemigod));
 		}
 
 		public int GetAbilityEitrCost(bool infusedAbilities)
