@@ -69,7 +69,7 @@ namespace NorseDemigods.Abilities
 		}
 		public void OnProjectileHitEnemy()
 		{
-			if (EnergyRegenerationChance.Value > 0 && !Helper.IsAnyDrainingAbilityActive(Demigod) && UnityEngine.Random.Range(0f, 1f) <= (float)(EnergyRegenerationChance.Value / 100f))
+			if (EnergyRegenerationChance.Value > 0 && !Helper.IsAnyDrainingAbilityActive(Demigod) && UnityEngine.Random.Range(0f, 1f) <= EnergyRegenerationChance.Value / 100f)
 			{
 				Demigod.DemigodStatusEffect.AddEnergy(1);
 			}
@@ -115,7 +115,7 @@ namespace NorseDemigods.Abilities
 				m_fire = GetDamage(),
 				m_chop = GetDamageToTrees()
 			};
-			short num = (short)1;
+			short num = 1;
 			AttributeInfusedEarthbreaker attributeInfusedEarthbreaker;
 			if (Helper.TryGetDemigodAttribute<AttributeInfusedEarthbreaker>(Owner, out attributeInfusedEarthbreaker))
 			{
