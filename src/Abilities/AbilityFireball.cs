@@ -115,13 +115,13 @@ namespace NorseDemigods.Abilities
 				m_fire = GetDamage(),
 				m_chop = GetDamageToTrees()
 			};
-			short num = 1;
+			short toolTier = 1;
 			AttributeInfusedEarthbreaker attributeInfusedEarthbreaker;
 			if (Helper.TryGetDemigodAttribute<AttributeInfusedEarthbreaker>(Owner, out attributeInfusedEarthbreaker))
 			{
-				num = (short)(num + attributeInfusedEarthbreaker.GetBonusToolTier());
+				toolTier = (short)(toolTier + attributeInfusedEarthbreaker.GetBonusToolTier());
 			}
-			modifiedData.m_toolTier = num;
+			modifiedData.m_toolTier = toolTier;
 			modifiedData.m_skillType = Skills.SkillType.None;
 			attack.m_attackRange = 0.5f;
 			attack.m_attackOffset = 0f;
