@@ -404,16 +404,16 @@ namespace NorseDemigods.Abilities
             HashSet<GameObject> hitObjects = new HashSet<GameObject>();
 
             Collider[] colliders = TargetColliders;
-            int num = Physics.OverlapSphereNonAlloc(Owner.transform.position, AbilityRange.Value, colliders, Cache.LayerMaskEverything, QueryTriggerInteraction.UseGlobal);
+            int colliderCount = Physics.OverlapSphereNonAlloc(Owner.transform.position, AbilityRange.Value, colliders, Cache.LayerMaskEverything, QueryTriggerInteraction.UseGlobal);
             // A full buffer means results may have been cut off, so the query is repeated with the
             // allocating overload to get every collider.
-            if (num >= colliders.Length)
+            if (colliderCount >= colliders.Length)
             {
                 colliders = Physics.OverlapSphere(Owner.transform.position, AbilityRange.Value, Cache.LayerMaskEverything, QueryTriggerInteraction.UseGlobal);
-                num = colliders.Length;
+                colliderCount = colliders.Length;
             }
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < colliderCount; i++)
             {
                 Collider collider = colliders[i];
                 // Colliders whose top lies below the height Heightmap.GetHeight reports at that
@@ -462,7 +462,7 @@ namespace NorseDemigods.Abilities
             // then we have created a new array and did not actually use the static array,
             // therefore we don't need to clear the static array
             if (colliders == TargetColliders)
-                Array.Clear(TargetColliders, 0, num);
+                Array.Clear(TargetColliders, 0, colliderCount);
 
             // Clearing only the used entries drops references to colliders from this scan without
             // touching the rest of the buffer.
