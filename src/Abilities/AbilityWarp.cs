@@ -96,33 +96,33 @@ namespace NorseDemigods.Abilities
             {
                 if (base.CanExecute(showMessage))
                 {
-                    List<Vector3> list = new List<Vector3>();
+                    List<Vector3> spawnPoints = new List<Vector3>();
 
 
-                    Vector3 playerPosition;
-                    if (Helper.GetSpawnPoint(Owner.transform.position + new Vector3(0f, 3.5f, 0f), Owner.GetLookYaw() * Vector3.forward, GetTeleportRange(), Owner.GetRadius(), MaxTeleportHeightDifference, out playerPosition, false) && 
-                        !Physics.Linecast(Owner.transform.position + new Vector3(0f, Owner.GetHeight(), 0f), playerPosition + new Vector3(0f, Owner.GetHeight(), 0f), Cache.LayerMaskEnvNoTerrain))
+                    Vector3 spawnPoint;
+                    if (Helper.GetSpawnPoint(Owner.transform.position + new Vector3(0f, 3.5f, 0f), Owner.GetLookYaw() * Vector3.forward, GetTeleportRange(), Owner.GetRadius(), MaxTeleportHeightDifference, out spawnPoint, false) && 
+                        !Physics.Linecast(Owner.transform.position + new Vector3(0f, Owner.GetHeight(), 0f), spawnPoint + new Vector3(0f, Owner.GetHeight(), 0f), Cache.LayerMaskEnvNoTerrain))
                     {
-                        list.Add(playerPosition);
+                        spawnPoints.Add(spawnPoint);
                     }
 
-                    if (Helper.GetSpawnPoint(Owner.transform.position + new Vector3(0f, Owner.GetHeight(), 0f), Owner.GetLookYaw() * Vector3.forward, GetTeleportRange(), Owner.GetRadius(), MaxTeleportHeightDifference, out playerPosition, false) &&
-                        !Physics.Linecast(Owner.transform.position + new Vector3(0f, Owner.GetHeight(), 0f), playerPosition + new Vector3(0f, Owner.GetHeight(), 0f), Cache.LayerMaskEnvNoTerrain))
+                    if (Helper.GetSpawnPoint(Owner.transform.position + new Vector3(0f, Owner.GetHeight(), 0f), Owner.GetLookYaw() * Vector3.forward, GetTeleportRange(), Owner.GetRadius(), MaxTeleportHeightDifference, out spawnPoint, false) &&
+                        !Physics.Linecast(Owner.transform.position + new Vector3(0f, Owner.GetHeight(), 0f), spawnPoint + new Vector3(0f, Owner.GetHeight(), 0f), Cache.LayerMaskEnvNoTerrain))
                     {
-                        list.Add(playerPosition);
+                        spawnPoints.Add(spawnPoint);
                     }
 
-                    if (list.Count > 0)
+                    if (spawnPoints.Count > 0)
                     {
-                        int vector3index = 0;
-                        for (int i = 1; i < list.Count; i++)
+                        int farthestIndex = 0;
+                        for (int i = 1; i < spawnPoints.Count; i++)
                         {
-                            if (Vector3.Distance(Owner.transform.position, list[i]) > Vector3.Distance(Owner.transform.position, list[vector3index]))
+                            if (Vector3.Distance(Owner.transform.position, spawnPoints[i]) > Vector3.Distance(Owner.transform.position, spawnPoints[farthestIndex]))
                             {
-                                vector3index = i;
+                                farthestIndex = i;
                             }
                         }
-                        teleportPosition = list[vector3index];
+                        teleportPosition = spawnPoints[farthestIndex];
                         return true;
                     }
                 }
