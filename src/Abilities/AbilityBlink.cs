@@ -109,15 +109,15 @@ namespace NorseDemigods.Abilities
 
                     if (spawnPoints.Count > 0)
                     {
-                        int lowestIndex = 0;
+                        int farthestIndex = 0;
 
                         for (int x = 1; x < spawnPoints.Count; x++)
                         {
-                            if (Vector3.Distance(Owner.transform.position, spawnPoints[x]) > Vector3.Distance(Owner.transform.position, spawnPoints[lowestIndex]))
-                                lowestIndex = x;
+                            if (Vector3.Distance(Owner.transform.position, spawnPoints[x]) > Vector3.Distance(Owner.transform.position, spawnPoints[farthestIndex]))
+                                farthestIndex = x;
                         }
 
-                        teleportPosition = spawnPoints[lowestIndex];
+                        teleportPosition = spawnPoints[farthestIndex];
                         return true;
                     }
                 }
