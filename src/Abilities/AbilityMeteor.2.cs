@@ -139,7 +139,6 @@ namespace NorseDemigods.Abilities
 				Helper.SpawnGameObject("sfx_dverger_fireball_rain_shot", Owner.GetCenterPoint(), Quaternion.identity);
 				Owner.AddNoise(100f);
 
-				EitrCost = GetAbilityEitrCost();
 				base.Execute();
 			}
 		}
