@@ -586,6 +586,7 @@ namespace NorseDemigods
             bool hasLoaded = false;
             MemoryStream memoryStream = new MemoryStream(data);
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            bf.Binder = new SaveDataBinder();
             try
             {
                 DemigodSaveData = (DemigodSaveData)bf.Deserialize(memoryStream);
@@ -860,6 +861,44 @@ namespace NorseDemigods
             Helper.SpawnGameObject("vfx_GodExplosion", demigod.Owner.transform.position, Quaternion.identity);
             Helper.PlaySoundEffect(Resources.SfxHorn, demigod.Owner.gameObject.transform);
             demigod.Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$tutorial_message"));
+        }
+
+        /// <summary>
+        /// Lets the saved data name only this plug-in's own types and the dictionaries and type
+        /// references that hold them; any other type stops the load.
+        /// </summary>
+        private sealed class SaveDataBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            private static readonly HashSet<string> SystemTypes = new HashSet<string>
+            {
+                "System.Type",
+                "System.UnitySerializationHolder",
+                "System.Collections.Generic.Dictionary`2",
+                "System.Collections.Generic.KeyValuePair`2",
+                "System.Collections.Generic.ObjectEqualityComparer`1",
+                "System.Collections.Generic.GenericEqualityComparer`1"
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (!IsAllowed(type))
+                {
+                    throw new System.Runtime.Serialization.SerializationException("The saved data may not hold " + type + ".");
+                }
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                return (!type.IsGenericType || type.GetGenericArguments().All(IsAllowed)) &&
+                       (type.Assembly == typeof(Demigod).Assembly || type.IsPrimitive || type == typeof(string) ||
+                        SystemTypes.Contains((type.IsGenericType ? type.GetGenericTypeDefinition() : type).FullName));
+            }
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Jotunn.Managers;
 using NorseDemigods.Abilities;
@@ -263,7 +264,7 @@ namespace NorseDemigods
         public bool LoadData(byte[] data)
         {
             var stream = new MemoryStream(data);
-            var binaryFormatter = new BinaryFormatter();
+            var binaryFormatter = new BinaryFormatter { Binder = new SaveDataBinder() };
             var loaded = false;
             try
             {
@@ -495,6 +496,44 @@ namespace NorseDemigods
             Helper.SpawnGameObject("vfx_GodExplosion", demigod.Owner.transform.position, Quaternion.identity);
             Helper.PlaySoundEffect(Resources.SfxHorn, demigod.Owner.gameObject.transform);
             demigod.Owner.Message(MessageHud.MessageType.Center, NorseDemigods.Localization.TryTranslate("$tutorial_message"));
+        }
+
+        /// <summary>
+        /// Lets the saved data name only this plug-in's own types and the dictionaries and type
+        /// references that hold them; any other type stops the load.
+        /// </summary>
+        private sealed class SaveDataBinder : SerializationBinder
+        {
+            private static readonly HashSet<string> SystemTypes = new HashSet<string>
+            {
+                "System.Type",
+                "System.UnitySerializationHolder",
+                "System.Collections.Generic.Dictionary`2",
+                "System.Collections.Generic.KeyValuePair`2",
+                "System.Collections.Generic.ObjectEqualityComparer`1",
+                "System.Collections.Generic.GenericEqualityComparer`1"
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (!IsAllowed(type))
+                {
+                    throw new SerializationException("The saved data may not hold " + type + ".");
+                }
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                return (!type.IsGenericType || type.GetGenericArguments().All(IsAllowed)) &&
+                       (type.Assembly == typeof(Demigod).Assembly || type.IsPrimitive || type == typeof(string) ||
+                        SystemTypes.Contains((type.IsGenericType ? type.GetGenericTypeDefinition() : type).FullName));
+            }
         }
     }
 }
