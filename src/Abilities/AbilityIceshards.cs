@@ -82,8 +82,8 @@ public class AbilityIceshards : DemigodAbility
 
     public override void Execute()
     {
-        CacheAndModifyAnimationEvents(ref CachedOriginalAnimationEvents1, ref CachedModifiedAnimationEvents1);
-        CacheAndModifyAnimationEvents(ref CachedOriginalAnimationEvents2, ref CachedModifiedAnimationEvents2);
+        CacheAndModifyAnimationEvents(Cache.CachedAnimFireball1, ref CachedOriginalAnimationEvents1, ref CachedModifiedAnimationEvents1);
+        CacheAndModifyAnimationEvents(Cache.CachedAnimFireball2, ref CachedOriginalAnimationEvents2, ref CachedModifiedAnimationEvents2);
 
         base.Execute();
     }
@@ -157,12 +157,12 @@ public class AbilityIceshards : DemigodAbility
         return GetAbilityEitrCost(Helper.AreAbilitiesInfused(Owner));
     }
 
-    private static void CacheAndModifyAnimationEvents(ref AnimationEvent[] originalEvents, ref AnimationEvent[] modifiedEvents)
+    private static void CacheAndModifyAnimationEvents(AnimationClip clip, ref AnimationEvent[] originalEvents, ref AnimationEvent[] modifiedEvents)
     {
-        if (originalEvents == null && Cache.CachedAnimFireball1)
+        if (originalEvents == null && clip)
         {
             // Cache original (non modified) animation events.
-            originalEvents = Cache.CachedAnimFireball1.events;
+            originalEvents = clip.events;
 
             // Modify animation events by leaving out the fire staff launch sound.
             System.Collections.Generic.List<AnimationEvent> modifiedEventsList = new();
