@@ -1108,6 +1108,7 @@ namespace NorseDemigods
                         {
                             if (weapon.IsWeapon())
                             {
+                                weapon.m_shared = Helper.CloneItemSharedData(weapon.m_shared);
                                 weapon.m_shared.m_damages.Modify(difficultyWeaponDamage);
                             }
                         }

@@ -1559,6 +1559,7 @@ namespace NorseDemigods
                             {
                                 if (item.IsWeapon())
                                 {
+                                    item.m_shared = Helper.CloneItemSharedData(item.m_shared);
                                     item.m_shared.m_damages.Modify(damageModifier);
                                 }
                             }

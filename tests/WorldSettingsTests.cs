@@ -22,7 +22,7 @@ namespace NorseDemigods.Tests
         [Fact]
         public void DifficultyRaisesCreatureWeaponsFinalDamageAndDamageOverTime()
         {
-            const string run = "spawn Deer 3; hit 8 fire; wait 2; hit 4 poison; wait 2; spawn Skeleton 1; wait 3";
+            const string run = "spawn Deer 3; hit 8 fire; wait 2; hit 4 poison; wait 2; spawn Skeleton 1; wait 3; spawn Skeleton 1; wait 3";
             string vanilla = new HostSession().Run(run);
             Assert.Contains("Player takes 4 damage (fire 4)", vanilla);
             Assert.Contains("Player takes 0.8 damage (fire 0.8)", vanilla);
@@ -33,7 +33,7 @@ namespace NorseDemigods.Tests
             string insane = HostSession.WithConfig("Difficulty = Insane").Run(run);
             Assert.Contains("Player takes 8 damage (fire 8)", insane);
             Assert.Contains("Player takes 1.6 damage (fire 1.6)", insane);
-            Assert.Contains("Player takes 75 damage (slash 75)", insane);
+            Assert.Equal(2, HostSession.Count(insane, "Player takes 75 damage (slash 75)")); // the second skeleton's sword too, not 1.5 x 1.5
             string poisonVanilla = Regex.Match(vanilla, @"Player takes ([\d.]+) damage \(poison").Groups[1].Value;
             string poisonInsane = Regex.Match(insane, @"Player takes ([\d.]+) damage \(poison").Groups[1].Value;
             Assert.Equal(2 * float.Parse(poisonVanilla, CultureInfo.InvariantCulture), float.Parse(poisonInsane, CultureInfo.InvariantCulture), 1);
